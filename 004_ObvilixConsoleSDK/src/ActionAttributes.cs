@@ -1,0 +1,37 @@
+using System;
+
+namespace Obvilix.Console.SDK
+{
+    /// <summary>
+    /// Bit flags; combine with OR and test with AND.
+    /// </summary>
+    [Flags]
+    public enum ActionAttributes : int
+    {
+        /// <summary>
+        /// No 0x1 bit is defined.
+        /// </summary>
+        None                        = 0x00000,
+        Visible                     = 0x00002,
+        SingleWorkstationAction     = 0x00004,
+        MultiWorkstationAction      = 0x00008,
+        CanRunImmediate             = 0x00010,
+        CanBeScheduled              = 0x00020,
+        RequiresConfiguration       = 0x00040,
+        ManagedWorkstationAction    = 0x00080,
+        UnmanagedWorkstationAction  = 0x00100,
+        DoubleWorkstationAction     = 0x00200,
+        SeparatorAbove				= 0x00400,
+        SeparatorBelow				= 0x00800,
+        InstallApplication          = 0x01000,
+        /// <summary>
+        /// Includes the InstallApplication bit (0x01000 plus 0x02000), so a test for
+        /// InstallApplication is also true for this value.
+        /// </summary>
+        InstallTrustedApplication   = 0x03000,
+        UninstallApplication        = 0x04000,
+        DoesNotRequireLatestAgent   = 0x08000,
+        PerformReboot               = 0x10000, 
+        CanBeScheduledSingleTimeOnly = 0x20000
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Obvilix.Console.SDK
+{
+    /// <summary>
+    /// Explicit values, kept stable for stored data.
+    /// </summary>
+    public enum EObvilixDataLocation
+    {
+        ObvilixTemporary = 0,
+        ObvilixPermanent = 1
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Obvilix.Console.SDK
+{
+    /// <summary>
+    /// Invalid is the default 0.
+    /// </summary>
+    public enum EReleaseType
+    {
+        Invalid,
+        Shipping,
+        Trial,
+        Beta
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+
+namespace Obvilix.Console.SDK
+{
+    /// <summary>
+    /// Description values are resource tags, not display text.
+    /// </summary>
+    [Serializable]
+    public enum ETaskProcessStatus
+    {
+        [System.ComponentModel.Description("tag_tps_invalid")]
+        invalid,
+
+        [System.ComponentModel.Description("tag_tps_queued")]
+        queued,
+
+        [System.ComponentModel.Description("tag_tps_processing")]
+        processing,
+
+        [System.ComponentModel.Description("tag_tps_waitingForOffline")]
+        waitingForOfflineWorkstations,
+
+        [System.ComponentModel.Description("tag_tps_waitingForAvailbleWorkstations")]
+        waitingForWorkstationsToBecomeAvailable
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace Obvilix.Console.SDK
+{
+    /// <summary>
+    /// Per-workstation task state; descriptions are resource tags.
+    /// </summary>
+    public enum EWksState
+    {
+        [System.ComponentModel.Description("tag_ts_invalid")]
+        invalid,
+
+        [System.ComponentModel.Description("tag_ts_pending")]
+        pending,
+
+        [System.ComponentModel.Description("tag_ts_active")]
+        active,
+
+        [System.ComponentModel.Description("tag_ts_succeeded")]
+        succeeded,
+
+        [System.ComponentModel.Description("tag_ts_failed")]
+        failed,
+
+        [System.ComponentModel.Description("tag_ts_cannotRun")]
+        cannotRun
+    }
+}
