@@ -12,7 +12,7 @@ namespace Obvilix.Console.Common
 	//---------------------------------------------------------------
 	// DebugViewTracer
 	//---------------------------------------------------------------
-	internal class DebugViewTracer : CoreTracer
+	public class DebugViewTracer : CoreTracer
 	{
 		#region "Class data members"
 		//Registry key for global tracing control.
@@ -165,7 +165,7 @@ namespace Obvilix.Console.Common
 					case MessageType.Trace:
 						{
 							msg = GenerateMessage("TRACE", message, ex);
-							Trace.WriteLine(msg);
+							System.Diagnostics.Trace.WriteLine(msg);
 						}
 						break;
 					default:
@@ -218,14 +218,14 @@ namespace Obvilix.Console.Common
 				{
 					// Written to debug output first, so the line is still seen if the event log
 					// write fails.
-					Trace.WriteLine(message);
+					System.Diagnostics.Trace.WriteLine(message);
 					listener.EventLog.WriteEntry(message, type);
 				}
 				catch (Exception ex)
 				{
 					try
 					{
-						Trace.WriteLine("FATAL ERROR: Cannot write entry to event log. Reason: " + ex.Message);
+						System.Diagnostics.Trace.WriteLine("FATAL ERROR: Cannot write entry to event log. Reason: " + ex.Message);
 					}
 					catch (Exception)
 					{
