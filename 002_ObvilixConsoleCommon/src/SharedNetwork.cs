@@ -71,6 +71,10 @@ namespace Obvilix.Console.Common
 		invalid,
 		useLocalWorkstationAccount,
 		useDomainAccount,
-		useAnonymousSoapConnection
+		useAnonymousSoapConnection,
+		/// <summary>
+		/// No type chosen yet (ConsoleConfig's saved push-agent credentials start and reset to it).
+		/// </summary>
+		Default
 	}
 }

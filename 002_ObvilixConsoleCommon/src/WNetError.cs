@@ -21,6 +21,13 @@ namespace Obvilix.Console.Common
         EXTENDED_ERROR = 1208,               //A more extended error is available
         NO_NETWORK = 1222,                   //No network
         ERROR_NO_SUCH_LOGON_SESSION = 1312,
-		ERROR_LOGON_FAILURE = 1326
+		ERROR_LOGON_FAILURE = 1326,
+        UNEXP_NET_ERR = 59,                  //An unexpected network error occurred
+
+        // Other names callers give the codes above.
+        NoError = NO_ERROR,
+        MoreData = MORE_DATA,
+        ExtendedError = EXTENDED_ERROR,
+        Unexpected = UNEXP_NET_ERR
     }
 }

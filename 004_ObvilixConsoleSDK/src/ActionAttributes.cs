@@ -32,6 +32,23 @@ namespace Obvilix.Console.SDK
         UninstallApplication        = 0x04000,
         DoesNotRequireLatestAgent   = 0x08000,
         PerformReboot               = 0x10000, 
-        CanBeScheduledSingleTimeOnly = 0x20000
+        CanBeScheduledSingleTimeOnly = 0x20000,
+        ForceUserConfirmation       = 0x40000,
+        ConfirmBeforeSend           = 0x80000,
+        ShowTaskStatus              = 0x100000,
+        ShowProgressBar             = 0x200000,
+        AddDownloadMessage          = 0x400000,
+        ReportCoreAction            = 0x800000,
+        IsSingleInstanceTimedAction = 0x1000000,
+        EnableMultipleSelectionLimited = 0x2000000,
+        SUPPORTS_WAKEUP             = 0x4000000,
+        ACTION_REQUIRES_PROTECTION_DISABLED = 0x8000000,
+        ACTION_REQUIRES_AE_UNLOCKED = 0x10000000,
+
+        // Other names callers give the flags above.
+        ShowInActionList            = Visible,
+        EnableSingleSelection       = SingleWorkstationAction,
+        EnableForMultipleSelections = MultiWorkstationAction,
+        ShowSchedulingOptions       = CanBeScheduled
     }
 }

@@ -13,6 +13,11 @@ namespace Obvilix.Console.SDK
         Configuration,
         AdvancedConfiguration,
         None,
-        Any
+        Any,
+        Tasks,
+        Submenu,
+        PopupMenu,
+        ManageProducts,
+        Reports = Report
     }
 }

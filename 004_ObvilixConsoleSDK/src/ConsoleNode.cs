@@ -43,7 +43,18 @@ namespace Obvilix.Console.SDK
        SelectedAlertResultNode,
        SelectedAlertsResultNodes,
        RemoteLaunchLearnMore,
-       UpdateWindowsLearnMore
+       UpdateWindowsLearnMore,
+       HelpCoreAdvanceSettingsDialog,
+       btnTasks_TaskScheduler,
+
+       // Other names callers give the nodes above.
+       ConsoleLevel               = DefaultNode,
+       IL_NODETYPE_CORE_SERVER    = CoreServerNode,
+       IL_NODETYPE_GROUP          = UserGroupsScopeNode,
+       Group                      = UserGroupsScopeNode,
+       Workstation                = SelectedWorkstationResultNode,
+       Product                    = ProductSpecificScopeNode,
+       Reports                    = ReportsScopeNode
     }
 
 }

@@ -15,6 +15,9 @@ namespace Obvilix.Console.SDK
         /// <summary>
         /// Retrieve a report in check-in state.
         /// </summary>
-        CheckedIn
+        CheckedIn,
+
+        ReportStateCheckOut = CheckedOut,
+        ReportStateCheckIn = CheckedIn
     }
 }

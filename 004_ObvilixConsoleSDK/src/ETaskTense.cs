@@ -11,6 +11,11 @@ namespace Obvilix.Console.SDK
         invalid,
         past,
         present,
-        future
+        future,
+
+        // Other names callers give the same tenses.
+        PAST = past, ETT_PAST = past, Completed = past, NO_LONGER_ACTIVE = past,
+        Present = present, ETT_PRESENT = present, NOW = present, Now = present, immediate = present, Immediate = present, RUNNING = present,
+        Future = future, FUTURE = future, Scheduled = future, SCHEDULED = future
     }
 }
