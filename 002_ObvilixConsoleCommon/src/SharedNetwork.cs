@@ -20,6 +20,10 @@ namespace Obvilix.Console.Common
 		DIRECTORY = 0x00000009,
 		TREE = 0x0000000a,
 		NDSCONTAINER = 0x0000000b,
+
+		// Other names callers give the values above.
+		Server = SERVER,
+		Root = ROOT,
 	};
 
 	//! According to NETRESOURCE::dwScope defined in WINNET.H
@@ -29,7 +33,10 @@ namespace Obvilix.Console.Common
 		GLOBALNET = 0x00000002,
 		REMEMBERED = 0x00000003,
 		RECENT = 0x00000004,
-		CONTEXT = 0x00000005
+		CONTEXT = 0x00000005,
+
+		// Other names callers give the values above.
+		GlobalNet = GLOBALNET
 	};
 
 	/// <summary>
@@ -46,7 +53,10 @@ namespace Obvilix.Console.Common
 		/// <summary>
 		/// All bits set, so it tests as containing every other flag.
 		/// </summary>
-		UNKNOWN = 0xFFFFFFFF
+		UNKNOWN = 0xFFFFFFFF,
+
+		// Other names callers give the values above.
+		Disk = DISK
 	};
 
 	[Flags]
@@ -62,7 +72,11 @@ namespace Obvilix.Console.Common
 		/// ALL leaves out NOLOCALDEVICE and SIBLING.
 		/// </summary>
 		ALL = (CONNECTABLE | CONTAINER | ATTACHED),
-		RESERVED = 0x80000000
+		RESERVED = 0x80000000,
+
+		// Other names callers give the values above.
+		Connectable = CONNECTABLE,
+		ContainerOnly = CONTAINER
 	};
 
 	//! Indicates the type of access we should perform when trying to retrieve resource

@@ -2170,9 +2170,9 @@ namespace Obvilix.Console.Common
                {
                   tempWolTechniquesToUse |= EWolTechnique.Basic_255;
                }
-               else if (thisToken.ToLower().Equals((EWolTechnique.SendToTargetIp).ToString().ToLower()))
+               else if (thisToken.ToLower().Equals((EWolTechnique.SendToTargetIP).ToString().ToLower()))
                {
-                  tempWolTechniquesToUse |= EWolTechnique.SendToTargetIp;
+                  tempWolTechniquesToUse |= EWolTechnique.SendToTargetIP;
                }
                else if (thisToken.ToLower().Equals((EWolTechnique.SendToIPs).ToString().ToLower()))
                {

@@ -1,5 +1,9 @@
 using System;
 
+using Obvilix.Console.Common;
+using Obvilix.Console.SDK.Datastore;
+using Obvilix.Console.SDK.Groups;
+
 namespace Obvilix.Console.SDK
 {
     /// <summary>
@@ -7,26 +11,42 @@ namespace Obvilix.Console.SDK
     /// </summary>
     public interface ICoreBase
     {
-    }
+        VersionNumber ObvilixCoreVersion { get; }
 
-    /// <summary>
-    /// The core console, host of a loadin on the console side.
-    /// </summary>
-    public interface ICoreConsole : ICoreBase
-    {
-    }
+        Capability[] ObvilixCoreCapabilities { get; }
 
-    /// <summary>
-    /// The console that connects to several core servers at once.
-    /// </summary>
-    public interface ICoreConsoleMultiServer : ICoreConsole
-    {
-    }
+        IWorkstationGroupsManager GroupsManager { get; }
 
-    /// <summary>
-    /// The core server, host of a loadin on the server side.
-    /// </summary>
-    public interface ICoreServer : ICoreBase
-    {
+        IAlertsManager AlertsManager { get; }
+
+        IFileManager FileManager { get; }
+
+        ITaskProcessor TaskProcessor { get; }
+
+        IWorkstationStatusProvider WorkstationStatus { get; }
+
+        IAdvancedWorkstationStatusProvider AdvancedWorkstationStatus { get; }
+
+        DataStoreAccessHelper CreateDataStoreAccessHelper();
+
+        DataStoreAccessHelper CreateDataStoreAccessHelper(bool withNotification);
+
+        bool HasLoadin(ProductId id);
+
+        /// <summary>
+        /// Saves a loadin's configuration, taking and releasing its lock.
+        /// </summary>
+        bool SaveConfiguration(LoadinConfiguration configuration);
+
+        /// <summary>
+        /// Saves a loadin's configuration under a lock already taken with Lock.
+        /// </summary>
+        bool SaveConfiguration(LockId key, LoadinConfiguration configuration);
+
+        LockId Lock(LoadinConfiguration configuration);
+
+        bool IsLocked(LoadinConfiguration configuration);
+
+        bool Unlock(LockId key, LoadinConfiguration configuration);
     }
 }

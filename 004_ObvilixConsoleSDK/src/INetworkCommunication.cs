@@ -1,5 +1,7 @@
 using System;
 
+using Obvilix.Console.Common;
+
 namespace Obvilix.Console.SDK
 {
     /// <summary>
@@ -7,5 +9,15 @@ namespace Obvilix.Console.SDK
     /// </summary>
     public interface INetworkCommunication
     {
+        CommunicationResult InvokeRemoteMethod(WorkstationId targetWorkstation, ConnectionInfo cInfo, string serviceName, string methodName, object[] inputParams, out object[] outputParams);
+
+        /// <summary>
+        /// The value of the named output parameter of InvokeRemoteMethod.
+        /// </summary>
+        object RetrieveParamValue(object[] outParams, string sParamName);
+
+        CommunicationResult SendFile(WorkstationId targetWorkstation, ConnectionInfo cInfo, string fullPathAndFilenameOfFileToPush, bool requireFilenameToMatch, EObvilixDataLocation locCode, out string assignedFullPathToFile);
+
+        CommunicationResult DeleteSentFile(WorkstationId targetWorkstation, ConnectionInfo cInfo, string filepathToDelete);
     }
 }

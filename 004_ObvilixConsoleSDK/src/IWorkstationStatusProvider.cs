@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+
+using Obvilix.Console.Common;
 
 namespace Obvilix.Console.SDK
 {
@@ -7,12 +10,14 @@ namespace Obvilix.Console.SDK
     /// </summary>
     public interface IWorkstationStatusProvider
     {
-    }
+        event Action<IWorkstationStatusProvider, StatusChangedArgs> StatusChanged;
 
-    /// <summary>
-    /// Takes changes to workstations' status.
-    /// </summary>
-    public interface IWorkstationStatusUpdater
-    {
+        Dictionary<WorkstationId, WorkstationStatus> GetStatus(IEnumerable<WorkstationId> workstations);
+
+        Dictionary<WorkstationId, WorkstationStatus> GetStatus(IEnumerable<StatusItemId> items);
+
+        Dictionary<WorkstationId, WorkstationStatus> GetStatus(IEnumerable<WorkstationId> workstations, IEnumerable<StatusItemId> items);
+
+        Dictionary<WorkstationId, WorkstationStatus> GetStatus(ProductId productId, IEnumerable<WorkstationId> workstations);
     }
 }

@@ -64,7 +64,7 @@ namespace Obvilix.Console.DataStore
         /// subscription, so the cache is populated when the first change arrives.
         /// </summary>
         protected ConsoleDataStoreAccessEx_Filter(bool enableNotification, WorkstationFilter filter, DataStoreAccessHelper datastore)
-            : base(datastore)
+            : base((DataStoreAccessBase)datastore)
         {
             Tracer = new Tracing("DataStoreAccess", "CDSAFilter");
             Cache = new HashSet<WorkstationId>();

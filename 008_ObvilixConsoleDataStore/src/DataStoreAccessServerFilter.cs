@@ -192,7 +192,7 @@ namespace Obvilix.Console.DataStore
 		private void OnServerIdChangedHandler(object sender, Obvilix.Console.Common.PropertyChangedEventArgs args)
 		{
 			ServerStatusItemId = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, "ServerId");
-			ServerStatusItem = new StatusItem(ServerStatusItemId, StatusItemType.Guid, ServerConfig.Instance.ServerId);
+			ServerStatusItem = new StatusItem(ServerStatusItemId, StatusItemType.Guid, new Guid(ServerConfig.Instance.ServerId.ToString()));
 			// Must match the column name the data store uses for the server-id status item; if it
 			// does not match, no column is found and neither filtering nor reporting happens.
 			ServerIdColumn = "tblB6267655_C0DE_4057_B801_F9FF8612A9C9_Status_ServerId";

@@ -43,7 +43,7 @@ namespace Obvilix.Console.DataStore
         /// ProductId constructor.
         /// </summary>
         private static string GetFilterClausesByFilterIdCommandFormat 
-                                                        = "SELECT FilterClauseId, ActionEventId, dbo.GetProductIdFromProductGuid(ProductNumberId) as ProductId FROM tbl_FilterClauses WHERE FilterId = {0}";
+                                                        = "SELECT c.FilterClauseId, c.ActionEventId, p.ProductGuid as ProductId FROM tbl_FilterClauses c INNER JOIN tbl_Products p ON p.ProductId = c.ProductNumberId WHERE c.FilterId = {0}";
         private static string GetFilterClauseWorkstationsByFilterClauseIdCommandFormat
                                                         = "SELECT MachineId FROM tbl_FilterClauseWorkstations WHERE FilterClauseId = {0}";
 

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
+using Obvilix.Console.SDK.Datastore;
 
 namespace Obvilix.Console.DataStore
 {

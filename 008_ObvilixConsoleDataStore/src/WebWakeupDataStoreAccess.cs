@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
+using Obvilix.Console.SDK.Datastore;
 using Obvilix.Server.Common;
 
 namespace Obvilix.Console.DataStore

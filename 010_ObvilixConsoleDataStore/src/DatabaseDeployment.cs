@@ -4,7 +4,7 @@ using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using System.Data.SqlClient;
 using Obvilix.Server.Common;
-using Obvilix.Server.DBMaintenance.DBUpgrade;
+using Obvilix.Server.DBMaintenance;
 using Obvilix.Common.Services;
 
 namespace Obvilix.Console.DataStore

@@ -109,24 +109,23 @@ namespace Obvilix.Core.Common.Alerts
         {
             name = "__alertBehaviour__" + name;
             var data = new ServerEventInfo();
+            IList<string> emailDestinations = null;
             // A null behaviour is still written as an empty payload, so reading it back gives an
             // AlertBehaviour with no actions.
             if (behaviour != null)
             {
-                if (behaviour.ContainsAction(AlertBehaviour.EActionType.AddToHistory))
+                if (behaviour.ContainsAction(AlertBehaviour.EActionType.addToHistory))
                 {
                     data["addToHistory"] = true;
                 }
-                if (behaviour.ContainsAction(AlertBehaviour.EActionType.ShowInConsole))
+                if (behaviour.ContainsAction(AlertBehaviour.EActionType.showInConsole))
                 {
                     data["showInConsole"] = true;
                 }
-                IList<string> emailDestinations;
-                if (behaviour.TryGetDestinations(AlertBehaviour.EActionType.SendToEmail, out emailDestinations))
-                {
-                    data.Put(emailDestinations, "email");
-                }
+                behaviour.TryGetDestinations(AlertBehaviour.EActionType.emailAlerts, out emailDestinations);
             }
+            // Written even when empty, since the reader expects the list.
+            data.Put(emailDestinations ?? new List<string>(), "email");
             info[name] = data;
         }
 
@@ -134,23 +133,25 @@ namespace Obvilix.Core.Common.Alerts
         {
             name = "__alertBehaviour__" + name;
             var data = info.Get<ServerEventInfo>(name);
-            // Flags are only written when true; an absent key is expected to read back as false.
-            var addToHistory = data.Get<bool>("addToHistory");
-            var showInConsole = data.Get<bool>("showInConsole");
+            // Flags are only written when true; an absent key reads back as false.
+            bool addToHistory;
+            bool showInConsole;
+            data.TryGetValue("addToHistory", out addToHistory);
+            data.TryGetValue("showInConsole", out showInConsole);
 
             var result = new AlertBehaviour();
             if (addToHistory)
             {
-                result.AddAction(AlertBehaviour.EActionType.AddToHistory);
+                result.AddAction(AlertBehaviour.EActionType.addToHistory, null);
             }
             if (showInConsole)
             {
-                result.AddAction(AlertBehaviour.EActionType.ShowInConsole);
+                result.AddAction(AlertBehaviour.EActionType.showInConsole, null);
             }
             // Each stored address becomes its own SendToEmail action.
             foreach (var email in data.GetList<string>("email"))
             {
-                result.AddAction(AlertBehaviour.EActionType.SendToEmail, email);
+                result.AddAction(AlertBehaviour.EActionType.emailAlerts, email);
             }
             return result;
         }

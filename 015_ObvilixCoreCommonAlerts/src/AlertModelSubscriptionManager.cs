@@ -111,7 +111,7 @@ namespace Obvilix.Core.Common.Alerts
                         {
                             // If removing these bits would leave nothing, the whole entry is
                             // dropped; otherwise only those bits are cleared and the entry stays.
-                            if ((sub.EventType & ~eventType) == AlertModelEvent.EAlertModelEventType.None)
+                            if ((sub.EventType & ~eventType) == AlertModelEvent.EAlertModelEventType.none)
                             {
                                 toRemove = sub;
                                 break;

@@ -112,7 +112,7 @@ namespace Obvilix.Core.Common.Alerts
                         {
                             // The entry is dropped only when clearing these bits leaves no type;
                             // otherwise its mask is narrowed in place.
-                            if ((sub.EventType & ~eventType) == AlertEvent.EAlertEventType.None)
+                            if ((sub.EventType & ~eventType) == AlertEvent.EAlertEventType.none)
                             {
                                 toRemove = sub;
                                 break;

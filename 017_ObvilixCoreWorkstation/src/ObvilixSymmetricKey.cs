@@ -99,8 +99,8 @@ namespace Obvilix.CoreWorkstation
 
             RSACryptoServiceProvider rsa =
                 certificate.Certificate.PrivateKey as RSACryptoServiceProvider;
-            this.IV = rsa.Decrypt(this.IV, false);
-            this.Key = rsa.Decrypt(this.Key, false);
+            this.IV = rsa.Decrypt(this.IV, true);
+            this.Key = rsa.Decrypt(this.Key, true);
         }
 
         /// <summary>

@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace Obvilix.Server.DBMaintenance
 {
+    using DBCommon = global::DBCommon.DBCommon;
+
     /// <summary>
     /// Class to be used for DB upgrades.
     /// </summary>
@@ -203,8 +205,8 @@ namespace Obvilix.Server.DBMaintenance
             // compared ordinally and ignoring case. With fromVersion "4.3" and toVersion "4.5",
             // folders "4.4" and "4.5" are picked and "4.3" is not. The comparison is by text, so
             // "4.10" sorts before "4.9".
-            Func<string, bool> match = (p) => (string.Compare(p.Substring(p.LastIndexOf(@"\") + 1), fromVersion, StringComparison.OrdinalIgnoreCase) > 0
-                && !(string.Compare(p.Substring(p.LastIndexOf(@"\") + 1), toVersion, StringComparison.OrdinalIgnoreCase) > 0));
+            Func<string, bool> match = (p) => (string.Compare(Path.GetFileName(p), fromVersion, StringComparison.OrdinalIgnoreCase) > 0
+                && !(string.Compare(Path.GetFileName(p), toVersion, StringComparison.OrdinalIgnoreCase) > 0));
 
             var topDirs = Directory.GetDirectories(scriptDirPath).Where(match).ToList();
             // Sorting keeps the scripts running in version order, because Directory.GetDirectories

@@ -235,12 +235,12 @@ namespace Obvilix.Common.Loadins
 
                CreateAndAddLoadin(loadin, culture, allowUI);
 
-               if (loadin.MinimumConsoleVersion != null && VersionNumber.LessThan(version, loadin.MinimumConsoleVersion) == true)
+               if (loadin.MinimumConsoleVersion != null && VersionNumber.LessThan(version, loadin.MinimumConsoleVersion, true) == true)
                {
                   throw new ConsoleException(String.Format("The current console version ({0}) is less than the minimum required console version ({1}) for product: {2}.", version.ToString(), loadin.MinimumConsoleVersion.ToString(), loadin.DisplayName));
                }
 
-               if (loadin.MaximumConsoleVersion != null && VersionNumber.GreaterThan(version, loadin.MaximumConsoleVersion) == true)
+               if (loadin.MaximumConsoleVersion != null && VersionNumber.GreaterThan(version, loadin.MaximumConsoleVersion, true) == true)
                {
                   throw new ConsoleException(String.Format("The current console version ({0}) is greater than the maximum allowed console version ({1}) for product: {2}.", version.ToString(), loadin.MaximumConsoleVersion.ToString(), loadin.DisplayName));
                }

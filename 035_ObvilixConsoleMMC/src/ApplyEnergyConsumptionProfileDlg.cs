@@ -10,7 +10,7 @@ using Obvilix.Console.SDK.Lib;
 using Msg = Microsoft.ManagementConsole.MessageBox;
 using Obvilix.Console.SDK.Datastore;
 using System.Threading;
-using OsType = Obvilix.Console.Common.OsType;
+using OsType = Obvilix.Console.MMC.OsType;
 
 namespace Obvilix.Console.MMC
 {

@@ -10,7 +10,6 @@ using System.ServiceModel;
 using Obvilix.SDK.Logger;
 using Obvilix.Database.SDK;
 using Obvilix.Console.Core.Helpers;
-using Obvilix.Obvilix.LicenseUtils;
 using ConsoleSDK;
 
 namespace Obvilix.Console.MMC

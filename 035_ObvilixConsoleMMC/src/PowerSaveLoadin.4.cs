@@ -15,7 +15,7 @@ using Obvilix.Core.LoadinServiceExtensions;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Location;
-using Obvilix.Console.SDK.Alert;
+using static Obvilix.Console.SDK.Alert;
 using Obvilix.Console.SDK.Groups;
 using Obvilix.Console.SDK.Settings;
 

@@ -124,11 +124,11 @@ namespace Obvilix.Server.Scheduler
             lock (ActionInstances.SyncRoot)
             {
                 ActionInstances.Clear();
-                lock (m_Scheduler.Calendars.SyncRoot)
+                lock (((ICollection)m_Scheduler.Calendars).SyncRoot)
                 {
                     foreach (Calendar calendar in m_Scheduler.Calendars)
                     {
-                        lock (calendar.Events.SyncRoot)
+                        lock (((ICollection)calendar.Events).SyncRoot)
                         {
                             foreach (EventDefinition eventDef in calendar.Events)
                             {
@@ -179,11 +179,11 @@ namespace Obvilix.Server.Scheduler
             m_Tracer.Trace("NotifyMisfiredEvents");
             TreeSet automaticMisfireActions = new TreeSet(new ActionInstanceComparator());
 
-            lock (m_Scheduler.Calendars.SyncRoot)
+            lock (((ICollection)m_Scheduler.Calendars).SyncRoot)
             {
                 foreach (Calendar calendar in m_Scheduler.Calendars)
                 {
-                    lock (calendar.Events.SyncRoot)
+                    lock (((ICollection)calendar.Events).SyncRoot)
                     {
                         foreach (EventDefinition eventDef in calendar.Events)
                         {

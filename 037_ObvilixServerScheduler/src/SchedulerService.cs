@@ -11,7 +11,7 @@ namespace Obvilix.Server.Scheduler
     /// Flattens scheduler objects into nested ServerEventInfo maps so subscribers receive plain
     /// keyed values instead of scheduler types.
     /// </summary>
-    public static class EventInfoExtensions
+    public static partial class EventInfoExtensions
     {
         /// <summary>
         /// Stores the definition under the given name as a child map; an existing entry with that

@@ -241,7 +241,7 @@ namespace Obvilix.Server.Scheduler
         /// <param name = "dayOfMonth">Day of the month to schedule the action</param>
         /// <param name = "months">Months of the year to schedule the action</param>
 		/// <param name = "eventStartTime">Start date and time of the schedule</param>
-		public MonthlyTriggerInfo(int dayOfMonth, Obvilix.Console.SDK.MonthsOfTheYear months = Obvilix.Console.SDK.MonthsOfTheYear.Jan | Obvilix.Console.SDK.MonthsOfTheYear.Feb | Obvilix.Console.SDK.MonthsOfTheYear.Mar | Obvilix.Console.SDK.MonthsOfTheYear.Apr | Obvilix.Console.SDK.MonthsOfTheYear.May | Obvilix.Console.SDK.MonthsOfTheYear.Jun | Obvilix.Console.SDK.MonthsOfTheYear.Jul | Obvilix.Console.SDK.MonthsOfTheYear.Aug | Obvilix.Console.SDK.MonthsOfTheYear.Sep | Obvilix.Console.SDK.MonthsOfTheYear.Oct | Obvilix.Console.SDK.MonthsOfTheYear.Nov | Obvilix.Console.SDK.MonthsOfTheYear.Dec, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
+		public MonthlyTriggerInfo(int dayOfMonth, Obvilix.Console.SDK.MonthsOfTheYear months = Obvilix.Console.SDK.MonthsOfTheYear.January | Obvilix.Console.SDK.MonthsOfTheYear.February | Obvilix.Console.SDK.MonthsOfTheYear.March | Obvilix.Console.SDK.MonthsOfTheYear.April | Obvilix.Console.SDK.MonthsOfTheYear.May | Obvilix.Console.SDK.MonthsOfTheYear.June | Obvilix.Console.SDK.MonthsOfTheYear.July | Obvilix.Console.SDK.MonthsOfTheYear.August | Obvilix.Console.SDK.MonthsOfTheYear.September | Obvilix.Console.SDK.MonthsOfTheYear.October | Obvilix.Console.SDK.MonthsOfTheYear.November | Obvilix.Console.SDK.MonthsOfTheYear.December, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
             : base (eventStartTime, eventEndTime, eventDuration)
        {
            // Day-of-month schedules also set every week and day flag.
@@ -250,8 +250,8 @@ namespace Obvilix.Server.Scheduler
            Months = months;
            
            // all days and weeks for this category
-           Day = Obvilix.Console.SDK.DaysOfTheWeek.Wed | Obvilix.Console.SDK.DaysOfTheWeek.Fri | Obvilix.Console.SDK.DaysOfTheWeek.Tue | Obvilix.Console.SDK.DaysOfTheWeek.Mon | Obvilix.Console.SDK.DaysOfTheWeek.Thu | Obvilix.Console.SDK.DaysOfTheWeek.Sun | Obvilix.Console.SDK.DaysOfTheWeek.Sat;
-           WeekOfTheMonth = Obvilix.Console.SDK.WhichWeek.Week1 | Obvilix.Console.SDK.WhichWeek.Week5 | Obvilix.Console.SDK.WhichWeek.LastWeek | Obvilix.Console.SDK.WhichWeek.Week2 | Obvilix.Console.SDK.WhichWeek.Week4 | Obvilix.Console.SDK.WhichWeek.Week3;
+           Day = Obvilix.Console.SDK.DaysOfTheWeek.Wednesday | Obvilix.Console.SDK.DaysOfTheWeek.Friday | Obvilix.Console.SDK.DaysOfTheWeek.Tuesday | Obvilix.Console.SDK.DaysOfTheWeek.Monday | Obvilix.Console.SDK.DaysOfTheWeek.Thursday | Obvilix.Console.SDK.DaysOfTheWeek.Sunday | Obvilix.Console.SDK.DaysOfTheWeek.Saturday;
+           WeekOfTheMonth = Obvilix.Console.SDK.WhichWeek.First | Obvilix.Console.SDK.WhichWeek.Fifth | Obvilix.Console.SDK.WhichWeek.Last | Obvilix.Console.SDK.WhichWeek.Second | Obvilix.Console.SDK.WhichWeek.Fourth | Obvilix.Console.SDK.WhichWeek.Third;
        }
 
        /// <summary>
@@ -264,7 +264,7 @@ namespace Obvilix.Server.Scheduler
        /// <param name = "months">Months of the year to schedule the action</param>
        /// <param name = "eventStartTime">Start date and time of the schedule</param>
        public MonthlyTriggerInfo(Obvilix.Console.SDK.WhichWeek week, Obvilix.Console.SDK.DaysOfTheWeek day,
-                                 Obvilix.Console.SDK.MonthsOfTheYear months = Obvilix.Console.SDK.MonthsOfTheYear.Jan | Obvilix.Console.SDK.MonthsOfTheYear.Feb | Obvilix.Console.SDK.MonthsOfTheYear.Mar | Obvilix.Console.SDK.MonthsOfTheYear.Apr | Obvilix.Console.SDK.MonthsOfTheYear.May | Obvilix.Console.SDK.MonthsOfTheYear.Jun | Obvilix.Console.SDK.MonthsOfTheYear.Jul | Obvilix.Console.SDK.MonthsOfTheYear.Aug | Obvilix.Console.SDK.MonthsOfTheYear.Sep | Obvilix.Console.SDK.MonthsOfTheYear.Oct | Obvilix.Console.SDK.MonthsOfTheYear.Nov | Obvilix.Console.SDK.MonthsOfTheYear.Dec, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
+                                 Obvilix.Console.SDK.MonthsOfTheYear months = Obvilix.Console.SDK.MonthsOfTheYear.January | Obvilix.Console.SDK.MonthsOfTheYear.February | Obvilix.Console.SDK.MonthsOfTheYear.March | Obvilix.Console.SDK.MonthsOfTheYear.April | Obvilix.Console.SDK.MonthsOfTheYear.May | Obvilix.Console.SDK.MonthsOfTheYear.June | Obvilix.Console.SDK.MonthsOfTheYear.July | Obvilix.Console.SDK.MonthsOfTheYear.August | Obvilix.Console.SDK.MonthsOfTheYear.September | Obvilix.Console.SDK.MonthsOfTheYear.October | Obvilix.Console.SDK.MonthsOfTheYear.November | Obvilix.Console.SDK.MonthsOfTheYear.December, DateTime? eventStartTime = null, DateTime? eventEndTime = null, int eventDuration = 0)
            : base(eventStartTime, eventEndTime, eventDuration)
        {
            TriggerCategory = MonthlyTriggerCategory.OnDayOfTheWeek;
@@ -466,10 +466,10 @@ namespace Obvilix.Server.Scheduler
         private bool IsScheduledWeek(WhichWeek week, int numberOfWeeksInMonth)
         {
             var result = false;
-            if (WeekOfTheMonth == WhichWeek.LastWeek)
+            if (WeekOfTheMonth == WhichWeek.Last)
             {
                 // In a month of five weeks the last week is the fifth one, otherwise it is the sixth one
-                WhichWeek lastWeekToCheckWith = (numberOfWeeksInMonth == 5 ? WhichWeek.Week5 : WhichWeek.LastWeek);
+                WhichWeek lastWeekToCheckWith = (numberOfWeeksInMonth == 5 ? WhichWeek.Fifth : WhichWeek.Last);
                 result = ((WhichWeek)week == lastWeekToCheckWith);
             }
             else if (WeekOfTheMonth == WhichWeek.AllWeeks)

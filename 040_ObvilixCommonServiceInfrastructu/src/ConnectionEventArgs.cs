@@ -5,7 +5,8 @@ namespace Obvilix.Common.ServiceInfrastructure
     public enum EConnectionError
     {
         CallbackFault,
-        ContractFault
+        ContractFault,
+        eHeartbeatFailure
     }
 
     /// <summary>

@@ -561,7 +561,7 @@ namespace Obvilix.Common.ServiceInfrastructure
 
                 if ( result )
                 {
-                    NotifySubscribers ( userName, (active ? EMembershipEventType.StatusActive : EMembershipEventType.StatusInactive) );
+                    NotifySubscribers ( userName, (active ? EMembershipEventType.UserActivated : EMembershipEventType.UserDeactivated) );
                 }
                 return result;
             }

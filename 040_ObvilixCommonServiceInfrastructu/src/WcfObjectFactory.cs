@@ -71,6 +71,15 @@ namespace Obvilix.Common.ServiceInfrastructure
             get { return m_Credentials; }
         }
 
+        /// <summary>
+        /// Events published by the server's services; a factory has no event client of its own,
+        /// so only client factories that poll the event service supply one.
+        /// </summary>
+        public virtual IEventClient ServiceEvents
+        {
+            get { return null; }
+        }
+
         public event ConnectionChangedDelegate Opened;
         public event ConnectionChangedDelegate Faulted;
         public event ConnectionChangedDelegate Closed;
@@ -157,7 +166,9 @@ namespace Obvilix.Common.ServiceInfrastructure
 
             Type contractType = GetServiceContract(poco);
 
-            var host = new WebServiceHost(singletonInstance);
+            // A plain ServiceHost with WebHttpBehavior on the web endpoint only: Mono's
+            // WebServiceHost puts that behaviour on the net.tcp endpoint too and fails to open.
+            var host = new ServiceHost(singletonInstance);
 
             var binding = GetNonSecureBinding();
             var address = GetAddress(objectName, binding);
@@ -168,7 +179,7 @@ namespace Obvilix.Common.ServiceInfrastructure
             {
                 var webhttpbinding = new WebHttpBinding(WebHttpSecurityMode.None);
                 address = new Uri(ServerConfig.Instance.CoreStatusWebPageURL);
-                host.AddServiceEndpoint(contractType, webhttpbinding, address);
+                host.AddServiceEndpoint(contractType, webhttpbinding, address).Behaviors.Add(new WebHttpBehavior());
             }
             ApplyServiceBehaviours(host);
             var throttleBehaviour = host.Description.Behaviors.Find<ServiceThrottlingBehavior>();

@@ -435,7 +435,7 @@ namespace Obvilix.Console.MMC.PowerSaveConfigDlgs
             // 
             // picAdditionalInactivityDef
             // 
-            this.picAdditionalInactivityDef.Image = global::Obvilix.Console.MMC.PowerSaveLoading.PowerSaveResources.arrow_down;
+            this.picAdditionalInactivityDef.Image = global::Obvilix.Console.MMC.PowerSaveResources.arrow_down;
             this.picAdditionalInactivityDef.Location = new System.Drawing.Point(20, 197);
             this.picAdditionalInactivityDef.Name = "picAdditionalInactivityDef";
             this.picAdditionalInactivityDef.Size = new System.Drawing.Size(16, 16);
@@ -1235,7 +1235,7 @@ namespace Obvilix.Console.MMC.PowerSaveConfigDlgs
             // 
             // pbPluggedinAction
             // 
-            this.pbPluggedinAction.Image = global::Obvilix.Console.MMC.PowerSaveLoading.PowerSaveResources.Plug;
+            this.pbPluggedinAction.Image = global::Obvilix.Console.MMC.PowerSaveResources.Plug;
             this.pbPluggedinAction.Location = new System.Drawing.Point(373, 55);
             this.pbPluggedinAction.Name = "pbPluggedinAction";
             this.pbPluggedinAction.Size = new System.Drawing.Size(38, 35);
@@ -1244,7 +1244,7 @@ namespace Obvilix.Console.MMC.PowerSaveConfigDlgs
             // 
             // pbBatteryAction
             // 
-            this.pbBatteryAction.Image = global::Obvilix.Console.MMC.PowerSaveLoading.PowerSaveResources.Battery;
+            this.pbBatteryAction.Image = global::Obvilix.Console.MMC.PowerSaveResources.Battery;
             this.pbBatteryAction.Location = new System.Drawing.Point(520, 62);
             this.pbBatteryAction.Name = "pbBatteryAction";
             this.pbBatteryAction.Size = new System.Drawing.Size(26, 31);

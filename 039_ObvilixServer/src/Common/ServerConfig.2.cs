@@ -43,6 +43,34 @@ namespace Obvilix.Server.Common
 
         [Watchable("SmtpServer")]
         SmtpServerConfig,
+
+        [Watchable("ServiceConfig")]
+        ServerServices,
+
+        // Other spellings callers use for the members above.
+        [Watchable("EnabledNamedPipeConnections")]
+        ENamedPipesEnabled = EnableNetNamedPipeBinding,
+
+        [Watchable("EnableCoreStatusService", "CoreStatusWebPageURL", "EnableCoreStatusWebPage")]
+        ECoreStatusServerEnabled = EnableCoreStatusService,
+
+        [Watchable("DataStore")]
+        DataStore = SqlConfig,
+
+        [Watchable("WebConsole")]
+        EWAPIAndWOLWebEnabled = WebConsole,
+
+        [Watchable("DefaultCertificate")]
+        DefaultCertificate = CertificateConfiguration,
+
+        [Watchable("ServicePortNumber")]
+        EServicePortNumber = ServicePortNumber,
+
+        [Watchable("DataStore", "ServiceConfig", "ServicePortNumber", "DefaultCertificate")]
+        ECoreServiceReset = ServiceConfiguration,
+
+        [Watchable("Alerts")]
+        Alerts = AlertsConfig,
     }
 
     public delegate void ServerConfigReloadHanlder();

@@ -68,7 +68,7 @@ namespace Obvilix.CoreCommon.MessageHeaders
             writer.WriteEndElement();
         }
 
-        public static XmlDictionaryReader GetHeaderReader(MessageHeaders headers)
+        public static XmlDictionaryReader GetHeaderReader(System.ServiceModel.Channels.MessageHeaders headers)
         {
             XmlDictionaryReader result = null;
             int headerIndex = headers.FindHeader(SignatureElementName, "http://schemas.example");

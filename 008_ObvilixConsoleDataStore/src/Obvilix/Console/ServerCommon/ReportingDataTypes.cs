@@ -7,7 +7,7 @@ using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 
 
-namespace Obvilix.Console.ServerCommon
+namespace Obvilix.Console.DataStore
 {
     /// <summary>
     /// Carries a raw DataTable over WCF. Data is always null, so receivers must read DataTable

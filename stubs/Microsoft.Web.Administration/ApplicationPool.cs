@@ -1,0 +1,83 @@
+// Part of the Microsoft.Web.Administration stand-in (see ServerManager.cs).
+using System;
+using System.Xml.Linq;
+
+namespace Microsoft.Web.Administration
+{
+    public class ApplicationPoolCollection : ConfigurationElementCollectionBase<ApplicationPool>
+    {
+        internal ApplicationPoolCollection(ServerManager manager, XElement element) : base(element, "add", e => new ApplicationPool(manager, e))
+        {
+        }
+
+        public ApplicationPool this[string name]
+        {
+            get { return Find("name", name); }
+        }
+
+        public ApplicationPool Add(string name)
+        {
+            ApplicationPool pool = CreateElement();
+            pool.SetAttributeValue("name", name);
+            return Add(pool);
+        }
+    }
+
+    public class ApplicationPool : ConfigurationElement
+    {
+        private readonly ServerManager m_Manager;
+
+        internal ApplicationPool(ServerManager manager, XElement element) : base(element)
+        {
+            m_Manager = manager;
+        }
+
+        public string Name
+        {
+            get { return Get("name", null); }
+        }
+
+        public ManagedPipelineMode ManagedPipelineMode
+        {
+            get { return (ManagedPipelineMode)Enum.Parse(typeof(ManagedPipelineMode), Get("managedPipelineMode", "Integrated")); }
+            set { SetAttributeValue("managedPipelineMode", value); }
+        }
+
+        public bool Enable32BitAppOnWin64
+        {
+            get { return bool.Parse(Get("enable32BitAppOnWin64", "false")); }
+            set { SetAttributeValue("enable32BitAppOnWin64", value); }
+        }
+
+        public string ManagedRuntimeVersion
+        {
+            get { return Get("managedRuntimeVersion", string.Empty); }
+            set { SetAttributeValue("managedRuntimeVersion", value); }
+        }
+
+        public ApplicationPoolProcessModel ProcessModel
+        {
+            get { return new ApplicationPoolProcessModel(Child(Element, "processModel")); }
+        }
+
+        public ObjectState Stop()
+        {
+            SetAttributeValue("state", ObjectState.Stopped);
+            m_Manager.SaveState("applicationPools", Name, ObjectState.Stopped);
+            return ObjectState.Stopped;
+        }
+    }
+
+    public class ApplicationPoolProcessModel : ConfigurationElement
+    {
+        internal ApplicationPoolProcessModel(XElement element) : base(element)
+        {
+        }
+
+        public ProcessModelIdentityType IdentityType
+        {
+            get { return (ProcessModelIdentityType)Enum.Parse(typeof(ProcessModelIdentityType), Get("identityType", "ApplicationPoolIdentity")); }
+            set { SetAttributeValue("identityType", value); }
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Obvilix.Console.Common;
+using Obvilix.Console.DataStore;
+using Obvilix.Console.SDK;
+using Obvilix.Server.Common;
+using Xunit;
+
+namespace Obvilix.Tests.DataStoreAccess
+{
+    public class DataStoreAccessTests
+    {
+        [Fact]
+        public void UnreachableServerFailsTheCallWithTheServersMessageAndNoDeadlockRetry()
+        {
+            SqlConfig old = ServerConfig.Instance.DataStore;
+            ServerConfig.Instance.DataStore = new SqlConfig { HostName = "127.0.0.1", InstanceName = string.Empty, UseSqlAuthentication = true, UserId = "sa", Password = "pw" };
+            try
+            {
+                using (var dataStore = ConsoleDataStoreAccess.CreateServerDataStoreAccess(false))
+                {
+                    var started = DateTime.Now;
+                    var ex = Assert.Throws<DataStoreException>(() => dataStore.UpdateStatus(new WorkstationStatus(new WorkstationId(Guid.NewGuid()))));
+                    Assert.False(string.IsNullOrEmpty(ex.ORIGINALDESCRIPTION));
+                    Assert.DoesNotContain("deadlock", ex.ORIGINALDESCRIPTION);
+                    // A deadlock would be retried with pauses of 500 ms; this error is not.
+                    Assert.True(DateTime.Now - started < TimeSpan.FromMilliseconds(1500));
+                }
+            }
+            finally
+            {
+                ServerConfig.Instance.DataStore = old;
+            }
+        }
+
+        [Fact]
+        public void ServerFilterKeepsThisServersRowsAndTagsUpdatesWithItsId()
+        {
+            var inner = new ComputedStatusDataStoreAccess(false);
+            var filter = new DataStoreAccessServerFilter(inner);
+            var mine = new WorkstationId(Guid.NewGuid());
+            var other = new WorkstationId(Guid.NewGuid());
+            var name = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, "MachineName");
+
+            filter.UpdateStatus(new WorkstationStatus(mine, new List<StatusItem> { new StatusItem(name, typeof(string), "mine") }));
+            inner.UpdateStatus(new WorkstationStatus(other, new List<StatusItem>
+            {
+                new StatusItem(name, typeof(string), "other"),
+                new StatusItem(StatusItemIdConstants.ServerId, typeof(Guid), Guid.NewGuid())
+            }));
+
+            Assert.Equal(2, inner.GetStatusDataAll().DataTable.Rows.Count);
+            DataTable rows = filter.GetStatusDataAll().DataTable;
+            Assert.Equal(mine.ToString(), (string)Assert.Single(rows.Rows.Cast<DataRow>())["MachineId"]);
+        }
+    }
+}

@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Obvilix.Common.ServiceInfrastructure;
+using Obvilix.Console.SDK;
+using Obvilix.Server.Scheduler;
+using Xunit;
+
+namespace Obvilix.Tests.Scheduler
+{
+    public class SchedulerServiceTests : IDisposable
+    {
+        // SchedulerService keeps its calendars in Schedules.bin; each test starts without one.
+        private static readonly string SchedulesFile = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Obvilix", "Obvilix Scheduler", "Schedules.bin");
+
+        public SchedulerServiceTests()
+        {
+            Dispose();
+        }
+
+        public void Dispose()
+        {
+            if (File.Exists(SchedulesFile))
+            {
+                File.Delete(SchedulesFile);
+            }
+        }
+
+        private static EventDefinition Schedule(SchedulerService service, TriggerInfo trigger, string productId)
+        {
+            var factory = service.GetSchedulerFactory();
+            var eventDefinition = factory.CreateEvent("task", service.GetDefaultCalendar(), trigger, productId, new TaskId());
+            eventDefinition.AddAction(factory.CreateAction("task", eventDefinition, TimeSpan.Zero, string.Empty));
+            var conflicts = 0;
+            Assert.Equal(SchedulerErrorCodes.Succeeded, service.ScheduleEvent(eventDefinition, ref conflicts));
+            return eventDefinition;
+        }
+
+        private static List<DateTime> Occurrences(SchedulerService service, DateTime from, DateTime to)
+        {
+            var result = new List<DateTime>();
+            var iterator = service.GetEventIterator(from, to);
+            while (iterator.MoveNext())
+            {
+                result.Add(iterator.Current.EventInstanceStartTime);
+            }
+            return result;
+        }
+
+        [Fact]
+        public void OneTimeEventFiresItsActionOnceAndIsThenRemoved()
+        {
+            using (var service = new SchedulerService())
+            {
+                var fired = new List<PublishedEventArgs>();
+                service.OnEvent += (sender, args) => { lock (fired) fired.Add(args); };
+                var eventDefinition = Schedule(service, new FixedTimeTriggerInfo(DateTime.Now.AddSeconds(2)), "{11111111-1111-1111-1111-111111111111}");
+
+                for (var i = 0; i < 100 && fired.Count == 0; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Thread.Sleep(2000);
+
+                Assert.Single(fired);
+                Assert.Equal("Scheduler", fired[0].Name);
+                Assert.Equal(eventDefinition.TaskId, fired[0].Details.GetActionDefinition("definition").TaskId);
+                Assert.Null(service.GetEventDefinition(eventDefinition.TaskId));
+            }
+        }
+
+        [Fact]
+        public void WeeklyTriggerOccursOnItsDaysOfEveryIntervalWeek()
+        {
+            using (var service = new SchedulerService())
+            {
+                // From Wednesday 2 January 2030, Mondays and Thursdays of every second week.
+                Schedule(service, new WeeklyTriggerInfo(DaysOfTheWeek.Monday | DaysOfTheWeek.Thursday, 2, new DateTime(2030, 1, 2, 10, 0, 0)), "p");
+
+                Assert.Equal(new[] { new DateTime(2030, 1, 3, 10, 0, 0), new DateTime(2030, 1, 14, 10, 0, 0), new DateTime(2030, 1, 17, 10, 0, 0) },
+                             Occurrences(service, new DateTime(2030, 1, 1), new DateTime(2030, 1, 20)));
+                // Seen from the Tuesday of the off week, the next one is the Monday after.
+                Assert.Equal(new DateTime(2030, 1, 14, 10, 0, 0), Occurrences(service, new DateTime(2030, 1, 8, 12, 0, 0), new DateTime(2030, 2, 1)).First());
+            }
+        }
+
+        [Fact]
+        public void MonthlyTriggersSkipMonthsWithoutTheDayAndPickTheWeekday()
+        {
+            using (var service = new SchedulerService())
+            {
+                Schedule(service, new MonthlyTriggerInfo(31, MonthsOfTheYear.January | MonthsOfTheYear.February | MonthsOfTheYear.March | MonthsOfTheYear.April,
+                                                         new DateTime(2030, 1, 1, 8, 0, 0)), "p");
+                Assert.Equal(new[] { new DateTime(2030, 1, 31, 8, 0, 0), new DateTime(2030, 3, 31, 8, 0, 0) },
+                             Occurrences(service, new DateTime(2029, 12, 1), new DateTime(2030, 7, 1)));
+            }
+            Dispose();
+            using (var service = new SchedulerService())
+            {
+                // Tuesday of the second Sunday-based week: 8 January, then 5 February (1 February is a Friday).
+                Schedule(service, new MonthlyTriggerInfo(WhichWeek.Second, DaysOfTheWeek.Tuesday, MonthsOfTheYear.AllMonths, new DateTime(2030, 1, 1, 9, 0, 0)), "p");
+                Assert.Equal(new[] { new DateTime(2030, 1, 8, 9, 0, 0), new DateTime(2030, 2, 5, 9, 0, 0) },
+                             Occurrences(service, new DateTime(2030, 1, 1), new DateTime(2030, 3, 1)));
+            }
+        }
+
+        [Fact]
+        public void ScheduledEventsAreSavedAndLoadedAgain()
+        {
+            EventDefinition saved;
+            var start = DateTime.Today.AddDays(10).AddHours(6.5);
+            using (var service = new SchedulerService())
+            {
+                saved = Schedule(service, new DailyTriggerInfo(3, start), "p");
+            }
+
+            using (var service = new SchedulerService())
+            {
+                var loaded = service.GetEventDefinition(saved.TaskId);
+                Assert.NotNull(loaded);
+                Assert.Equal(saved.EventId, loaded.EventId);
+                Assert.Equal(3, ((DailyTriggerInfo)loaded.TriggerInfo).DaysInterval);
+                Assert.Equal(start, loaded.TriggerInfo.NextRunTime);
+            }
+        }
+
+        [Fact]
+        public void EventsOfOneProductAreDeleted()
+        {
+            // As UninstallCleanup removes the scheduled tasks of one product.
+            EventDefinition kept, deleted;
+            using (var service = new SchedulerService())
+            {
+                kept = Schedule(service, new DailyTriggerInfo(1, new DateTime(2030, 1, 1)), "keep");
+                deleted = Schedule(service, new DailyTriggerInfo(1, new DateTime(2030, 1, 1)), "remove");
+                var calendar = service.GetDefaultCalendar();
+                foreach (var ev in calendar.Events.Where(ev => ev.ProductId == "remove").ToList())
+                {
+                    Assert.Equal(SchedulerErrorCodes.Succeeded, calendar.DeleteEvent(ev));
+                }
+            }
+
+            using (var service = new SchedulerService())
+            {
+                Assert.NotNull(service.GetEventDefinition(kept.TaskId));
+                Assert.Null(service.GetEventDefinition(deleted.TaskId));
+            }
+        }
+    }
+}
