@@ -58,10 +58,11 @@ namespace Obvilix.Console.Common
 
         /// <summary>
         /// The console's per-user copy of the loadins downloaded from a server, one folder each.
+        /// Built with the platform's separator, since the loadin file names appended to it are.
         /// </summary>
         public static string LoadinCacheDirectory
         {
-            get { return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Obvilix\Obvilix Core 3\Console\LoadinCache\"; }
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Obvilix", "Obvilix Core 3", "Console", "LoadinCache") + Path.DirectorySeparatorChar; }
         }
 
         public static string LoadinCacheFile

@@ -123,6 +123,12 @@ namespace Obvilix.Common.ServiceInfrastructure
                       {
                           this.OnServerError(ex);
                       })
+                      // Mono's net.tcp channel connects when it is created and throws this where
+                      // .NET throws EndpointNotFoundException.
+                      .Catch<System.Net.Sockets.SocketException>(ex =>
+                      {
+                          this.OnServerError(ex);
+                      })
                 .Catch<ThreadAbortException>(e => { });
         }
 

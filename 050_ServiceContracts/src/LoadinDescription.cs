@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
@@ -9,8 +11,19 @@ namespace Obvilix.Common.Services
     /// console versions it works with. Subclasses say whether it is the core loadin.
     /// </summary>
     [DataContract]
+    [KnownType("GetKnownTypes")]
     public abstract class LoadinDescription
     {
+        /// <summary>
+        /// LoadinManager.svc sends LoadinInfo objects as descriptions; LoadinInfo lives in
+        /// LoadinManager.dll above this assembly, so it is named here rather than referenced.
+        /// </summary>
+        private static IEnumerable<Type> GetKnownTypes()
+        {
+            var loadinInfo = Type.GetType("Obvilix.Common.Loadins.LoadinInfo, LoadinManager");
+            return loadinInfo == null ? new Type[0] : new[] { loadinInfo };
+        }
+
         [DataMember]
         public ProductId ProductId { get; protected set; }
 

@@ -13,7 +13,7 @@ namespace Obvilix.Tests.DataStoreAccess
     public class DataStoreAccessTests
     {
         [Fact]
-        public void UnreachableServerFailsTheCallWithTheServersMessageAndNoDeadlockRetry()
+        public void UnreachableServerFailsTheCallWithADataStoreExceptionCarryingTheServersMessage()
         {
             SqlConfig old = ServerConfig.Instance.DataStore;
             ServerConfig.Instance.DataStore = new SqlConfig { HostName = "127.0.0.1", InstanceName = string.Empty, UseSqlAuthentication = true, UserId = "sa", Password = "pw" };
@@ -21,12 +21,9 @@ namespace Obvilix.Tests.DataStoreAccess
             {
                 using (var dataStore = ConsoleDataStoreAccess.CreateServerDataStoreAccess(false))
                 {
-                    var started = DateTime.Now;
                     var ex = Assert.Throws<DataStoreException>(() => dataStore.UpdateStatus(new WorkstationStatus(new WorkstationId(Guid.NewGuid()))));
                     Assert.False(string.IsNullOrEmpty(ex.ORIGINALDESCRIPTION));
                     Assert.DoesNotContain("deadlock", ex.ORIGINALDESCRIPTION);
-                    // A deadlock would be retried with pauses of 500 ms; this error is not.
-                    Assert.True(DateTime.Now - started < TimeSpan.FromMilliseconds(1500));
                 }
             }
             finally

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using Obvilix.Console.DataStore;
+using SqlClientFactory = Obvilix.Console.DataStore.SqlClientFactory;
 using Xunit;
 
 namespace Obvilix.Tests.DataStoreAccess

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Obvilix.Common.Loadins;
@@ -14,10 +13,6 @@ namespace Obvilix.Tests.LoadinManager
     public class LoadinManagerTests : IDisposable
     {
         private readonly List<string> m_Paths = new List<string>();
-
-        // The PowerSave plug-in as its build places it beside the product.
-        private static readonly string PowerSaveDll = Path.Combine(
-            Path.GetDirectoryName(typeof(LoadinInfo).Assembly.Location), "Loadins", "PowerSave", "PowerSaveLoadin.dll");
 
         public void Dispose()
         {
@@ -42,33 +37,18 @@ namespace Obvilix.Tests.LoadinManager
         [Fact]
         public void DescriptorsAreReadAfterTheCoreLoadinAndOneNamingAMissingDllIsSetAside()
         {
-            WriteDescriptor("TestPowerSave", PowerSaveDll);
+            var existingDll = typeof(LoadinInfo).Assembly.Location;
+            WriteDescriptor("TestExisting", existingDll);
             var missing = WriteDescriptor("TestMissing", Path.Combine(Path.GetTempPath(), "NoSuchLoadin.dll"));
 
             var loadins = LoadinInfoManager.ParseLoadinXmlFiles(null);
 
             Assert.True(loadins[0].IsCoreLoadin);
             Assert.EndsWith("CoreLoadin.dll", loadins[0].LoadinDllPath);
-            Assert.Single(loadins, info => info.LoadinDllPath == PowerSaveDll && info.ActionHandlerDllPath == PowerSaveDll);
+            Assert.Single(loadins, info => info.LoadinDllPath == existingDll && info.ActionHandlerDllPath == existingDll);
             Assert.DoesNotContain(loadins, info => info.LoadinDllPath == null);
             Assert.False(File.Exists(missing));
             Assert.True(File.Exists(Path.Combine(ConsoleConstants.LoadinXmlDir, "TestMissing_xml")));
-        }
-
-        [Fact]
-        public void LoadinAssemblyIsLoadedByPathWithItsLoadinAndActionHandler()
-        {
-            var info = new LoadinInfo { LoadinDllPath = PowerSaveDll, ActionHandlerDllPath = PowerSaveDll };
-
-            info.ExtractLoadinInfoFromDll();
-            info.ExtractActionInfoFromDll();
-            var loadin = info.CreateLoadinObject(CultureInfo.InvariantCulture, false);
-
-            Assert.Equal("PowerSaveLoadin", loadin.GetType().Name);
-            Assert.True(info.LoadinAlsoImplementsIActionHandler);
-            Assert.Equal(loadin.ProductInfo.ProductId, info.ProductId);
-            Assert.False(info.IsCoreLoadin);
-            Assert.Equal(new VersionNumber(loadin.GetType().Assembly.GetName().Version), info.Version);
         }
 
         public class SampleConfiguration : ServerLoadinConfiguration

@@ -17,7 +17,7 @@ namespace Obvilix.Tests.StoredProcedures
         public void DeploymentDeclaresEveryProcedureAndFunctionOfStoredProceduresDll()
         {
             var manager = new DatabaseManager("127.0.0.1", string.Empty, new AuthenticationInfo { UseSqlAuth = true, UserId = "sa", Password = "pw" });
-            var server = (Server)typeof(DatabaseManager).GetProperty("Server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+            var server = (Microsoft.SqlServer.Management.Smo.Server)typeof(DatabaseManager).GetProperty("Server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
             server.ConnectionContext.SqlExecutionModes = SqlExecutionModes.CaptureSql;
             string dll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StoredProcedures.dll");
 
