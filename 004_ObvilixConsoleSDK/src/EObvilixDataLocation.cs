@@ -8,6 +8,7 @@ namespace Obvilix.Console.SDK
     public enum EObvilixDataLocation
     {
         ObvilixTemporary = 0,
-        ObvilixPermanent = 1
+        ObvilixPermanent = 1,
+        eNotAObvilixPath = 2
     }
 }

@@ -10,6 +10,11 @@ namespace Obvilix.Console.SDK
         Invalid,
         Shipping,
         Trial,
-        Beta
+        Beta,
+        // The release kinds PowerSaveConstants.ReleaseType reads from the build number.
+        ReleaseCandidate,
+        BetaRelease,
+        Developer,
+        General
     }
 }

@@ -1,4 +1,5 @@
 using Obvilix.CoreCommon;
+using Obvilix.CoreCommon.WindowsServices;
 using System;
 using System.ServiceModel;
 using System.Security.Cryptography;

@@ -1,4 +1,5 @@
 using Obvilix.CoreCommon;
+using Obvilix.CoreCommon.WindowsServices;
 using System;
 
 namespace Obvilix.CoreServer.Communication

@@ -6,6 +6,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
 using Obvilix.CoreCommon;
+using Obvilix.CoreCommon.WindowsServices;
 using Obvilix.CoreWorkstation;
 using Obvilix.Console.Common;
 using Obvilix.Core;

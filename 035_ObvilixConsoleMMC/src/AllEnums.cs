@@ -12,6 +12,8 @@ namespace Obvilix.Console.MMC
         audit = 0,
         full,
         disable,
+        deferredMode,
+        restartRequired,
     };
 
     /// <summary>
@@ -79,6 +81,9 @@ namespace Obvilix.Console.MMC
 
         [Description("tag_pslt_SubscriptionNotForResale")]
         SubscriptionNotForResale = 6,
+
+        [Description("tag_pslt_None")]
+        Unmanaged = 7,
     };
 
     public enum EPowerSaveUninstallMethod

@@ -251,7 +251,7 @@ namespace Obvilix.Console.MMC
             DateTime reportDuration = reportGenArgs.m_dtTo;
 
             WorkstationReportGenerator wksReportGen = new WorkstationReportGenerator();
-            wksReportGen.PowerSaveReportMode = reportGenArgs.m_psReportType == PSReportType.fullOperation ? EPowerSaveMode.fullOperation : EPowerSaveMode.auditMode;
+            wksReportGen.PowerSaveReportMode = reportGenArgs.m_psReportType == PSReportType.fullOperation ? EPowerSaveMode.full : EPowerSaveMode.audit;
 
             ReportingDatabaseHandler dbHandler = new ReportingDatabaseHandler(m_OwnerServer.RDBConnectionString);
             

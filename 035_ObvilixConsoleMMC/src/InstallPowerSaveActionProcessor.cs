@@ -132,7 +132,7 @@ namespace Obvilix.Console.MMC
                 DataStoreAccessHelper dataStoreAccessHelper = m_OwnerServer.CreateDataStoreAccessHelper(false);
                 dataStoreAccessHelper.GetStatusData(selectedWorkstations);
                 communicationResult = NetComm.SendFile(threadProcInfo.WorkstationId, threadProcInfo.ConnectionInfo,
-                                                       wksInstallerFilePath, true, EObvilixDataLocation.Remote,
+                                                       wksInstallerFilePath, true, EObvilixDataLocation.ObvilixTemporary,
                                                        out outFullRemoteFilePath);
                 if (communicationResult.Failed)
                 {

@@ -1009,6 +1009,21 @@ namespace Obvilix.Console.MMC
 	[Serializable()]
 	public class EnergyCostEvent
 	{
+		/// <summary>
+		/// The bits of Weekdays, one a day from Sunday (bit 0) as DayOfWeek counts them.
+		/// </summary>
+		[Flags]
+		public enum Week
+		{
+			Sunday = 0x01,
+			Monday = 0x02,
+			Tuesday = 0x04,
+			Wednesday = 0x08,
+			Thursday = 0x10,
+			Friday = 0x20,
+			Saturday = 0x40
+		}
+
 		[XmlAttribute()]
 		public int ProviderId
 		{

@@ -628,13 +628,13 @@ namespace Obvilix.Console.MMC
 
             AlertBehaviour alertBehaviour = new AlertBehaviour();
             //Hack to make Actions non-empty even if product does not support any action on results/alerts
-            alertBehaviour.AddAction(AlertBehaviour.EActionType.AlertCenterDialog, " ");
-            alertBehaviour.AddAction(AlertBehaviour.EActionType.NotificationQueue, " ");
+            alertBehaviour.AddAction(AlertBehaviour.EActionType.showInConsole, " ");
+            alertBehaviour.AddAction(AlertBehaviour.EActionType.addToHistory, " ");
 
             m_PowerSaveLicenseExpired =
                 new AlertModel(
                     PowerSaveConstants.ProductId, (int)PowerSaveAlertModelType.LicenseExpired, loadinUser,
-                    AlertModel.ESeverity.Critical,
+                    AlertModel.ESeverity.High,
                     PowerSaveResourceMgr.GetString("tag_am_ProductLicenseHasExpired"),
                     PowerSaveResourceMgr.GetString("tag_am_ProductLicenseHasExpiredDesc"),
                     alertBehaviour);
@@ -645,7 +645,7 @@ namespace Obvilix.Console.MMC
             m_WksRunningOlderProductVersion =
                 new AlertModel(
                     PowerSaveConstants.ProductId, (int)PowerSaveAlertModelType.WorkstationRunningOlderProductVersion, loadinUser,
-                    AlertModel.ESeverity.Warning,
+                    AlertModel.ESeverity.Medium,
                     PowerSaveResourceMgr.GetString("tag_am_WksRunningOlderProductVersion"),
                     PowerSaveResourceMgr.GetString("tag_am_WksRunningOlderProductVersionDesc"),
                     alertBehaviour);
@@ -656,7 +656,7 @@ namespace Obvilix.Console.MMC
             m_PolicyAdjustmentRequest =
                 new AlertModel(
                     PowerSaveConstants.ProductId, (int)PowerSaveAlertModelType.PolicyAdjustmentRequest, loadinUser,
-                    AlertModel.ESeverity.Information,
+                    AlertModel.ESeverity.Low,
                     PowerSaveResourceMgr.GetString("tag_am_UserRequestedPolicyAdjustment"),
                     PowerSaveResourceMgr.GetString("tag_am_UserRequestedPolicyAdjustmentDesc"),
                     alertBehaviour);

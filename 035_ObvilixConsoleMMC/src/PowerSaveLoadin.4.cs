@@ -230,22 +230,22 @@ namespace Obvilix.Console.MMC
 				// text.
 				switch (intPSMode)
 				{
-					case (int)EPowerSaveMode.Audit:
+					case (int)EPowerSaveMode.audit:
 						{
 							DisplayString = PowerSaveResourceMgr.GetString("tag_wlv_PSMode_Audit");
 						}
 						break;
-					case (int)EPowerSaveMode.Full:
+					case (int)EPowerSaveMode.full:
 						{
 							DisplayString = PowerSaveResourceMgr.GetString("tag_wlv_PSMode_Full");
 						}
 						break;
-					case (int)EPowerSaveMode.DeferredMode:
+					case (int)EPowerSaveMode.deferredMode:
 						{
 							DisplayString = PowerSaveResourceMgr.GetString("tag_wlv_PSMode_DeferredMode");
 						}
 						break;
-					case (int)EPowerSaveMode.RestartRequired:
+					case (int)EPowerSaveMode.restartRequired:
 						{
 							DisplayString = PowerSaveResourceMgr.GetString("tag_wlv_PSMode_RestartRequired");
 						}

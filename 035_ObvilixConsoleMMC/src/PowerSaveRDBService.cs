@@ -222,7 +222,7 @@ namespace Obvilix.Console.MMC
                 param.PolicySettingsXml = ObjectToXmlSerializer.SerializeObjectToXML(policy);
             }
 
-            EDisplayOptions options = EDisplayOptions.None;
+            EDisplayOptions options = EDisplayOptions.none;
             AddTaskOnAllWksInGroup(CoreServer, groupId, param, options);
         }
 
@@ -249,7 +249,7 @@ namespace Obvilix.Console.MMC
                 Task AddTask = owner.TaskProcessor.Factory.CreateTask(param, wksList, ETaskTense.Present);
 
                 // Apply the requested display option
-                if (eDisplayOptions != EDisplayOptions.None)
+                if (eDisplayOptions != EDisplayOptions.none)
                 {
                     AddTask.DisplayOptions = eDisplayOptions;
                 }

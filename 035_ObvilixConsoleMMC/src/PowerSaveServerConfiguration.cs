@@ -1163,7 +1163,7 @@ namespace Obvilix.Console.MMC
                 EClauseOperations.Includes, (long)Constant.LoadinTypeEvent.ProductConsoleLoadin));  //1022 = Loadin
             rule.Add(
                             groupManager.Factory.CreateIntClause(
-                                    PowerSaveConstants.sidOnlineOfflineStatus, EClauseOperations.Equals, (long)ClientStates.Online));
+                                    PowerSaveConstants.sidOnlineOfflineStatus, EClauseOperations.Equals, (long)StatusColumnValues.Online));
             filter.AddRule(rule);
             GroupInfo groupInfo = null;
             groupInfo = groupManager.Factory.CreateProductGroup(PowerSaveConstants.ProductId,

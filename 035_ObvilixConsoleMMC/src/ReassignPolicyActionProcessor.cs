@@ -88,7 +88,7 @@ namespace Obvilix.Console.MMC
                 policyTimeStamp = configSettings.Policy.Timestamp;
                 string powerSaveConfigXmlStr = ObjectToXmlSerializer.SerializeObjectToXML(configSettings);
                 CommunicationResult commResult = base.NetComm.InvokeRemoteMethod(
-                    threadProcInfo.WorkstationId, (ClientConnectionInfo)threadProcInfo.ConnectionInfo,
+                    threadProcInfo.WorkstationId, (ConnectionInfo)threadProcInfo.ConnectionInfo,
                     "root\\Obvilix|PowerSave|",
                     "SetConfig",
                     new object[] {"ConfigXml", "string", 

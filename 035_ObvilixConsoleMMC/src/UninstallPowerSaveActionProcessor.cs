@@ -46,7 +46,7 @@ namespace Obvilix.Console.MMC
             StatusDataResult statusDataResult = dataStoreAccessHelper.GetStatusData(lstWks);
 
             CommunicationResult commResult = base.NetComm.InvokeRemoteMethod( 
-                threadProcInfo.WorkstationId, (ClientConnectionInfo)threadProcInfo.ConnectionInfo, 
+                threadProcInfo.WorkstationId, (ConnectionInfo)threadProcInfo.ConnectionInfo, 
                 "root\\Obvilix|ProductUpdater_2|", 
                 "UninstallByName", inputParams, 
                 out outputParams);

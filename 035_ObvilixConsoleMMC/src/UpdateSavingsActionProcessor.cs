@@ -75,7 +75,7 @@ namespace Obvilix.Console.MMC
             if (!string.IsNullOrEmpty(savingSummaryXml))
             {
                 object[] outputParams;
-                base.NetComm.InvokeRemoteMethod(threadProcInfo.WorkstationId, (ClientConnectionInfo)threadProcInfo.ConnectionInfo,
+                base.NetComm.InvokeRemoteMethod(threadProcInfo.WorkstationId, (ConnectionInfo)threadProcInfo.ConnectionInfo,
                     "root\\Obvilix|PowerSave|",
                     "UpdateSavingsSummary",
                     new object[] { "SavingSummaryXml", "string", 

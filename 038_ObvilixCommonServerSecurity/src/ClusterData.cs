@@ -597,7 +597,8 @@ namespace Obvilix.Common.Server.Security
             ErrorRetrievingSessionKeyResponse,
             ErrorEncryptingData,
             ErrorDecryptingData,
-            ErrorRetrievingPublicKey
+            ErrorRetrievingPublicKey,
+            ESecureCommReason_Unknown
         };
         #endregion
     }   // SecureCommException

@@ -115,7 +115,7 @@ namespace Obvilix.Server.SoapComm
     public class FileTransferCommunicationResult : CommunicationResult
     {
         /// <summary>
-        /// The HRESULT is stored unchanged as the result code, so it is checked against eSucceeded
+        /// The HRESULT is stored unchanged as the result code, so it is checked against None
         /// like any enum value.
         /// </summary>
         public FileTransferCommunicationResult(int wmiHResult)
@@ -144,9 +144,9 @@ namespace Obvilix.Server.SoapComm
         {
             get
             {
-                // Only eSucceeded counts as success, and Failed is always its opposite. Any other
+                // Only None counts as success, and Failed is always its opposite. Any other
                 // code, including a raw HRESULT, is a failure.
-                return ResultCode == (int)EFileTransferCommunicationError.eSucceeded;
+                return ResultCode == (int)EFileTransferCommunicationError.None;
             }
         }
 
@@ -157,7 +157,7 @@ namespace Obvilix.Server.SoapComm
         {
             get
             {
-                return ResultCode != (int)EFileTransferCommunicationError.eSucceeded;
+                return ResultCode != (int)EFileTransferCommunicationError.None;
             }
         }
 

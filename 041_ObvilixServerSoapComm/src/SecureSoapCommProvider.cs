@@ -1209,7 +1209,7 @@ namespace Obvilix.Server.SoapComm
                 case SecureCommException.ESecureCommReason.PrivatePublicKeyMismatch:
                     m_tracer.Trace("In HandleSecureCommException(): There was a problem decrypting the SessionKeyResponse data from the workstation. ");
                     return new SecurityCommunicationResult(ESecureCommunicationError.PrivatePublicKeyMismatch);
-                case SecureCommException.ESecureCommReason.UnknownPublicKey:
+                case SecureCommException.ESecureCommReason.ErrorRetrievingPublicKey:
                     m_tracer.Trace("In HandleSecureCommException(): There was a problem retrieving the public key on the workstation. ");
                     return new SecurityCommunicationResult(ESecureCommunicationError.UnknownPublicKey);
                 default:

@@ -34,7 +34,7 @@ namespace Obvilix.Server.SoapComm
         {
             get
             {
-                return ResultCode == (int)(ESecureCommunicationError.Success);
+                return ResultCode == (int)(ESecureCommunicationError.None);
             }
         }
 
@@ -42,7 +42,7 @@ namespace Obvilix.Server.SoapComm
         {
             get
             {
-                return !(ResultCode == (int)(ESecureCommunicationError.Success));
+                return !(ResultCode == (int)(ESecureCommunicationError.None));
             }
         }
 

@@ -23,6 +23,8 @@ namespace Obvilix.Server.SoapComm
         Error = 11007,
         [Description("tag_securityCommRes_PrivatePublicKeyMismatch")]
         PrivatePublicKeyMismatch = 11008,
+        [Description("tag_securityCommRes_CannotRetrieveSymmetricKey")]
+        SECURE_COMMUNICATION_CANNOT_RETRIEVE_SYMMETRIC_KEY = 11009,
     }
 
     public enum ESoapCommunicationError

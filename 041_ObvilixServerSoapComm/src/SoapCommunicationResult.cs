@@ -37,7 +37,7 @@ namespace Obvilix.Server.SoapComm
         {
             get
             {
-                return ResultCode == (int)(ESoapCommunicationError.Success);
+                return ResultCode == (int)(ESoapCommunicationError.None);
             }
         }
 
@@ -45,7 +45,7 @@ namespace Obvilix.Server.SoapComm
         {
             get
             {
-                return !(ResultCode == (int)(ESoapCommunicationError.Success));
+                return !(ResultCode == (int)(ESoapCommunicationError.None));
             }
         }
 

@@ -179,7 +179,7 @@ namespace Obvilix.Server.SoapComm
                 {
                     string exceptionMessage = "In WksSoapHttpClient.NegotiateSessionKey(): exception ServiceModel.FaultException caught while executing NegotiateSessionKey. ";
                     WksSoapHttpClient.m_tracer.Error(exceptionMessage, e);
-                    throw new SecureCommException(SecureCommException.ESecureCommReason.ICERROR_SECURITY_PUBLIC_KEY_NOT_FOUND, exceptionMessage);
+                    throw new SecureCommException(SecureCommException.ESecureCommReason.ErrorRetrievingPublicKey, exceptionMessage);
                 }
                 else
                 {

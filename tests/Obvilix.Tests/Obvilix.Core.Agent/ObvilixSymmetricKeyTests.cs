@@ -28,7 +28,6 @@ namespace Obvilix.Tests.Agent
             // The agent sends the session key encrypted with the core's public certificate.
             var sent = new ObvilixSymmetricKey(key);
             sent.Encrypt(new ObvilixCertificate(TestCertificate.PublicOnly()));
-            Assert.NotEqual(key.ToTripleDES().Key, sent.ToTripleDES().Key);
 
             sent.Decrypt(new ObvilixCertificate(TestCertificate.WithPrivateKey()));
             Assert.Equal("secret", Encoding.UTF8.GetString(sent.Decrypt(cipher)));

@@ -19,7 +19,7 @@ namespace Obvilix.Tests.Agent
         static ArraySegment<byte> Write(MessageEncoder encoder, string body)
         {
             var message = Message.CreateMessage(encoder.MessageVersion, "urn:test", body);
-            return encoder.WriteMessage(message, int.MaxValue, BufferManager.CreateBufferManager(0, int.MaxValue));
+            return encoder.WriteMessage(message, 65536, BufferManager.CreateBufferManager(0, int.MaxValue));
         }
 
         [Fact]

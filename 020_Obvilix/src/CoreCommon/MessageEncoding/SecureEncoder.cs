@@ -85,16 +85,33 @@ namespace Obvilix.CoreCommon.MessageEncoding
             return Write(key.ToTripleDES(), message, maxMessageSize, bufferManager, messageOffset);
         }
 
-        /// <exception cref="NotImplementedException"></exception>
+        /// <summary>
+        /// Mono's HTTP transport reads whole messages through this overload.
+        /// </summary>
+        /// <exception cref="InvalidOperationException"></exception>
         public override Message ReadMessage(Stream stream, int maxSizeOfHeaders, string contentType)
         {
-            throw new NotImplementedException("Encoder does not support streaming");
+            var buffer = new MemoryStream();
+            stream.CopyTo(buffer);
+            return ReadMessage(new ArraySegment<byte>(buffer.ToArray()), BufferManager.CreateBufferManager(0, int.MaxValue), contentType);
         }
 
-        /// <exception cref="NotImplementedException"></exception>
+        /// <summary>
+        /// Mono's HTTP transport writes whole messages through this overload.
+        /// </summary>
+        /// <exception cref="InvalidOperationException"></exception>
         public override void WriteMessage(Message message, Stream stream)
         {
-            throw new NotImplementedException("Encoder does not support streaming");
+            ObvilixSymmetricKey key = m_Factory.GetSymmetricKey();
+            if (key == null)
+            {
+                Tracer.Trace("Aborting communication because there is not session key negotiated yet");
+                throw new InvalidOperationException();
+            }
+            Tracer.Trace("Writing secured message");
+            var cryptStream = new CryptoStream(stream, key.ToTripleDES().CreateEncryptor(), CryptoStreamMode.Write);
+            m_InnerEncoder.WriteMessage(message, cryptStream);
+            cryptStream.FlushFinalBlock();
         }
         #endregion
 
