@@ -150,5 +150,11 @@ namespace Obvilix.Console.Common
 
 		[Description("tag_clar_ProductNotInstalled")]
 		ProductNotInstalled = 44,
+
+		// Other names the task processor gives the same failures.
+		taskTooLate = scheduledTaskMissedTriggerTime,
+		taskInterrupted = coreServiceShutdown,
+		customTimeNotElapsed = activeTimeExpired,
+		endpointNotResponding = pingFailed_hostNotResponding,
 	};
 }

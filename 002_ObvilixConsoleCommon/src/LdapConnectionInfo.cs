@@ -160,7 +160,8 @@ namespace Obvilix.Console.Common
         {
             Invalid,
             Anonymous,
-            UserAuthentication
+            UserAuthentication,
+            Authenticate = UserAuthentication
         }
         #endregion
     }

@@ -128,6 +128,7 @@ namespace Obvilix.Console.Common
 
         #region Ids
 
+        public static readonly Guid ManagedWorkstationsGroupId = new Guid("{6B6F3715-2CF1-4718-B47B-035B94511B27}");
         public static readonly Guid CustomWorkstationsGroupId = new Guid("{5B51DF65-1EC6-4A8F-B329-C01A27F88076}");
 
         public static ProductId AEE_ProductId = new ProductId(new Guid("{064abc97-e328-46c6-aae1-55cd191408b0}"));

@@ -9,7 +9,9 @@ namespace Obvilix.Console.SDK
     {
         Started,
         Progressed,
-        Completed
+        Completed,
+        ApproveAction,
+        Synchronize
     }
 
 }

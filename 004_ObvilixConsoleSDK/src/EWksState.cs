@@ -23,6 +23,13 @@ namespace Obvilix.Console.SDK
         failed,
 
         [System.ComponentModel.Description("tag_ts_cannotRun")]
-        cannotRun
+        cannotRun,
+
+        // Other names the task processor gives the same states.
+        ASSIGNED = pending, Queued = pending, WaitingForApproval = pending,
+        RUNNING = active,
+        SUCCEEDED = succeeded, ActionCompleted = succeeded,
+        FAILED = failed, ActionFailed = failed,
+        NOT_ATTEMPTED = cannotRun
     }
 }

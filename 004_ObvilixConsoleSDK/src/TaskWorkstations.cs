@@ -212,7 +212,7 @@ namespace Obvilix.Console.SDK
       return wksInfo.ToArray();
     }
 
-    public void GetSummary( ref int totalWks, ref int pendingWks, ref int activeWks, ref int succeededWks, ref int failedWks, ref int cannotRun )
+    public void GetSummary( out int totalWks, out int pendingWks, out int activeWks, out int succeededWks, out int failedWks, out int cannotRun )
     {
       int nTotalCount = 0;
       int nPendingCount = 0;

@@ -106,7 +106,7 @@ namespace Obvilix.Console.SDK
 		{
 			m_Total = m_Pending = m_Active = m_Succeeded = m_Failed = m_CannotRun = 0;
 			// Counts start at zero before GetSummary fills them by reference.
-			taskWorkstations.GetSummary(ref m_Total,ref m_Pending,ref m_Active,ref m_Succeeded,ref m_Failed,ref m_CannotRun);
+			taskWorkstations.GetSummary(out m_Total,out m_Pending,out m_Active,out m_Succeeded,out m_Failed,out m_CannotRun);
 			DetermineMostCommonFailure ( taskWorkstations );
 			m_GroupId = taskWorkstations.GroupId;
 		}

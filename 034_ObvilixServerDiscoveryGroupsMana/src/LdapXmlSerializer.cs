@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
-using LdapGroupsServer;
+using static Obvilix.Server.DiscoveryGroupsManager.LdapGroupsServer;
 
 namespace Obvilix.Server.DiscoveryGroupsManager
 {

@@ -232,7 +232,7 @@ namespace Obvilix.Console.MMC
                         // Computers without OS info, and Mac computers, receive no update.
                         if (osInfo != null)
                         {
-                            OsInfo osinf = workstationStatusItemHelper.GetOsInfoFromString(osInfo.ToString());
+                            WksOsInfo osinf = workstationStatusItemHelper.GetOsInfoFromString(osInfo.ToString());
                             if (osinf.OsType != OsType.MacOs)
                             {
                                 List<StatusItem> statusItems = new List<StatusItem>();

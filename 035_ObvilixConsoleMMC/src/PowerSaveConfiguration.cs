@@ -1072,7 +1072,7 @@ namespace Obvilix.Console.MMC
                         // XmlConvert.ToUInt16 limits the stored timespan to 0..65535 seconds. Its
                         // range is not checked here; the 1..3600 limits only come from
                         // GetNotifyUserAdvanceLimits.
-                        m_UserNotifSettings.UserNotificationTimespanS = reader.MoveToAttribute(m_csTimespan) ? XmlConvert.ToUInt16(reader.Value) : 30;
+                        m_UserNotifSettings.UserNotificationTimespanS = reader.MoveToAttribute(m_csTimespan) ? XmlConvert.ToUInt16(reader.Value) : (ushort)30;
                         m_UserNotifSettings.CancelEnabled = reader.MoveToAttribute(m_csUNCancelEnabled) ? XmlConvert.ToBoolean(reader.Value.ToLower()) : false;
                         m_UserNotifSettings.UserNotificationImageName = reader.MoveToAttribute(m_csUserNotifImageFileName) ? reader.Value : "Default";
                         // The message is the text node just after the start tag, reached with one
@@ -1507,7 +1507,7 @@ namespace Obvilix.Console.MMC
                         case m_csUserNotif:
                         ePowerSaveTemplateNodes |= EPowerSaveTemplateNodes.UserNotification;
                         m_UserNotifSettings.UserNotificationEnabled = reader.MoveToAttribute(m_csEnabled) ? XmlConvert.ToBoolean(reader.Value.ToLower()) : true;
-                        m_UserNotifSettings.UserNotificationTimespanS = reader.MoveToAttribute(m_csTimespan) ? XmlConvert.ToUInt16(reader.Value) : 30;
+                        m_UserNotifSettings.UserNotificationTimespanS = reader.MoveToAttribute(m_csTimespan) ? XmlConvert.ToUInt16(reader.Value) : (ushort)30;
                         m_UserNotifSettings.CancelEnabled = reader.MoveToAttribute(m_csUNCancelEnabled) ? XmlConvert.ToBoolean(reader.Value.ToLower()) : false;
                         m_UserNotifSettings.UserNotificationImageName = reader.MoveToAttribute(m_csUserNotifImageFileName) ? reader.Value : "Default";
                         m_UserNotifSettings.UserNotificationMessage = reader.Read() ? reader.Value : "";

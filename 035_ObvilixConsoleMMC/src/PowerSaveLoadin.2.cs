@@ -555,7 +555,7 @@ namespace Obvilix.Console.MMC
             // The configuration is only saved if the lock is obtained. Otherwise the profile map
             // stays in memory only.
             LockId lockId = OwnerServer.Lock(PowerSaveServerConfiguration);
-            if (lockId != (UniqueId)null)
+            if (lockId != (Obvilix.Console.Common.UniqueId)null)
             {
                 OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
                 OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
@@ -697,7 +697,7 @@ namespace Obvilix.Console.MMC
             {
                 PowerSaveServerConfiguration.DoneDataMigration = false;
                 LockId lockId = OwnerServer.Lock(PowerSaveServerConfiguration);
-                if (lockId != (UniqueId)null)
+                if (lockId != (Obvilix.Console.Common.UniqueId)null)
                 {
                     OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
                     OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
@@ -847,7 +847,7 @@ namespace Obvilix.Console.MMC
                     PowerSaveServerConfiguration.DoneDataMigration = true;
                     LockId lockId = OwnerServer.Lock(PowerSaveServerConfiguration);
 
-                    if (lockId != (UniqueId)null)
+                    if (lockId != (Obvilix.Console.Common.UniqueId)null)
                     {
                         OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
                         OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);

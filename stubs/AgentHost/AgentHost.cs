@@ -71,7 +71,7 @@ namespace Obvilix.Stubs.AgentHost
 		{
 			if (m_Host != null)
 			{
-				m_Host.Abort();
+				m_Host.Close();
 				m_Host = null;
 				CorePlatform.UnregisterService(m_Security);
 				CorePlatform.Shutdown();

@@ -13,7 +13,7 @@ namespace Obvilix.Stubs.AgentHost
 	/// The agent contracts served on the routers; add a contract here and its operations to AgentServices.
 	/// </summary>
 	[ServiceContract(Name = "AgentServices", Namespace = "http://www.obvilix.com")]
-	public interface IAgentServices : IProcessLauncherService
+	public partial interface IAgentServices : IProcessLauncherService
 	{
 	}
 

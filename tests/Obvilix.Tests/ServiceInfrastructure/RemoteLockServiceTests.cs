@@ -80,7 +80,7 @@ namespace Obvilix.Tests.ServiceInfrastructure
         public RemoteLockServiceTests()
         {
             m_Factory = new TestFactory("127.0.0.1:" + FreePort());
-            m_Service = new LockService(TimeSpan.FromMilliseconds(400));
+            m_Service = new LockService(TimeSpan.FromMilliseconds(600));
             m_Host = m_Factory.MakeUnsecureServiceHost<ILockService>("Locks.svc", m_Service);
             m_Host.Open();
         }
@@ -125,7 +125,7 @@ namespace Obvilix.Tests.ServiceInfrastructure
                 Assert.NotNull(client.Lock("kept"));
                 Assert.NotNull(client.RemoteCall(service => service.Lock("forgotten")).Execute());
 
-                Thread.Sleep(1500);
+                Thread.Sleep(2000);
 
                 Assert.True(client.IsLocked("kept"));
                 Assert.False(client.IsLocked("forgotten"));
@@ -176,6 +176,28 @@ namespace Obvilix.Tests.ServiceInfrastructure
                 context.Posted.Dequeue()();
                 Assert.Equal(new[] { false }, seen);
             }
+        }
+    }
+}
+
+namespace Obvilix.Tests.ServiceInfrastructure
+{
+    public class LockManagerTests
+    {
+        // The alert managers lock lists of ids this way.
+        [Fact]
+        public void ListLocksCollideOnAnySharedIdAndCoverOnlyTheirOwnIds()
+        {
+            var locks = new LockManager<List<int>>(LockManager<List<int>>.ListCollisionDetectorStrategy<int>, LockManager<List<int>>.ListSubsetDetectorStrategy<int>);
+            LockId key = locks.Lock(new List<int> { 1, 2 });
+
+            Assert.Null(locks.Lock(new List<int> { 2, 3 }));
+            Assert.NotNull(locks.Lock(new List<int> { 3 }));
+            Assert.True(locks.IsEveryPartLocked(key, new List<int> { 2 }));
+            Assert.False(locks.IsEveryPartLocked(key, new List<int> { 2, 3 }));
+            Assert.False(locks.Unlock(key, new List<int> { 3 }));
+            Assert.True(locks.Unlock(key, new List<int> { 1, 2 }));
+            Assert.False(locks.IsAnyPartLocked(new List<int> { 1 }));
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Obvilix.CoreCommon.MessageEncoding
         {
             get
             {
-                return ContentType;
+                return m_InnerEncoder.MediaType;
             }
         }
 
