@@ -8,6 +8,12 @@ namespace Obvilix.Console.SDK
     public enum EFileManagerLocation
     {
         ObvilixTemp,
-        ObvilixPermanent
+        ObvilixPermanent,
+
+        // The names the file manager uses: Temporary files are removed at restart, Permanent ones
+        // are kept; consoles upload to Software, the temporary folder, and move what they keep.
+        Temporary = ObvilixTemp,
+        Permanent = ObvilixPermanent,
+        Software = ObvilixTemp
     }
 }

@@ -32,7 +32,7 @@ namespace Obvilix.Stubs.AgentHost
 		public string BeginFileUpload(string filename)
 		{
 			System.IO.File.AppendAllText("/tmp/soapdbg.txt", "DBG begin " + OperationContext.Current.Channel.LocalAddress + "\n");
-			StartUploadListener(OperationContext.Current);
+			try { StartUploadListener(OperationContext.Current); } catch (Exception e) { System.IO.File.AppendAllText("/tmp/soapdbg.txt", "DBG ex " + e + "\n"); throw; }
 			string uri = UploadPath + "/" + Guid.NewGuid().ToString("N");
 			string tempFile = Path.GetTempFileName();
 			lock (m_Lock)
