@@ -76,7 +76,10 @@ namespace Obvilix.Console.SDK
             Acknowledged,
 
             [DescriptionAttribute("tag_asn_AlertsNodeName_ClosedStatus")]
-            Closed
+            Closed,
+
+            // A new alert is stored as unread.
+            Unread = New
         }
 		#endregion
 

@@ -28,7 +28,10 @@ namespace Obvilix.Console.SDK
             [Description("tag_asn_AlertBehaviour_ShowInConsole")]
             showInConsole = 2,
             [Description("tag_asn_AlertBehaviour_EmailAlerts")]
-            emailAlerts = 3
+            emailAlerts = 3,
+
+            // The alert history is the database log.
+            LogToDb = addToHistory
         }
 
         /// <summary>

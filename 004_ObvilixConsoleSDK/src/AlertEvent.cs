@@ -22,7 +22,18 @@ namespace Obvilix.Console.SDK
             alertStatusUpdated = 4,
             alertModelUpdated = 8,
             wksDeleted = 16,
-            all = 0xFFFF
+            all = 0xFFFF,
+
+            // Other names the alert managers and their console give the same events.
+            AddAlert = alertAdded,
+            DeleteAlert = alertDeleted,
+            UpdateAlert = alertStatusUpdated,
+            AlertStatusChange = alertStatusUpdated,
+            Status = alertStatusUpdated,
+            AlertUpdated = alertModelUpdated,
+            AlertDelete = wksDeleted,
+            WorkstationDeleted = wksDeleted,
+            Any = all
         }
 
         private EAlertEventType m_eventType;

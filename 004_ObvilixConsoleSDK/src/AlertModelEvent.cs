@@ -22,7 +22,16 @@ namespace Obvilix.Console.SDK
             /// <summary>
             /// A mask covering all the low 16 bits, not just the defined flags.
             /// </summary>
-            all = 0xFFFF
+            all = 0xFFFF,
+
+            // Other names the alert managers and their console give the same events.
+            ModelAdded = alertModelAdded,
+            Created = alertModelAdded,
+            ModelRemoved = alertModelDeleted,
+            Deleted = alertModelDeleted,
+            ModelUpdated = alertModelUpdated,
+            Updated = alertModelUpdated,
+            Any = all
         }
 
         private EAlertModelEventType m_eventType;

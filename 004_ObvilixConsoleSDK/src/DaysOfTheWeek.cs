@@ -8,6 +8,7 @@ namespace Obvilix.Console.SDK
     [Flags]
     public enum DaysOfTheWeek : short
     {
+        NoDays              = 0x00,
         Sunday              = 0x01,
         Monday              = 0x02,
         Tuesday             = 0x04,

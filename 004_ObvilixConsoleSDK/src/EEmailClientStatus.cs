@@ -10,6 +10,9 @@ namespace Obvilix.Console.SDK
         invalid,
         setupAndReadyToGo,
         notInstalled,
-        uninstalled
+        uninstalled,
+
+        // The e-mail manager's name for a configured client.
+        Available = setupAndReadyToGo
     }
 }

@@ -21,6 +21,10 @@ namespace Obvilix.Console.SDK
         waitingForOfflineWorkstations,
 
         [System.ComponentModel.Description("tag_tps_waitingForAvailbleWorkstations")]
-        waitingForWorkstationsToBecomeAvailable
+        waitingForWorkstationsToBecomeAvailable,
+
+        // Other names the task processor gives the same states.
+        NOT_FOUND = invalid, QUEUED = queued, RUNNING = processing,
+        PENDING = waitingForWorkstationsToBecomeAvailable, COMPLETED = waitingForOfflineWorkstations
     }
 }

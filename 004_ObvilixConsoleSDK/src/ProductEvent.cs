@@ -17,6 +17,7 @@ namespace Obvilix.Console.SDK
         /// <summary>
         /// Initialize the Tracer property with the appropriate ModuleName and ClassName.
         /// </summary>
+        [field: NonSerialized]
         private Tracing Tracer
         {
             get;

@@ -9,6 +9,7 @@ using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.Reflection;
 using System.Text;
+using SqlClientFactory = Obvilix.Console.DataStore.SqlClientFactory;
 
 namespace Obvilix.Core.Server.Alerts
 {

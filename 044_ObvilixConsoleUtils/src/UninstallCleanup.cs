@@ -128,6 +128,7 @@ namespace Obvilix.Console.Utils
 
 				// Runs only after a successful parse; the sections below each catch and log their
 				// own exceptions, so one failing section never stops the later ones.
+				ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
 				ConsoleConfig.Initialize();
 
 				//remove accounts if desired

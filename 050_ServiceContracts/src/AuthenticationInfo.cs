@@ -52,5 +52,13 @@ namespace Obvilix.Common.Services
         [DataMember] public bool UseSqlAuthentication { get; set; }
         [DataMember] public string UserId { get; set; }
         [DataMember] public string Password { get; set; }
+
+        /// <summary>
+        /// A data store is configured once it names a SQL Server host.
+        /// </summary>
+        public bool Configured
+        {
+            get { return !string.IsNullOrEmpty(HostName); }
+        }
     }
 }

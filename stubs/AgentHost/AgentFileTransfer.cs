@@ -31,8 +31,7 @@ namespace Obvilix.Stubs.AgentHost
 		#region IFileTransferService
 		public string BeginFileUpload(string filename)
 		{
-			System.IO.File.AppendAllText("/tmp/soapdbg.txt", "DBG begin " + OperationContext.Current.Channel.LocalAddress + "\n");
-			try { StartUploadListener(OperationContext.Current); } catch (Exception e) { System.IO.File.AppendAllText("/tmp/soapdbg.txt", "DBG ex " + e + "\n"); throw; }
+			StartUploadListener(OperationContext.Current);
 			string uri = UploadPath + "/" + Guid.NewGuid().ToString("N");
 			string tempFile = Path.GetTempFileName();
 			lock (m_Lock)
@@ -84,7 +83,7 @@ namespace Obvilix.Stubs.AgentHost
 		}
 
 		/// <summary>
-		/// Listens for chunks on the port and address the agent's services were called on, until the host closes.
+		/// Listens for chunks on the port the agent's services were called on, until the host closes.
 		/// </summary>
 		void StartUploadListener(OperationContext context)
 		{
@@ -96,10 +95,10 @@ namespace Obvilix.Stubs.AgentHost
 				}
 				Uri local = context.Channel.LocalAddress.Uri;
 				m_UploadListener = new HttpListener();
-				m_UploadListener.Prefixes.Add(string.Format("http://{0}:{1}/{2}/", local.Host, local.Port, UploadPath));
+				// The host's HTTP endpoints already hold the port on every address; the listener shares it.
+				m_UploadListener.Prefixes.Add(string.Format("http://+:{0}/{1}/", local.Port, UploadPath));
 				m_UploadListener.Start();
 				HttpListener listener = m_UploadListener;
-				System.IO.File.AppendAllText("/tmp/soapdbg.txt", "DBG started " + m_UploadListener.IsListening + "\n");
 				context.Host.Closed += (sender, args) => listener.Close();
 				new Thread(() => ReceiveChunks(listener)) { IsBackground = true }.Start();
 			}
@@ -107,10 +106,8 @@ namespace Obvilix.Stubs.AgentHost
 
 		void ReceiveChunks(HttpListener listener)
 		{
-			System.IO.File.AppendAllText("/tmp/soapdbg.txt", "DBG thread " + listener.IsListening + "\n");
 			while (listener.IsListening)
 			{
-				System.IO.File.AppendAllText("/tmp/soapdbg.txt", "DBG listening " + string.Join(",", listener.Prefixes) + "\n");
 				HttpListenerContext request;
 				try
 				{
@@ -125,7 +122,6 @@ namespace Obvilix.Stubs.AgentHost
 				{
 					m_Uploads.TryGetValue(UploadKey(request.Request.Url.AbsolutePath.TrimStart('/')), out tempFile);
 				}
-				System.IO.File.AppendAllText("/tmp/soapdbg.txt", "DBG got " + request.Request.Url + " " + tempFile + "\n");
 				if (tempFile == null || request.Request.HttpMethod != "POST")
 				{
 					request.Response.StatusCode = (int)HttpStatusCode.NotFound;

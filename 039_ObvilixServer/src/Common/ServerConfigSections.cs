@@ -1,4 +1,5 @@
 using Obvilix.Common.Services;
+using Obvilix.Console.Common;
 
 namespace Obvilix.Server.Common
 {
@@ -25,6 +26,11 @@ namespace Obvilix.Server.Common
     /// </summary>
     public class SmtpServerConfig : ServerConfigXmlBase
     {
+        public SmtpServerConfig()
+        {
+            PortNumber = 25;
+        }
+
         public string HostName { get; set; }
         public int PortNumber { get; set; }
         public bool EnableSsl { get; set; }

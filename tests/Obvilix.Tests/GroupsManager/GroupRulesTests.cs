@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Obvilix.Common.Groups;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
@@ -46,10 +47,24 @@ namespace Obvilix.Tests.GroupsManager
                 GroupInfo group = factory.CreateGroup(ObvilixCoreConstants.CoreLoadinProductId, "Corp", filter);
                 Assert.True(core.Server.AddGroup(group));
 
+                // The content manager evaluates the new group and tells who joined it.
+                var joined = new List<WorkstationId>();
+                var evaluated = new ManualResetEvent(false);
+                core.Server.SubscribeGroupEvents(EWorkstationGroupsEvents.MembershipChanged, (sender, args) =>
+                {
+                    if (args.AffectedGroup == group.Id)
+                    {
+                        joined.AddRange(args.WorkstationsJoining);
+                        evaluated.Set();
+                    }
+                });
                 core.Server.StartContentManager();
-                GroupContents contents = core.Server.GetGroupContents(group.Id);
+                Assert.True(evaluated.WaitOne(TimeSpan.FromSeconds(30)));
 
-                Assert.Equal(new[] { corpNew, desktop, listed }.OrderBy(w => w.ToString()), contents.Workstations.OrderBy(w => w.ToString()));
+                var expected = new[] { corpNew, desktop, listed }.OrderBy(w => w.ToString()).ToList();
+                Assert.Equal(expected, joined.OrderBy(w => w.ToString()).ToList());
+                GroupContents contents = core.Server.GetGroupContents(group.Id);
+                Assert.Equal(expected, contents.Workstations.OrderBy(w => w.ToString()).ToList());
                 Assert.Equal(FilterMatchReason.Rule, contents.GetMatchReason(corpNew));
                 Assert.Equal(FilterMatchReason.Explicit, contents.GetMatchReason(listed));
                 Assert.Equal(FilterMatchReason.None, contents.GetMatchReason(corpOld));

@@ -70,7 +70,7 @@ namespace Obvilix.Tests.GroupsManager
         public ITaskProcessor TaskProcessor { get { return this; } }
         public IWorkstationStatusProvider WorkstationStatus { get { return Status; } }
         public DataStoreAccessHelper CreateDataStoreAccessHelper() { return CreateDataStoreAccessHelper(false); }
-        public DataStoreAccessHelper CreateDataStoreAccessHelper(bool withNotification) { return new ComputedStatusDataStoreAccess(withNotification); }
+        public DataStoreAccessHelper CreateDataStoreAccessHelper(bool withNotification) { return new TestDataStore(); }
 
         public VersionNumber ObvilixCoreVersion { get { throw new NotImplementedException(); } }
         public Capability[] ObvilixCoreCapabilities { get { throw new NotImplementedException(); } }
@@ -103,5 +103,15 @@ namespace Obvilix.Tests.GroupsManager
         public void UnsubscribeFromTaskEvents(TaskId taskId, ITaskEventSubscriber subscriber) { TaskSubscribers.Remove(subscriber); }
 
         #endregion
+
+        /// <summary>
+        /// The in-memory data store, taking subscriptions to workstation deletions too (none happen).
+        /// </summary>
+        private class TestDataStore : ComputedStatusDataStoreAccess
+        {
+            public TestDataStore() : base(false) { }
+            public override void SubscribeToLksNotifications(DBChanged delegateChanged, EnterpiseNotification notifType) { }
+            public override void UnsubscribeFromNotifications(DBChanged delegateChanged) { }
+        }
     }
 }

@@ -649,7 +649,7 @@ namespace Obvilix.Server.Core
 				}
 				if (obj != null && !string.IsNullOrEmpty(obj.ToString()))
 				{
-					MsiHelper.DecryptString(obj.ToString(), out text);
+					MsiHelper.DecryptString(obj.ToString(), ref text);
 				}
 			}
 			catch (Exception ex)

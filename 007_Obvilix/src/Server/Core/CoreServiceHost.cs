@@ -828,7 +828,7 @@ namespace Obvilix.Server.Core
                     // named-pipe binding on the same endpoint name.
                     CoreStatusService = TcpServices.MakeUnsecureServiceHost(endpointName, CoreStatusServer);
 
-                    NamedPipeServices.AddNamedPipeBinding(CoreStatusService, endpointName);
+                    NamedPipeServices.AddNamedPipeBinding<CoreStatusServer>(CoreStatusService, endpointName);
                     CoreStatusService.Open();
                     m_tracer.Trace("Started core status service");
                 }

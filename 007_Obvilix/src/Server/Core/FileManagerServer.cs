@@ -61,3 +61,8 @@ namespace Obvilix.Server.Core
         }
     }
 }
+
+// CoreServiceHost.cs names this namespace; the file manager contract is in Obvilix.Common.Services.
+namespace Obvilix.Core.FileManager
+{
+}

@@ -8,6 +8,7 @@ using Obvilix.Console.SDK;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Server.Common;
 using Obvilix.Server.TaskProcessor;
+using DisplayOption = Obvilix.Console.SDK.EDisplayOptions;
 
 namespace Obvilix.Server.Core
 {

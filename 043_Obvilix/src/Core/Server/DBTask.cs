@@ -57,7 +57,7 @@ namespace Obvilix.Core.Server
                 // Owner is first tried as a product Guid; a value that does not parse, or a loadin
                 // that is not found, ends up in the empty catch.
                 var productId = new ProductId(new Guid(this.Owner));
-                ILoadin loadin = loadinManager.FindLoadin(productId);
+                Loadin loadin = loadinManager.FindLoadin(productId);
 
                 owner = new LoadinUser(loadin.ProductInfo);
             }

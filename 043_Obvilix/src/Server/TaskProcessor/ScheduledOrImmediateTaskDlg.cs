@@ -6,6 +6,10 @@ using System.Windows.Forms;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
 using Obvilix.Console.SDK;
+using EActiveTimeForAction = Obvilix.Server.TaskProcessor.EditActionBehaviour.EActiveTimeForAction;
+using ActiveTimeInfo = Obvilix.Server.TaskProcessor.EditActionBehaviour.ActiveTimeInfo;
+using WeekInfo = Obvilix.Server.TaskProcessor.TaskSchedulerDlg.WeekInfo;
+using DaysInfo = Obvilix.Server.TaskProcessor.TaskSchedulerDlg.DaysInfo;
 
 namespace Obvilix.Server.TaskProcessor
 {
@@ -149,7 +153,7 @@ namespace Obvilix.Server.TaskProcessor
                 if (activetimeenum != EActiveTimeForAction.ActiveTime_NotAvailable)
                 {
                     ActiveTimeInfo activeTimeInfo = new ActiveTimeInfo();
-                    activeTimeInfo.ActiveTimeType = activetimeenum;
+                    activeTimeInfo.ActiveTimeForAction = activetimeenum;
                     activeTimeInfo.DisplayName = ConsoleResourceMgr.GetString("tag_ts_" + activetimeenum);
                     comboWakeupActiveTime.Items.Add(activeTimeInfo);
                 }
@@ -351,7 +355,7 @@ namespace Obvilix.Server.TaskProcessor
                     // The cast truncates the spinner's decimal value. For example, 2 with the days
                     // unit gives TimeSpan(2, 0, 0, 0), which is 48 hours.
                     int value = (int)numericUpDownActiveTime.Value;
-                    switch (activeTimeInfo.ActiveTimeType)
+                    switch (activeTimeInfo.ActiveTimeForAction)
                     {
                         case EActiveTimeForAction.ActiveTime_Minutes:
                             if (value < ConsoleConstants.ActionBehaviour_MinMinutes)
@@ -384,7 +388,7 @@ namespace Obvilix.Server.TaskProcessor
         void CheckLimitsOfActiveWOLTime()
         {
             ActiveTimeInfo activeTimeInfo = (ActiveTimeInfo)comboWakeupActiveTime.SelectedItem;
-            switch (activeTimeInfo.ActiveTimeType)
+            switch (activeTimeInfo.ActiveTimeForAction)
             {
                 case EActiveTimeForAction.ActiveTime_Minutes:
                     numericUpDownActiveTime.Minimum = ConsoleConstants.ActionBehaviour_MinMinutes;
@@ -753,7 +757,7 @@ namespace Obvilix.Server.TaskProcessor
         public Enum ParseLocalizedEnumValue(Type typeOfEnum, string localizedEnumString)
         {
             bool bFound = false;
-            Enum matchingValue = WhichWeek.EpeciallyFortnight;
+            Enum matchingValue = WhichWeek.First;
             foreach (Enum value in Enum.GetValues(typeOfEnum))
             {
                 string enRawText = value.ToString();

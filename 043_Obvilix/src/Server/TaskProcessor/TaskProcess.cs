@@ -5,7 +5,6 @@ using System.Threading;
 using System.Linq;
 using Obvilix.Server.Common;
 using Obvilix.Console.Common;
-using Obvilix.Console.SDK.Loadin;
 using Obvilix.Console.SDK.Datastore;
 using Obvilix.Core.Datastore;
 using Obvilix.Console.MMC;

@@ -1311,7 +1311,7 @@ namespace Obvilix.Server.TaskProcessor {
             return bFiredSuccessfully;
         }
 
-        private void ConfigureScheduledTaskLauncher(Task task, ProductId taskOwner, Trigger trigger) {
+        private void ConfigureScheduledTaskLauncher(Task task, ProductId taskOwner, Obvilix.Console.SDK.Trigger trigger) {
             if (m_SchedulerFactory == null || CoreScheduler == null) {
                 return;
             }
@@ -1335,7 +1335,7 @@ namespace Obvilix.Server.TaskProcessor {
                                                                          curEvent,
                                                                          disableInterval,
                                                                          string.Empty,
-                                                                         RelativeTimeType.DAILY);
+                                                                         RelativeTimeType.FromEventStart);
             curEvent.AddAction(newAction);
 
             int cntConflicts = 0;
@@ -1365,7 +1365,7 @@ namespace Obvilix.Server.TaskProcessor {
             }
         }
 
-        private ScheduledTriggerInfo BuildScheduledTriggerInfo(Trigger trigger) {
+        private ScheduledTriggerInfo BuildScheduledTriggerInfo(Obvilix.Console.SDK.Trigger trigger) {
             ScheduledTriggerInfo info = null;
             if (trigger is OneTimeTrigger) {
                 info = new FixedTimeTriggerInfo(((OneTimeTrigger)(trigger as OneTimeTrigger)).FireTime, null, 0);

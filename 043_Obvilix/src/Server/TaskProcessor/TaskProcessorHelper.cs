@@ -8,6 +8,7 @@ using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
 using Obvilix.Console.SDK;
+using TaskDisplayOptions = Obvilix.Console.SDK.EDisplayOptions;
 
 namespace Obvilix.Server.TaskProcessor
 {

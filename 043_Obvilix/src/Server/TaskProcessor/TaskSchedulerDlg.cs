@@ -994,7 +994,7 @@ namespace Obvilix.Server.TaskProcessor
         public Enum ParseLocalizedEnumValue(Type typeOfEnum, String localizedEnumString)
         {
             Boolean b = false;
-            Enum enumValue = WhichWeek.FirstWeek;
+            Enum enumValue = WhichWeek.First;
             foreach (Enum value in Enum.GetValues(typeOfEnum))
             {
                 String enumName = value.ToString();

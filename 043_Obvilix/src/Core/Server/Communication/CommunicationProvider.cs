@@ -2,6 +2,7 @@ using System;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.CoreServer.Communication;
+using Obvilix.Server.SoapComm;
 using Obvilix.Server.Common;
 
 namespace Obvilix.Core.CommunicationProvider
@@ -9,6 +10,10 @@ namespace Obvilix.Core.CommunicationProvider
 }
 
 namespace Obvilix.Core.Server.Communication
+{
+}
+
+namespace Obvilix.Core.Server
 {
     /// <summary>
     /// The server's communication with workstation agents, as the task processor holds it and hands it

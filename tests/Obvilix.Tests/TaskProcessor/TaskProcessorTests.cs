@@ -1,0 +1,120 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Obvilix.Console.SDK;
+using Obvilix.Server.Common;
+using Obvilix.Server.TaskProcessor;
+using Obvilix.Stubs.AgentHost;
+using Xunit;
+
+namespace Obvilix.Tests.TaskProcessor
+{
+    public class TaskProcessorTests : IDisposable
+    {
+        readonly AgentHost m_Agent;
+        readonly TestCore m_Core;
+        readonly TaskProcessorBase m_Processor;
+
+        public TaskProcessorTests()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            m_Core = new TestCore();
+            m_Agent = new AgentHost(port, Obvilix.Tests.Agent.TestCertificate.PublicOnly());
+            m_Agent.Start();
+            m_Processor = new TaskProcessorBase(m_Core, m_Core.Loadins);
+            m_Processor.StartProcessingTasks();
+        }
+
+        public void Dispose()
+        {
+            m_Processor.Shutdown();
+            m_Agent.Dispose();
+        }
+
+        Task NewTask(ActionId action, ETaskTense tense, params WorkstationInfo[] workstations)
+        {
+            var data = new TaskActionData(action) { TaskName = action.ToString() + " " + Guid.NewGuid().ToString("N") };
+            return m_Processor.Factory.CreateTask(data, new TaskWorkstations(workstations.ToList()), tense);
+        }
+
+        TaskWorkstations RunToEnd(Task task, TimeSpan limit)
+        {
+            Assert.True(m_Processor.Enqueue(task));
+            var watch = Stopwatch.StartNew();
+            while (m_Processor.GetTaskStatus(task.Id).Tense != ETaskTense.past)
+            {
+                Assert.True(watch.Elapsed < limit, "the task did not finish");
+                Thread.Sleep(100);
+            }
+            return m_Processor.GetTaskWorkstationsStatus(task.Id);
+        }
+
+        [Fact]
+        public void TaskRunNowReachesEachWorkstationThroughTheAgentAndRecordsTheirResults()
+        {
+            var first = m_Core.AddWorkstation("first", m_Agent.Port);
+            var second = m_Core.AddWorkstation("second", m_Agent.Port);
+            Task task = NewTask(TestCore.Echo, ETaskTense.RUNNING, first, second);
+
+            TaskWorkstations result = RunToEnd(task, TimeSpan.FromSeconds(60));
+
+            Assert.True(result.AllWorkstationsSucceeded);
+            foreach (var workstation in new[] { first, second })
+            {
+                var entry = (TaskActionLogEntry)result[workstation.Id].ActionResult;
+                Assert.Equal(task.Name, entry.Get<string>("text"));
+            }
+            var calls = m_Agent.Services.WmiInvocations;
+            Assert.Equal(new[] { first.Id, second.Id }.OrderBy(id => id.guid), calls.Select(call => call.Workstation).OrderBy(id => id.guid));
+            Assert.All(calls, call => Assert.Equal("TestProvider.Echo", call.ClassName + "." + call.MethodName));
+            Assert.Null(m_Core.Value(first.Id, Obvilix.Console.MMC.TaskColumnManager.ActiveTask));
+        }
+
+        [Fact]
+        public void ScheduledTaskRunsWhenTheSchedulerFiresIt()
+        {
+            var workstation = m_Core.AddWorkstation("scheduled", m_Agent.Port);
+            Task task = NewTask(TestCore.Echo, ETaskTense.SCHEDULED, workstation);
+            task.Schedule = m_Processor.Factory.CreateTaskSchedule();
+            task.Schedule.Add(m_Processor.Factory.CreateOneTimeTrigger(DateTime.Now.AddSeconds(2)));
+
+            TaskWorkstations result = RunToEnd(task, TimeSpan.FromSeconds(60));
+
+            Assert.True(result.AllWorkstationsSucceeded);
+            Assert.Single(m_Agent.Services.WmiInvocations, call => call.Workstation.Equals(workstation.Id));
+            Assert.True(m_Processor.CanDeleteThisTask(task.Id));
+        }
+
+        [Fact]
+        public void AgentServiceNotRunningIsRetriedUpToTheLimitThenTheWorkstationFails()
+        {
+            var workstation = m_Core.AddWorkstation("not started", m_Agent.Port);
+
+            TaskWorkstations result = RunToEnd(NewTask(TestCore.NotStarted, ETaskTense.RUNNING, workstation), TimeSpan.FromSeconds(30));
+
+            Assert.Equal(EWksState.failed, result[workstation.Id].WksState);
+            Assert.Equal((int)Obvilix.Console.Common.ETaskManagerActionFailureCode.wksServiceIsNotRunning, result[workstation.Id].ActionResult.ResultCode);
+            Assert.Equal(ServerConfig.Instance.TaskProcessor.MaxRetriesForAgentNotFoundError, m_Core.Loadins.Loadin.NotStartedCalls);
+        }
+
+        [Fact]
+        public void WorkstationThatDoesNotAnswerWithinTheActionTimeoutFails()
+        {
+            var workstation = m_Core.AddWorkstation("hanging", m_Agent.Port);
+            Task task = NewTask(TestCore.Hang, ETaskTense.RUNNING, workstation);
+            task.Behaviour.ActionTimeoutTime = TimeSpan.FromSeconds(1);
+
+            TaskWorkstations result = RunToEnd(task, TimeSpan.FromSeconds(8));
+
+            Assert.Equal(EWksState.failed, result[workstation.Id].WksState);
+            Assert.Equal((int)Obvilix.Console.Common.ETaskManagerActionFailureCode.wksThreadNotResponding, result[workstation.Id].ActionResult.ResultCode);
+        }
+    }
+}
