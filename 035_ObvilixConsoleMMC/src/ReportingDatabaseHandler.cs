@@ -5,8 +5,8 @@
 //
 // For PowerSaveLoadin.InitReportingDatabase (server side):
 //     new ReportingDatabaseHandler(ownerServer.RDBConnectionString).InitializePowerSaveTables();
-// creates the tables when missing and adds the "Default" policy, the "Default Consumption Profile"
-// (ECP id 0) and the default power cost (id 1).
+// creates the tables when missing and adds the "Default" policy (from the DefaultPsConfig
+// resource), the "Default Consumption Profile" (ECP id 0) and the default power cost (id 1).
 // Migration: GetMigrationNotDoneWorkstations lists the workstations of tbl_Workstations whose
 // savings have not yet been built from their history; InsertOrUpdateWorkstationStatus adds a
 // workstation's Power Save row, and InsertOrUpdateWorkstationSavingsAndConsumption marks it done.
@@ -90,7 +90,9 @@ namespace Obvilix.Console.MMC
             }
             if (GetPolicyIdFromName(DefaultPolicyName) == 0)
             {
-                Policy policy = new Policy();
+                // The default policy is the one of the default configuration resource.
+                string defaultConfig = (string)PowerSaveResourceMgr.GetObject("DefaultPsConfig");
+                Policy policy = ObjectToXmlSerializer.DeserializeXMLToObject<PowerSaveConfigSettings>(defaultConfig).Policy;
                 policy.Name = DefaultPolicyName;
                 policy.Timestamp = DateTime.Now.Ticks;
                 InsertOrUpdatePolicySettings(policy);
@@ -349,8 +351,8 @@ namespace Obvilix.Console.MMC
             {
                 profiles[profile.ECPId] = profile;
             }
-            string macFile = new PowerSaveServerConfiguration().PowerSaveMacECPFilePath;
-            if (bAddMacECP && File.Exists(macFile))
+            string macFile = bAddMacECP ? new PowerSaveServerConfiguration().PowerSaveMacECPFilePath : null;
+            if (macFile != null && File.Exists(macFile))
             {
                 Dictionary<int, string> macIdToName = new Dictionary<int, string>();
                 Dictionary<string, string> macNameToValue = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
@@ -676,7 +678,7 @@ namespace Obvilix.Console.MMC
             ForEachRow("SELECT w.WorkstationId, w.WorkstationGuid, w.WorkstationName, " +
                 "(SELECT TOP 1 i.IpAddress FROM tbl_MacAddresses m JOIN tbl_IpAdapters i ON i.MacAddressId = m.MacAddressId WHERE m.WorkstationId = w.WorkstationId), " +
                 "(SELECT TOP 1 m.MacAddress FROM tbl_MacAddresses m WHERE m.WorkstationId = w.WorkstationId), " +
-                "ISNULL(c.ProfileName, @DefaultProfile), (SELECT TOP 1 s.ServerName FROM tbl_CoreServers s WHERE CAST(s.ServerId AS nvarchar(50)) = @ServerId), " +
+                "ISNULL(c.ProfileName, @DefaultProfile), (SELECT TOP 1 s.ServerName FROM tbl_CoreServers s WHERE s.ServerId = TRY_CONVERT(uniqueidentifier, @ServerId)), " +
                 "ISNULL(pol.PolicyName, @DefaultPolicy), p.LastEventId, p.FirstEventTime, p.LastEventTime, p.LastExtraData, p.LastNativePowerAction " +
                 "FROM tbl_ps_Workstations p JOIN tbl_Workstations w ON w.WorkstationId = p.WorkstationId " +
                 "LEFT JOIN tbl_ps_ConsumptionProfiles c ON c.ProfileId = p.ProfileId LEFT JOIN tbl_ps_Policies pol ON pol.PolicyId = p.PolicyId " +

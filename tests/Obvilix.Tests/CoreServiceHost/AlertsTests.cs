@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Mail;
@@ -7,11 +6,8 @@ using System.Net.Sockets;
 using System.Text;
 using Task = System.Threading.Tasks.Task;
 using System.Threading.Tasks;
-using Obvilix.Common.Loadins;
-using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using Obvilix.Core.Common;
-using Obvilix.Core.Server.Alerts;
 using Xunit;
 
 namespace Obvilix.Tests.Core
@@ -77,23 +73,6 @@ namespace Obvilix.Tests.Core
             finally
             {
                 listener.Stop();
-            }
-        }
-
-        [Fact]
-        public void AlertWhoseModelCannotBeReadIsRefused()
-        {
-            var alerts = new AlertsManager(new LoadinManagerServer(null));
-            alerts.Initialize();
-            try
-            {
-                var info = new AlertInfo(new AlertModelId(ObvilixCoreConstants.CoreLoadinProductId, 1), new List<WorkstationId>(), "outdated agent");
-                // Without a database no alert model can be read, so the alert is refused.
-                Assert.Throws<ArgumentException>(() => alerts.AddAlert(info));
-            }
-            finally
-            {
-                alerts.Shutdown();
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
@@ -97,6 +98,14 @@ namespace Obvilix.Tests.EventReceiver
                     UseShellExecute = false,
                 });
                 Assert.True(SpinWait.SpinUntil(() => Listens(port), 30000), "the service did not open its port");
+                // mono-service starts to catch SIGTERM just after OnStart has returned.
+                Assert.True(SpinWait.SpinUntil(CatchesSigterm, 10000));
+            }
+
+            bool CatchesSigterm()
+            {
+                string caught = File.ReadAllLines("/proc/" + m_process.Id + "/status").First(line => line.StartsWith("SigCgt:"));
+                return (Convert.ToUInt64(caught.Substring(7).Trim(), 16) & (1UL << 14)) != 0;
             }
 
             static bool Listens(int port)

@@ -65,7 +65,7 @@ namespace Obvilix.Tests.TaskProcessor
 
             TaskWorkstations result = RunToEnd(task, TimeSpan.FromSeconds(60));
 
-            Assert.True(result.AllWorkstationsSucceeded);
+            Assert.True(result.AllWorkstationsSucceeded, string.Join("; ", result.All.Select(w => w.WksState + " " + (w.ActionResult == null ? "-" : w.ActionResult.ResultCode + " " + w.ActionResult.GetType() + " " + w.ActionResult.FailureMessage))));
             foreach (var workstation in new[] { first, second })
             {
                 var entry = (TaskActionLogEntry)result[workstation.Id].ActionResult;

@@ -30,7 +30,11 @@ namespace Obvilix.Tests.TaskProcessor
 
         static TestCore()
         {
-            // Retries come quickly, and the server certificate is the test certificate, found in the store.
+            // As the core server host does: its resources are loaded, retries come quickly, and the server certificate is the test certificate, found in the store.
+            if (!ConsoleResourceMgr.InitializeDone)
+            {
+                ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
+            }
             ServerConfig.Instance.TaskProcessor.InitialNonResponseDelay = TimeSpan.FromMilliseconds(200);
             ServerConfig.Instance.TaskProcessor.TaskStatusUpdatePeriod = TimeSpan.FromMilliseconds(100);
             X509Certificate2 certificate = Obvilix.Tests.Agent.TestCertificate.WithPrivateKey();

@@ -53,7 +53,8 @@ namespace Obvilix.Tests.UninstallCleanup
             {
                 File.Delete(Path.Combine(ObvilixCore, "Data", "file.txt"));
             }
-            // Puts back the console configuration the program removes, for the tests after these.
+            // Puts back the server folder and console configuration the program removes, for the tests after these.
+            Directory.CreateDirectory(Path.Combine(ObvilixCore, "Server"));
             if (!ConsoleResourceMgr.InitializeDone)
             {
                 ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);

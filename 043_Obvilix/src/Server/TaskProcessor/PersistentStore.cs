@@ -65,7 +65,7 @@ namespace Obvilix.Server.TaskProcessor
             }
             catch (Exception e)
             {
-                Tracer.Error("Cannot save the tasks", e);
+                Tracer.Error(e, "Cannot save the tasks");
                 return false;
             }
         }
@@ -95,7 +95,7 @@ namespace Obvilix.Server.TaskProcessor
                 }
                 catch (Exception e)
                 {
-                    Tracer.Error("Cannot read the tasks of " + file + "; was the loadin uninstalled?", e);
+                    Tracer.Error(e, "Cannot read the tasks of " + file + "; was the loadin uninstalled?");
                 }
             }
             return result;

@@ -75,7 +75,7 @@ namespace Obvilix.Server.TaskProcessor
             }
             catch (Exception e)
             {
-                Tracer.Error("Cannot read the saved action behaviours, the loadins' defaults are used", e);
+                Tracer.Error(e, "Cannot read the saved action behaviours, the loadins' defaults are used");
             }
         }
 
@@ -91,7 +91,7 @@ namespace Obvilix.Server.TaskProcessor
             }
             catch (Exception e)
             {
-                Tracer.Error("Cannot save the action behaviours", e);
+                Tracer.Error(e, "Cannot save the action behaviours");
             }
         }
 
