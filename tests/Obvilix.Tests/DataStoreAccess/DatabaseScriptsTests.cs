@@ -39,7 +39,7 @@ namespace Obvilix.Tests.DataStoreAccess
         [Fact]
         public void UnreachableServerCountsAsUnversionedAndUpgradesFromNothingToThisVersion()
         {
-            var upgrade = new ScriptsOfUpgrade("Data Source=127.0.0.1,1;Initial Catalog=ObvilixCore;User ID=sa;Password=pw;Connect Timeout=5");
+            var upgrade = new ScriptsOfUpgrade("Data Source=127.0.0.1,1;Initial Catalog=ObvilixCore;User ID=sa;Password=pw;Connect Timeout=5;Enlist=false");
             upgrade.HandleUpgrades();
 
             Assert.Equal(string.Empty, upgrade.From);

@@ -1,3 +1,4 @@
+extern alias PowerSave;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Remoting.Messaging;
@@ -6,6 +7,7 @@ using System.Threading;
 using System.Xml;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
+using PowerSave::Obvilix.Console.MMC;
 using Obvilix.Console.SDK;
 using Xunit;
 

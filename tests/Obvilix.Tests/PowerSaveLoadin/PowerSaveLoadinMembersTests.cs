@@ -1,3 +1,4 @@
+extern alias PowerSave;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,6 +8,7 @@ using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
+using PowerSave::Obvilix.Console.MMC;
 using Obvilix.Console.SDK;
 using Xunit;
 

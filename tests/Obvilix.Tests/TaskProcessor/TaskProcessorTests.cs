@@ -29,6 +29,7 @@ namespace Obvilix.Tests.TaskProcessor
             m_Agent = new AgentHost(port, Obvilix.Tests.Agent.TestCertificate.PublicOnly());
             m_Agent.Start();
             m_Processor = new TaskProcessorBase(m_Core, m_Core.Loadins);
+            m_Core.UseCertificate(m_Processor);
             m_Processor.StartProcessingTasks();
         }
 
@@ -50,10 +51,13 @@ namespace Obvilix.Tests.TaskProcessor
             var watch = Stopwatch.StartNew();
             while (m_Processor.GetTaskStatus(task.Id).Tense != ETaskTense.past)
             {
+                if (watch.Elapsed > limit) foreach (var w in m_Processor.GetTaskWorkstationsStatus(task.Id).All) System.Console.WriteLine("DEBUGT " + w.WksState + " " + (w.ActionResult == null ? "-" : w.ActionResult.ResultCode + " " + w.ActionResult.GetType().Name));
                 Assert.True(watch.Elapsed < limit, "the task did not finish");
                 Thread.Sleep(100);
             }
-            return m_Processor.GetTaskWorkstationsStatus(task.Id);
+            var r = m_Processor.GetTaskWorkstationsStatus(task.Id);
+            foreach (var w in r.All) System.Console.WriteLine("DEBUGR " + w.WksState + " " + (w.ActionResult == null ? "-" : w.ActionResult.ResultCode + " " + w.ActionResult.GetType().Name));
+            return r;
         }
 
         [Fact]
@@ -65,7 +69,7 @@ namespace Obvilix.Tests.TaskProcessor
 
             TaskWorkstations result = RunToEnd(task, TimeSpan.FromSeconds(60));
 
-            Assert.True(result.AllWorkstationsSucceeded, string.Join("; ", result.All.Select(w => w.WksState + " " + (w.ActionResult == null ? "-" : w.ActionResult.ResultCode + " " + w.ActionResult.GetType() + " " + w.ActionResult.FailureMessage))));
+            Assert.True(result.AllWorkstationsSucceeded);
             foreach (var workstation in new[] { first, second })
             {
                 var entry = (TaskActionLogEntry)result[workstation.Id].ActionResult;

@@ -17,9 +17,10 @@ namespace Obvilix.Tests.TaskProcessor
 {
     /// <summary>
     /// What the task processor runs in: a core server keeping workstation status in memory, one loadin
-    /// whose actions call the agent stand-in on 127.0.0.1, and the server certificate in the machine store.
+    /// whose actions call the agent stand-in on 127.0.0.1. Mono's machine certificate store keeps no private
+    /// keys, so the server certificate reaches the communication provider as the core's state (Certificate).
     /// </summary>
-    class TestCore : ICoreServer, IAdvancedWorkstationStatusProvider
+    class TestCore : ICoreServer, IAdvancedWorkstationStatusProvider, Obvilix.Core.ICommunicationProviderState
     {
         public static readonly ProductId Product = new ProductId(new Guid("{5A5E7C1D-0000-4000-8000-00000000A11C}"));
         public static readonly ActionId Echo = new ActionId(Product, "Echo");
@@ -30,7 +31,7 @@ namespace Obvilix.Tests.TaskProcessor
 
         static TestCore()
         {
-            // As the core server host does: its resources are loaded, retries come quickly, and the server certificate is the test certificate, found in the store.
+            // As the core server host does: its resources are loaded, retries come quickly, and the server certificate is the test certificate.
             if (!ConsoleResourceMgr.InitializeDone)
             {
                 ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
@@ -38,10 +39,6 @@ namespace Obvilix.Tests.TaskProcessor
             ServerConfig.Instance.TaskProcessor.InitialNonResponseDelay = TimeSpan.FromMilliseconds(200);
             ServerConfig.Instance.TaskProcessor.TaskStatusUpdatePeriod = TimeSpan.FromMilliseconds(100);
             X509Certificate2 certificate = Obvilix.Tests.Agent.TestCertificate.WithPrivateKey();
-            var store = new X509Store(StoreName.My, StoreLocation.LocalMachine);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(certificate);
-            store.Close();
             ServerConfig.Instance.DefaultCertificate = new CertificateConfig
             {
                 CertificateName = certificate.GetNameInfo(X509NameType.SimpleName, false),
@@ -64,16 +61,16 @@ namespace Obvilix.Tests.TaskProcessor
             var workstation = new WorkstationId(Guid.NewGuid());
             Update(new[] { new WorkstationStatus(workstation, new List<StatusItem>
             {
-                Core("ServerId", StatusItemType.String, ServerConfig.Instance.ServerId.ToString()),
-                Core("MachineName", StatusItemType.String, name),
-                Core("IpAdapters", StatusItemType.String, "00-11-22-33-44-55/127.0.0.1/255.0.0.0"),
-                Core("WksPortNo", StatusItemType.Int, port),
-                Core("Version", StatusItemType.String, "4.5.0.0"),
+                CoreItem("ServerId", StatusItemType.String, ServerConfig.Instance.ServerId.ToString()),
+                CoreItem("MachineName", StatusItemType.String, name),
+                CoreItem("IpAdapters", StatusItemType.String, "00-11-22-33-44-55/127.0.0.1/255.0.0.0"),
+                CoreItem("WksPortNo", StatusItemType.Int, port),
+                CoreItem("Version", StatusItemType.String, "4.5.0.0"),
             }) });
             return new WorkstationInfo(workstation, name);
         }
 
-        static StatusItem Core(string id, StatusItemType type, object value)
+        static StatusItem CoreItem(string id, StatusItemType type, object value)
         {
             return new StatusItem(new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, id, true), type, value);
         }
@@ -115,6 +112,21 @@ namespace Obvilix.Tests.TaskProcessor
             {
                 return workstations.Where(m_Status.ContainsKey).ToDictionary(w => w, w => m_Status[w]);
             }
+        }
+
+        public X509Certificate2 Certificate { get { return Obvilix.Tests.Agent.TestCertificate.WithPrivateKey(); } }
+        public ICoreBase Core { get { return this; } }
+
+        /// <summary>
+        /// Has the task processor and the loadin's actions talk to the agents with this core's certificate.
+        /// </summary>
+        public void UseCertificate(Obvilix.Server.TaskProcessor.TaskProcessorBase processor)
+        {
+            var field = typeof(Obvilix.Server.TaskProcessor.TaskProcessorBase).GetField("m_netComm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            ((IDisposable)field.GetValue(processor)).Dispose();
+            var communication = new Obvilix.Core.Server.TaskCommunicationProvider(this);
+            field.SetValue(processor, communication);
+            Loadins.Loadin.Initialize(CultureInfo.InvariantCulture, communication);
         }
 
         public IAdvancedWorkstationStatusProvider AdvancedWorkstationStatus { get { return this; } }

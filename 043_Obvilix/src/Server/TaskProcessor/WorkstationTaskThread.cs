@@ -93,7 +93,7 @@ namespace Obvilix.Server.TaskProcessor
             }
             catch (Exception e)
             {
-                Tracer.Error(e, string.Format("{0}: the action failed on workstation {1}", TaskId, workstation));System.Console.Error.WriteLine("DEBUGX " + e);
+                Tracer.Error(e, string.Format("{0}: the action failed on workstation {1}", TaskId, workstation));System.Console.Error.WriteLine("DEBUGX " + e.GetType() + e.Message);
                 ThreadProcInfo.Done(new ExceptionResult());
             }
         }
