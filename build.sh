@@ -6,5 +6,25 @@ export MONO_IOMAP=all
 dotnet build Obvilix.sln -nologo -v q -clp:ErrorsOnly
 if [ "${1:-}" = "test" ]; then
   runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-  xvfb-run -a mono "$runner" bin/Obvilix.Tests.dll -parallel none -noshadow
+  # The tests share static state (resource managers, settings, ports), so each test folder's
+  # namespace runs in its own xunit process, one after another. A run that ends without its
+  # summary (Mono crashed or hung) is tried once more; failed tests are not.
+  log=$(mktemp)
+  failed=""
+  for ns in $(sed -n 's/.*<Compile Include="\([^"\\]*\)\\\*\*\\\*\.cs".*/\1/p' tests/Obvilix.Tests/Obvilix.Tests.csproj \
+      | while read -r dir; do grep -h '^namespace Obvilix\.Tests' tests/Obvilix.Tests/"$dir"/*.cs; done \
+      | awk '{print $2}' | sort -u); do
+    for attempt in 1 2; do
+      echo "=== $ns"
+      rc=0
+      timeout 300 xvfb-run -a mono "$runner" bin/Obvilix.Tests.dll -parallel none -noshadow -namespace "$ns" 2>&1 | tee "$log" || rc=$?
+      grep -q "Total: [0-9]*, Errors: 0, Failed: 0" "$log" && [ $rc = 0 ] && break
+      if [ $attempt = 2 ] || { grep -q "Total: " "$log" && ! grep -q "Errors: 0, Failed: 0" "$log"; }; then
+        failed="$failed $ns"; break
+      fi
+    done
+  done
+  rm -f "$log"
+  if [ -n "$failed" ]; then echo "FAILED:$failed"; exit 1; fi
+  echo "All test namespaces passed."
 fi

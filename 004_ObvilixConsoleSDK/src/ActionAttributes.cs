@@ -8,10 +8,9 @@ namespace Obvilix.Console.SDK
     [Flags]
     public enum ActionAttributes : int
     {
-        /// <summary>
-        /// No 0x1 bit is defined.
-        /// </summary>
         None                        = 0x00000,
+        /// <summary>The console asks before a task runs it on the management server.</summary>
+        WarnIfTargetCoreServer      = 0x00001,
         Visible                     = 0x00002,
         SingleWorkstationAction     = 0x00004,
         MultiWorkstationAction      = 0x00008,
@@ -44,6 +43,10 @@ namespace Obvilix.Console.SDK
         SUPPORTS_WAKEUP             = 0x4000000,
         ACTION_REQUIRES_PROTECTION_DISABLED = 0x8000000,
         ACTION_REQUIRES_AE_UNLOCKED = 0x10000000,
+        /// <summary>The action may not be installed on the management server.</summary>
+        NoServerInstall             = 0x20000000,
+        /// <summary>The action may not run on the management server.</summary>
+        NoServerExecution           = 0x40000000,
 
         // Other names callers give the flags above.
         ShowInActionList            = Visible,

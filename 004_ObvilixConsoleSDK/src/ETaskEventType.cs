@@ -53,6 +53,9 @@ namespace Obvilix.Console.SDK
         TaskEventType_Changed           = statusChange,
         TaskEventType_Active            = taskStarted,
         TaskEventType_WorkstationsChanged = taskWorkstationListChanged,
-        TaskEventType_Deleted           = taskDeleted
+        TaskEventType_Deleted           = taskDeleted,
+        Option_TaskCompleted_DoNotRepeat = taskFinished,
+        WorkstationRetriesExhaustedTask = completedAvailableWorkstations,
+        WorkstationTimeoutTask          = noAvailableWorkstations
     }
 }

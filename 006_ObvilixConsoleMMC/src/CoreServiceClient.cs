@@ -905,6 +905,8 @@ namespace Obvilix.Console.MMC
             }
         }
 
+        UniqueId ICoreConsole.ServerId => ServerId;
+
         /// <summary>
         ///     Get a loadin's configuration
         /// </summary>
@@ -1251,8 +1253,8 @@ namespace Obvilix.Console.MMC
 
             switch (args.EventType)
             {
-                case EMembershipEventType.EMembershipUserDeleted:
-                case EMembershipEventType.EMembershipUserRolesChanged:
+                case EMembershipEventType.UserDeleted:
+                case EMembershipEventType.UserRolesChanged:
                     // Disconnect disposes the membership proxy that is raising this event. It
                     // therefore runs on a new thread instead of inside the proxy's own callback.
                     DisconnectInSeperateThread();
@@ -1424,9 +1426,9 @@ namespace Obvilix.Console.MMC
                     }
                 }
                 Tracer.Assert(statusInfo != null);
-                // Items marked CustomDisplay are formatted by their loadin. A
+                // Items marked CanGenerateOwnDisplayString are formatted by their loadin. A
                 // NullReferenceException thrown by that code becomes an empty string.
-                if (statusInfo != null && (statusInfo.Options & StatusItemInfo.StatusOptions.CustomDisplay) == StatusItemInfo.StatusOptions.CustomDisplay)
+                if (statusInfo != null && (statusInfo.Options & StatusItemOptions.CanGenerateOwnDisplayString) == StatusItemOptions.CanGenerateOwnDisplayString)
                 {
                     try
                     {

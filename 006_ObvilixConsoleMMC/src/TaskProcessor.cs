@@ -174,9 +174,9 @@ namespace Obvilix.Console.MMC
             ActionInfo actionInfo = CoreClient.LoadinManager.FindLoadin(task.Configuration.ActionId.ProductId).GetActionInfo(task.Configuration.ActionId);
             bool isCoreAction = actionInfo.ActionId.ProductId == ObvilixCoreConstants.CoreLoadinProductId;
             // The no-server flags apply only to non-core actions, so core actions never set them.
-            bool disallowServerInstall = (!isCoreAction) && ((actionInfo.Attributes & EActionAttributes.ActionAttributeNoServerInstall) == EActionAttributes.ActionAttributeNoServerInstall);
-            bool disallowServerExecution = (!isCoreAction) && ((actionInfo.Attributes & EActionAttributes.ActionAttributeNoServerExecution) == EActionAttributes.ActionAttributeNoServerExecution);
-            bool promptOnServerExecution = (!disallowServerInstall) && (!disallowServerExecution) && ((actionInfo.Attributes & EActionAttributes.ActionAttributeWarnIfTargetCoreServer) == EActionAttributes.ActionAttributeWarnIfTargetCoreServer);
+            bool disallowServerInstall = (!isCoreAction) && ((actionInfo.Attributes & ActionAttributes.NoServerInstall) == ActionAttributes.NoServerInstall);
+            bool disallowServerExecution = (!isCoreAction) && ((actionInfo.Attributes & ActionAttributes.NoServerExecution) == ActionAttributes.NoServerExecution);
+            bool promptOnServerExecution = (!disallowServerInstall) && (!disallowServerExecution) && ((actionInfo.Attributes & ActionAttributes.WarnIfTargetCoreServer) == ActionAttributes.WarnIfTargetCoreServer);
 
             // Matches only when AllowedServerActions has no bits beyond
             // AllowOnAllWorkstationTypesFlag; the online-status check is excluded so it never

@@ -34,6 +34,7 @@ namespace Obvilix.Console.MMC
 			public static readonly StatusItemId lastOnlineUpdatedTime = Core("LastOnlineUpdatedTime");
 			public static readonly StatusItemId BestAddress = Core("BestAddress");
 			public static readonly StatusItemId ServerId = Core("ServerId");
+			public static readonly StatusItemId MachineName = Core("MachineName");
 
 			static StatusItemId Core(string id)
 			{
@@ -71,6 +72,15 @@ namespace Obvilix.Console.MMC
 				return (T)Enum.ToObject(typeof(T), Convert.ToInt64(value));
 			}
 			return (T)Convert.ChangeType(value, typeof(T));
+		}
+
+		/// <summary>
+		/// Whether the workstation is the machine the management server runs on.
+		/// </summary>
+		public static bool IsCoreServer(this WorkstationStatus status, Obvilix.Common.Services.CoreConfiguration core)
+		{
+			string name = status.SafeGetValue(StatusItems.MachineName, string.Empty);
+			return name.Length > 0 && string.Equals(name, core.ServerHostName, StringComparison.OrdinalIgnoreCase);
 		}
 	}
 

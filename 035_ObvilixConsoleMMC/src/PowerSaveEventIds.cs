@@ -96,9 +96,9 @@ namespace Obvilix.Console.MMC
     /// </summary>
     public enum PowerSaveAlertModelType
     {
-        LicenseExpired = 2001,
-        WorkstationRunningOlderProductVersion = 2002,
-        PolicyAdjustmentRequest = 2003
+        LicenseExpired = Alerts.PowerSaveAlertModel.ProductLicenseExpired,
+        WorkstationRunningOlderProductVersion = Alerts.PowerSaveAlertModel.WksRunningOlderProductVersion,
+        PolicyAdjustmentRequest = Alerts.PowerSaveAlertModel.PolicyAdjustmentRequest
     }
 
     /// <summary>

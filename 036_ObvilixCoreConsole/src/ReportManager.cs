@@ -551,7 +551,8 @@ namespace Obvilix.Core.Console
                 string fileNameHash = EscapeFileName(Path.GetFileName(filePathInReport));
                 string storagePath = Path.Combine(Path.GetDirectoryName(filePathInReport), fileNameHash);
 
-                if (!storagePath.Equals(filePathInReport, StringComparison.CurrentCultureIgnoreCase))
+                // The names are compared: under Mono, GetDirectoryName turns the backslashes of the directory into slashes.
+                if (!fileNameHash.Equals(Path.GetFileName(filePathInReport), StringComparison.CurrentCultureIgnoreCase))
                 {
                     File.Copy(filePathInReport, storagePath, true);
                     fileNamesMap.Add(fileNameHash, Path.GetFileName(filePathInReport));
@@ -837,6 +838,7 @@ namespace Obvilix.Core.Console
         {
             string tempPath = Path.Combine(GetTempPathForReport(reportId), "t"); //the "t" is to make sure that we don't delete the report by accident later on if GetTempPathForReport ever returns a directory named "data"
             Directory.CreateDirectory(tempPath);
+            destFilepathInReport = destFilepathInReport.Replace('\\', Path.DirectorySeparatorChar);
 
             string destName = Path.GetFileName(destFilepathInReport);
             string destDir = Path.GetDirectoryName(destFilepathInReport);

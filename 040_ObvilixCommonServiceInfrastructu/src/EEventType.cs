@@ -11,7 +11,8 @@ namespace Obvilix.Common.ServiceInfrastructure
         UserCreated         = 0x1,
         UserDeleted         = 0x2,
         UserActivated       = 0x4,
-        UserDeactivated     = 0x8
+        UserDeactivated     = 0x8,
+        UserRolesChanged    = 0x10
     }
 
     [Flags]

@@ -296,8 +296,8 @@ namespace Obvilix.Common.ServiceInfrastructure
         }
 
         /// <summary>
-        /// Returns the first interface carrying ServiceContractAttribute, in GetInterfaces order;
-        /// when the type itself is a contract interface, it wins over inherited ones.
+        /// Returns the most derived interface carrying ServiceContractAttribute; when the type
+        /// itself is a contract interface, it wins over inherited ones.
         /// </summary>
         protected virtual Type GetServiceContract(Type baseType)
         {
@@ -307,10 +307,9 @@ namespace Obvilix.Common.ServiceInfrastructure
             {
                 Object[] attributes = iface.GetCustomAttributes(typeof(ServiceContractAttribute), true);
 
-                if (attributes != null && attributes.Length > 0)
+                if (attributes != null && attributes.Length > 0 && (contract == null || contract.IsAssignableFrom(iface)))
                 {
                     contract = iface;
-                    break;
                 }
             }
 

@@ -20,5 +20,19 @@ namespace Obvilix.Console.Common
             DescriptionAttribute[] attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             return attributes.Length > 0 ? ConsoleResourceMgr.GetString(attributes[0].Description) : value.ToString();
         }
+
+        /// <summary>
+        /// The text of the resource tag in the member's Description attribute; defaultDescription
+        /// for a member without one.
+        /// </summary>
+        public static string GetDescription(this Enum value, string defaultDescription)
+        {
+            FieldInfo field = value.GetType().GetField(value.ToString());
+            if (field == null || !field.IsDefined(typeof(DescriptionAttribute), false))
+            {
+                return defaultDescription;
+            }
+            return value.GetDescription();
+        }
     }
 }

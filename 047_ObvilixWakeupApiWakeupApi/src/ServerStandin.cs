@@ -48,7 +48,7 @@ namespace Obvilix.WakeupApi.WakeupApi
 
         
         private WorkstationStatusProvider m_WorkstationStatusProvider;
-        public CoreLoadin coreLoadin;
+        public ObvilixCoreLoadin coreLoadin;
 
         /// <summary>
         /// groupsManager may be null, in which case a manager bound to this instance is created.
@@ -85,7 +85,7 @@ namespace Obvilix.WakeupApi.WakeupApi
 
             LoadinManager = new LoadinManagerServer(this);
 
-            coreLoadin = new CoreLoadin(ConsoleResourceMgr.CurrCulture, false);
+            coreLoadin = new ObvilixCoreLoadin(ConsoleResourceMgr.CurrCulture, false);
             // Only the Computed flag bit is tested, so items that carry other options as well are
             // still included.
             var computedStatusItems = coreLoadin.StatusInfo.Where(item => (item.Options & StatusItemOptions.Computed) == StatusItemOptions.Computed);

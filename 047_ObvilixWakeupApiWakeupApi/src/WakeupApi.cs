@@ -713,7 +713,7 @@ namespace Obvilix.WakeupApi.WakeupApi
     public class Parameters
     {
         public ServerStandin serverStandin;
-        public Obvilix.Console.MMC.CoreLoadin coreLoadin;
+        public Obvilix.Console.MMC.ObvilixCoreLoadin coreLoadin;
         public ActionInfo wakeUpActionInfo;
         public ITaskProcessor taskProcessorHelper;
         public WorkstationGroupsManagerServer groupManager;

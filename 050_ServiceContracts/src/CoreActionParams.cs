@@ -10,6 +10,12 @@ namespace Obvilix.Console.MMC
     [Serializable]
     public class WakeupActionParams : TaskActionParams
     {
+        /// <summary>
+        /// How long the action waits for a woken workstation, and whether it pings it to know.
+        /// </summary>
+        public int MaxWaitTimeForWorkstationWakeup { get; set; }
+        public bool WaitsForPing { get; set; }
+
         public WakeupActionParams()
             : base(CoreLoadinConstants.wakeupActionId)
         {
@@ -18,6 +24,8 @@ namespace Obvilix.Console.MMC
         protected WakeupActionParams(WakeupActionParams src)
             : base(src)
         {
+            MaxWaitTimeForWorkstationWakeup = src.MaxWaitTimeForWorkstationWakeup;
+            WaitsForPing = src.WaitsForPing;
         }
 
         public override TaskActionParams Clone()

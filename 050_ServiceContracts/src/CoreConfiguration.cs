@@ -22,7 +22,13 @@ namespace Obvilix.Common.Services
             SmtpServer = new SmtpServerConfiguration();
             CoreEtl = new CoreEtlConfiguration();
             CoreAlertsConfig = new CoreAlertsConfiguration();
+            ServerHostName = Environment.MachineName;
         }
+
+        /// <summary>
+        /// The machine the configuration was made on: the server's, for the one CoreConfig.svc hands out.
+        /// </summary>
+        public string ServerHostName { get; set; }
 
         public CertificateConfiguration Certificate { get; set; }
         public SqlConfiguration DataStore { get; set; }

@@ -139,7 +139,7 @@ namespace Obvilix.Server.Common
             char c = loc[loc.Length - 1];
             if (c == '\\' || c == '/')
                 return loc;
-            return loc + @"\";
+            return loc + Path.DirectorySeparatorChar;
         }
         #region Web Console Constants
         public const string WebSiteName = @"ObvilixWebSiteV30";

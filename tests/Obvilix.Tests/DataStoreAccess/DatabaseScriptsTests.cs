@@ -43,9 +43,9 @@ namespace Obvilix.Tests.DataStoreAccess
             upgrade.HandleUpgrades();
 
             Assert.Equal(string.Empty, upgrade.From);
-            Assert.Equal("4.5", upgrade.To);
+            Assert.Equal("4.50", upgrade.To);
             string script = Assert.Single(upgrade.Select(DBCommon.DBCommon.UpgradeScriptsPath, upgrade.From, upgrade.To));
-            Assert.Equal("4.5", Path.GetFileName(Path.GetDirectoryName(script)));
+            Assert.Equal("4.50", Path.GetFileName(Path.GetDirectoryName(script)));
         }
 
         [Fact]

@@ -90,7 +90,7 @@ namespace Obvilix.Tests.ServerCommon
             Assert.Equal(data + @"\Obvilix\Obvilix Core 3\Server\", ServerConstants.ServerConfigPath);
             Assert.Equal(ServerConstants.ServerConfigPath + @"Backup\", ServerConstants.BackupDataFolder);
             Assert.Equal(data + @"\Obvilix\Obvilix Core 3\Server\ObvilixWebSiteV30\ObvilixCoreWebConsole\Wol", ServerConstants.WolDirectoryPhysicalPath);
-            Assert.Equal(Path.GetDirectoryName(typeof(ServerConstants).Assembly.Location) + @"\", ServerConstants.GetExecutionDir());
+            Assert.Equal(Path.GetDirectoryName(typeof(ServerConstants).Assembly.Location) + Path.DirectorySeparatorChar, ServerConstants.GetExecutionDir());
         }
     }
 }

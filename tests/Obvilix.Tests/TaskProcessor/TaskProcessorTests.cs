@@ -51,13 +51,10 @@ namespace Obvilix.Tests.TaskProcessor
             var watch = Stopwatch.StartNew();
             while (m_Processor.GetTaskStatus(task.Id).Tense != ETaskTense.past)
             {
-                if (watch.Elapsed > limit) foreach (var w in m_Processor.GetTaskWorkstationsStatus(task.Id).All) System.Console.WriteLine("DEBUGT " + w.WksState + " " + (w.ActionResult == null ? "-" : w.ActionResult.ResultCode + " " + w.ActionResult.GetType().Name));
-                Assert.True(watch.Elapsed < limit, "the task did not finish");
+                Assert.True(watch.Elapsed < limit, "the task did not finish: " + string.Join(", ", m_Processor.GetTaskWorkstationsStatus(task.Id).All.Select(w => w.WksState + " " + (w.ActionResult == null ? "" : w.ActionResult.ResultCode.ToString()))));
                 Thread.Sleep(100);
             }
-            var r = m_Processor.GetTaskWorkstationsStatus(task.Id);
-            foreach (var w in r.All) System.Console.WriteLine("DEBUGR " + w.WksState + " " + (w.ActionResult == null ? "-" : w.ActionResult.ResultCode + " " + w.ActionResult.GetType().Name));
-            return r;
+            return m_Processor.GetTaskWorkstationsStatus(task.Id);
         }
 
         [Fact]
@@ -66,10 +63,12 @@ namespace Obvilix.Tests.TaskProcessor
             var first = m_Core.AddWorkstation("first", m_Agent.Port);
             var second = m_Core.AddWorkstation("second", m_Agent.Port);
             Task task = NewTask(TestCore.Echo, ETaskTense.RUNNING, first, second);
+            // One agent stand-in answers for both and holds one session key at a time: one workstation after the other.
+            task.Behaviour.RecommendedParallelWorkstations = 1;
 
             TaskWorkstations result = RunToEnd(task, TimeSpan.FromSeconds(60));
 
-            Assert.True(result.AllWorkstationsSucceeded);
+            Assert.True(result.AllWorkstationsSucceeded, string.Join(", ", result.All.Select(w => w.WksState + " " + w.ActionResult.ResultCode)));
             foreach (var workstation in new[] { first, second })
             {
                 var entry = (TaskActionLogEntry)result[workstation.Id].ActionResult;

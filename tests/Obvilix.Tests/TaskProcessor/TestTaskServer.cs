@@ -31,25 +31,30 @@ namespace Obvilix.Tests.TaskProcessor
 
         static TestCore()
         {
-            // As the core server host does: its resources are loaded, retries come quickly, and the server certificate is the test certificate.
+            // As the core server host does: its resources are loaded. Retries come quickly (TaskProcess
+            // reads the delay once).
             if (!ConsoleResourceMgr.InitializeDone)
             {
                 ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
             }
             ServerConfig.Instance.TaskProcessor.InitialNonResponseDelay = TimeSpan.FromMilliseconds(200);
-            ServerConfig.Instance.TaskProcessor.TaskStatusUpdatePeriod = TimeSpan.FromMilliseconds(100);
-            X509Certificate2 certificate = Obvilix.Tests.Agent.TestCertificate.WithPrivateKey();
-            ServerConfig.Instance.DefaultCertificate = new CertificateConfig
-            {
-                CertificateName = certificate.GetNameInfo(X509NameType.SimpleName, false),
-                CertificateThumbprint = certificate.Thumbprint
-            };
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Obvilix.Server.TaskProcessor.TaskProcess).TypeHandle);
         }
 
         public TestLoadinManager Loadins { get; private set; }
 
         public TestCore()
         {
+            // Set for each test, as ServerConfig reloads when its file changes: tasks are saved at once
+            // (a wait would hold a pool thread), and the server certificate.
+            ServerConfig.Instance.TaskProcessor.TaskStatusUpdatePeriod = TimeSpan.FromMilliseconds(100);
+            ServerConfig.Instance.TaskProcessor.PersistenceInterval = TimeSpan.Zero;
+            X509Certificate2 certificate = Certificate;
+            ServerConfig.Instance.DefaultCertificate = new CertificateConfig
+            {
+                CertificateName = certificate.GetNameInfo(X509NameType.SimpleName, false),
+                CertificateThumbprint = certificate.Thumbprint
+            };
             Loadins = new TestLoadinManager(this);
         }
 

@@ -10,6 +10,7 @@ using EActiveTimeForAction = Obvilix.Server.TaskProcessor.EditActionBehaviour.EA
 using ActiveTimeInfo = Obvilix.Server.TaskProcessor.EditActionBehaviour.ActiveTimeInfo;
 using WeekInfo = Obvilix.Server.TaskProcessor.TaskSchedulerDlg.WeekInfo;
 using DaysInfo = Obvilix.Server.TaskProcessor.TaskSchedulerDlg.DaysInfo;
+using ETriggerType = Obvilix.Server.TaskProcessor.TaskSchedulerDlg.ETriggerType;
 
 namespace Obvilix.Server.TaskProcessor
 {

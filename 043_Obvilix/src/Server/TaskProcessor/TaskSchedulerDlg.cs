@@ -24,6 +24,7 @@ namespace Obvilix.Server.TaskProcessor
             RunWeekly,
             RunMonthly,
             RunMonthlyDOW,
+            EtriggerType_NotAvailable,
         }
 
         /// <summary>

@@ -93,7 +93,7 @@ namespace Obvilix.Server.TaskProcessor
             }
             catch (Exception e)
             {
-                Tracer.Error(e, string.Format("{0}: the action failed on workstation {1}", TaskId, workstation));System.Console.Error.WriteLine("DEBUGX " + e.GetType() + e.Message);
+                Tracer.Error(e, string.Format("{0}: the action failed on workstation {1}", TaskId, workstation));
                 ThreadProcInfo.Done(new ExceptionResult());
             }
         }
@@ -120,8 +120,17 @@ namespace Obvilix.Server.TaskProcessor
                 ThreadProcInfo.ThreadProcResult = new TaskManagerActionResult(ETaskManagerActionFailureCode.wksThreadNotResponding);
                 ThreadExpiredError = true;
             }
-            Finished = true;
-            m_taskProcessor.ThreadManager.RegisterThread(this);
+            // Under the lock, so that a Dispose (which the task may start as soon as it sees Finished)
+            // unregisters the thread after it is registered as finished.
+            lock (this)
+            {
+                if (m_disposed)
+                {
+                    return;
+                }
+                Finished = true;
+                m_taskProcessor.ThreadManager.RegisterThread(this);
+            }
             m_taskWaitHandle.Set();
         }
 
@@ -135,11 +144,14 @@ namespace Obvilix.Server.TaskProcessor
 
         public void Dispose()
         {
-            if (m_disposed)
+            lock (this)
             {
-                return;
+                if (m_disposed)
+                {
+                    return;
+                }
+                m_disposed = true;
             }
-            m_disposed = true;
             if (m_doneWait != null)
             {
                 m_doneWait.Unregister(null);

@@ -1,4 +1,4 @@
--- 4.5 keeps its version in tbl_DBVersion; the upgrade writes the version row after this script.
+-- 4.50 keeps its version in tbl_DBVersion; the upgrade writes the version row after this script.
 USE [ObvilixCore]
 GO
 IF OBJECT_ID(N'[dbo].[tbl_DBVersion]', N'U') IS NULL
