@@ -615,6 +615,24 @@ namespace Obvilix.Console.MMC
                     }
                 }
 
+                // The summary and detailed report XSLTs, each resource named as its file.
+                foreach (string xsltName in new string[] { "FullOperationReport_Summary", "AuditModeReport_Summary", "AuditModeReport_Detailed", "FullOperationReport_Detailed" })
+                {
+                    xsltFilePath = XslTransformsDir + xsltName + ".xslt";
+                    if (!File.Exists(xsltFilePath))
+                    {
+                        object resourceObject = PowerSaveResourceMgr.GetObject(xsltName);
+                        if (resourceObject.GetType() == typeof(String) && ((String)resourceObject).Length > 0)
+                        {
+                            using (StreamWriter sw = new StreamWriter(xsltFilePath, false, Encoding.Unicode))
+                            {
+                                sw.Write((String)resourceObject);
+                                sw.Close();
+                            }
+                        }
+                    }
+                }
+
                 // The Mac profile file is written from resources only when missing.
                 // RestoreValuesFromXml reads it right after this method, so it has to exist by
                 // then.
