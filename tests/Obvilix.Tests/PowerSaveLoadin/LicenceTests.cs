@@ -102,6 +102,7 @@ namespace Obvilix.Tests.PowerSave
             AlertInfo alert = (AlertInfo)alerts.CallsTo("AddAlert")[0].Args[0];
             Assert.Equal(2001, alert.ModelId.AlertTypeId);
             Assert.Equal(string.Format(PowerSaveResourceMgr.GetString("tag_am_ProductLicenseAboutExpireDetails"), "Obvilix Power Save Enterprise"), alert.Description);
+            Assert.Contains("Obvilix Power Save Enterprise", alert.Description);
 
             using (ExpiryNotificationDlg dialog = new ExpiryNotificationDlg(""))
             {
