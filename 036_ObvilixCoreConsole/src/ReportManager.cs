@@ -879,7 +879,8 @@ namespace Obvilix.Core.Console
 
             string sourceEscapedName = Path.Combine(Path.GetDirectoryName(sourceFilePath), fileName);
 
-            if (sourceEscapedName.Equals(sourceFilePath, StringComparison.CurrentCultureIgnoreCase))
+            // The names are compared: under Mono, GetDirectoryName turns the backslashes of the directory into slashes.
+            if (fileName.Equals(Path.GetFileName(sourceFilePath), StringComparison.CurrentCultureIgnoreCase))
             //Check for preventing duplicate entry for html file present in multiple actions
             {
                 using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(reportPath))
