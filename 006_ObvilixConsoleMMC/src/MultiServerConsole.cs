@@ -240,7 +240,6 @@ namespace Obvilix.Console.MMC
         {
             reportInfo.DisplayName = reportName;
             reportInfo.UnderConstructionHtml = initialViewMessage;
-            ReportManager.CreateReport(ref reportInfo);
             lock (m_CurrentReports)
             {
                 m_CurrentReports[reportInfo.ReportId] = reportInfo;
@@ -255,17 +254,11 @@ namespace Obvilix.Console.MMC
 
         public void FinalizeReport(ReportId id)
         {
-            ReportInfo reportInfo;
             lock (m_CurrentReports)
             {
-                if (!m_CurrentReports.TryGetValue(id, out reportInfo))
-                {
-                    return;
-                }
                 m_CurrentReports.Remove(id);
                 m_ReportCancelledHandlers.Remove(id);
             }
-            ReportManager.CheckinReport(ref reportInfo, true);
         }
 
         public void ReportCancelledSubscribe(ReportId reportId, ReportCancelledHandler handler)
@@ -315,12 +308,21 @@ namespace Obvilix.Console.MMC
         }
 
         /// <summary>
-        /// This console shows no scope tree, so there is no node to give or select.
+        /// This console shows no scope tree: only the Reports node is given, with the repository's
+        /// reports as its children, and a selected node is kept.
         /// </summary>
         public IConsoleScopeNode GetConsoleScopeNode(ConsoleNode nodeType)
         {
-            return null;
+            if (nodeType != ConsoleNode.Reports)
+            {
+                return null;
+            }
+            var reports = new ScopeNode("Reports", null, null);
+            reports.ScopeNodeChildren.AddRange(((ReportManager)ReportManager).Reports.Values.Select(r => new ScopeNode(r.DisplayName, reports, r)));
+            return reports;
         }
+
+        public IConsoleScopeNode SelectedScopeNode { get; private set; }
 
         public void SelectScopeNode(ScopeNodeId nodeId)
         {
@@ -328,6 +330,25 @@ namespace Obvilix.Console.MMC
 
         public void SelectScopeNode(IConsoleScopeNode scopeNode)
         {
+            SelectedScopeNode = scopeNode;
+        }
+
+        private class ScopeNode : IConsoleScopeNode
+        {
+            public ScopeNode(string displayName, IConsoleScopeNode parent, object tag)
+            {
+                DisplayName = displayName;
+                ScopeNodeParent = parent;
+                Tag = tag;
+            }
+
+            public string DisplayName { get; }
+            public ScopeNodeId ScopeNodeId { get; } = new ScopeNodeId();
+            public List<IConsoleScopeNode> ScopeNodeChildren { get; } = new List<IConsoleScopeNode>();
+            public IConsoleScopeNode ScopeNodeParent { get; }
+            public bool HasGroupInfo => false;
+            public GroupInfo GroupInfo => null;
+            public object Tag { get; }
         }
 
         #endregion ICoreConsole
