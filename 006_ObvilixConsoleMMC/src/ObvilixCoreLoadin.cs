@@ -53,7 +53,7 @@ namespace Obvilix.Console.MMC
 
         public override IList<StatusItemInfo> StatusInfo => new List<StatusItemInfo>();
 
-        public override IList<Privilege> ProductPrivileges => new List<Privilege>();
+        public override IList<Privilege> ProductPrivileges => new List<Privilege> { new Privilege(ObvilixCoreConstants.CoreLoadinProductId, "canEditPropertiesServer", "Edit server properties") };
 
         public override IList<PrivilegeGroup> DefaultPrivilegeGroups => new List<PrivilegeGroup>();
 
