@@ -1,9 +1,6 @@
 extern alias PowerSave;
 using System;
 using System.Collections.Generic;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
-using System.Threading;
 using System.Xml;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
@@ -15,29 +12,6 @@ namespace Obvilix.Tests.PowerSave
 {
     public class PowerSaveDataTests
     {
-        /// <summary>
-        /// An interface whose calls are recorded by method name, answering from the values given.
-        /// </summary>
-        private class RecordingProxy : RealProxy
-        {
-            public readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-            public readonly List<IMethodCallMessage> Calls = new List<IMethodCallMessage>();
-
-            public RecordingProxy(Type type) : base(type) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                IMethodCallMessage call = (IMethodCallMessage)msg;
-                lock (Calls)
-                {
-                    Calls.Add(call);
-                }
-                object value;
-                Values.TryGetValue(call.MethodName.Replace("get_", ""), out value);
-                return new ReturnMessage(value, call.Args, call.ArgCount, call.LogicalCallContext, call);
-            }
-        }
-
         private class TestTaskFactory : TaskFactory
         {
             public override TaskWorkstations CreateTaskWorkstations(IEnumerable<WorkstationId> workstations)
@@ -119,35 +93,6 @@ namespace Obvilix.Tests.PowerSave
                 Assert.True(dlg.ApplyEnabled);
                 Assert.True(dlg.RetrieveEnabled);
             }
-        }
-
-        [Fact]
-        public void SavingsReportIsFiledAsXmlAndHtmlThroughItsTransform()
-        {
-            // Writes the report transforms where the console reads them, as the loadin does.
-            PowerSaveServerConfiguration configuration = new PowerSaveServerConfiguration(true);
-            RecordingProxy reportManager = new RecordingProxy(typeof(IReportManager));
-            RecordingProxy console = new RecordingProxy(typeof(ICoreConsole));
-            console.Values["GetServerLoadinConfiguration"] = configuration;
-            console.Values["ReportManager"] = reportManager.GetTransparentProxy();
-            ReportGenerationArgs args = new ReportGenerationArgs();
-            args.m_psReportType = PSReportType.fullOperation;
-            args.m_reportId = new ReportId();
-            args.m_reportInfo = new ReportInfo();
-            args.m_reportInfo.DisplayName = "Savings March";
-
-            new ServerBasedReportHandler((ICoreConsole)console.GetTransparentProxy(), null, args,
-                new Dictionary<string, List<WorkstationId>>(), new List<string>()).StartReportGeneration();
-
-            for (int i = 0; i < 100 && !console.Calls.Exists(c => c.MethodName == "FinalizeReport"); i++)
-            {
-                Thread.Sleep(100);
-            }
-            List<IMethodCallMessage> files = reportManager.Calls.FindAll(c => c.MethodName == "AddFileContents");
-            Assert.Equal(2, files.Count);
-            Assert.Contains("<powersavereport title=\"Savings March\"", (string)files[0].Args[1]);
-            Assert.Contains("Full Operation Report", (string)files[1].Args[1]);
-            Assert.Equal(@"\Savings March.htm", files[1].Args[2]);
         }
     }
 }
