@@ -1,9 +1,8 @@
 using System;
-using System.Linq;
+using System.Diagnostics;
+using System.IO;
 using System.ServiceModel;
 using Microsoft.Web.Administration;
-using Obvilix.Server.Common;
-using Obvilix.WakeupApi.WakeupApi;
 using Obvilix.WakeupApi.WakeupApiContract;
 using Obvilix.WakeupApiManager;
 using Xunit;
@@ -20,29 +19,39 @@ namespace Obvilix.Tests.WakeupApi
         }
 
         [Fact]
-        public void ServiceHostedWhereTheManagerPutsItAnswersALookup()
+        public void HostServesTheServiceWhereTheManagerPutsIt()
         {
-            const int port = 7758;
-            var manager = new WakeupApiServiceManager(port);
-            Assert.Equal(0, manager.ConfigureWebService().ExeErrCode);
-            Assert.True(manager.EnableWakeupApiService(true));
+            byte[] savedIis = File.Exists(ServerManager.ConfigFilePath) ? File.ReadAllBytes(ServerManager.ConfigFilePath) : null;
+            File.Delete(ServerManager.ConfigFilePath);
+            Assert.Equal(0, new WakeupApiServiceManager(7758).ConfigureWebService().ExeErrCode);
 
-            // IIS would serve WakeupApiService.svc of the site's WakeupApi application on the site's http
-            // binding; Mono has no dual http channel, so the duplex contract goes over net.tcp at that port and path.
-            Site site = new ServerManager().Sites[ServerConfig.Instance.WebConsole.SiteName];
-            Application application = site.Applications["/WakeupApi"];
-            Assert.Equal("http", application.EnabledProtocols);
-            string address = "net.tcp://localhost:" + site.Bindings.First().BindingInformation.Split(':')[1] + application.Path + "/WakeupApiService.svc";
-
-            using (var host = new ServiceHost(new WakeupApiService(), new Uri(address)))
+            var start = new ProcessStartInfo("mono", "WakeupApiHost.exe") { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process host = Process.Start(start))
             {
-                host.AddServiceEndpoint(typeof(IWakeupApi), new NetTcpBinding(SecurityMode.None), "");
-                host.Open();
-                var factory = new DuplexChannelFactory<IWakeupApi>(new InstanceContext(new Callback()), new NetTcpBinding(SecurityMode.None), address);
-                IWakeupApi client = factory.CreateChannel();
-                // The groups manager always holds its root group.
-                Assert.Contains("Managed Workstations", client.GetWorkstationGroups());
-                factory.Close();
+                try
+                {
+                    string line = host.StandardOutput.ReadLine();
+                    string address = line.Substring(line.IndexOf("net.tcp://"));
+                    Assert.EndsWith(":7758/WakeupApi/WakeupApiService.svc", address);
+                    var factory = new DuplexChannelFactory<IWakeupApi>(new InstanceContext(new Callback()), new NetTcpBinding(SecurityMode.None), address);
+                    IWakeupApi client = factory.CreateChannel();
+                    // The groups manager always holds its root group.
+                    Assert.Contains("Managed Workstations", client.GetWorkstationGroups());
+                    // Lookups by name read the data store; with no SQL Server the call fails.
+                    Assert.Throws<FaultException>(() => client.GetWorkstations("PC"));
+                    factory.Abort();
+                }
+                finally
+                {
+                    if (!host.HasExited)
+                        host.Kill();
+                    host.WaitForExit();
+                    if (savedIis == null)
+                        File.Delete(ServerManager.ConfigFilePath);
+                    else
+                        File.WriteAllBytes(ServerManager.ConfigFilePath, savedIis);
+                }
             }
         }
     }
