@@ -12,13 +12,18 @@ namespace Obvilix.Server.DBMaintenance
     {
         public void UpgradeSP(Microsoft.SqlServer.Management.Smo.Server server)
         {
-            string[] name = server.Name.Split(new[] { '\\' }, 2);
+            // The upgrade's ServerConnection holds only a connection string, which SMO does not read
+            // into its server name and login: host, instance and login are taken from the string.
+            var connection = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(server.ConnectionContext.ConnectionString);
+            string[] name = connection.DataSource.Split(new[] { '\\' }, 2);
             var authInfo = new AuthenticationInfo();
-            authInfo.UseSqlAuth = !server.ConnectionContext.LoginSecure;
+            authInfo.UseSqlAuth = !connection.IntegratedSecurity;
+            // An empty user id makes DatabaseManager connect as the current Windows user.
+            authInfo.UserId = string.Empty;
             if (authInfo.UseSqlAuth)
             {
-                authInfo.UserId = server.ConnectionContext.Login;
-                authInfo.Password = server.ConnectionContext.Password;
+                authInfo.UserId = connection.UserID;
+                authInfo.Password = connection.Password;
             }
 
             var manager = new DatabaseManager(name[0], name.Length > 1 ? name[1] : string.Empty, authInfo);
