@@ -941,6 +941,9 @@ namespace Obvilix.Console.DataStore
 					m_trace.Trace("Failed to set up AutoClose to false. ");
 				}
 
+				// The reporting procedures (alert history, PowerSave) come from RDBStoredProcedures.dll.
+				InstallStoredProcAssembly("ObvilixCoreReporting", Obvilix.Console.Common.ConsoleConstants.SnapinDllExecutionDir() + "RDBStoredProcedures.dll");
+
 				return DeploymentResult.Ok;
 			}
 			catch (Microsoft.SqlServer.Management.Common.ConnectionFailureException e)
@@ -1800,9 +1803,10 @@ namespace Obvilix.Console.DataStore
 				foreach (Type type in lastCurrAsm.GetExportedTypes())
 				{
 					// Only public static methods of the exported type named like the assembly
-					// file, or of a type named UserDefinedFunctions, are deployed. Each method
-					// becomes a procedure or function with the same name.
-					if (type.Name.Equals(newAssemblyName) || type.Name.Equals("UserDefinedFunctions"))
+					// file, of a type named UserDefinedFunctions, or of the reporting procedures'
+					// type FCC_ReportingSP, are deployed. Each method becomes a procedure or
+					// function with the same name.
+					if (type.Name.Equals(newAssemblyName) || type.Name.Equals("UserDefinedFunctions") || type.Name.Equals("FCC_ReportingSP"))
 					{
 						foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Static))
 						{

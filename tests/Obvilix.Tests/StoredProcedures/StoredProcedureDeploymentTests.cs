@@ -35,5 +35,28 @@ namespace Obvilix.Tests.StoredProcedures
             // Old definitions of every name are dropped first.
             Assert.True(sql.IndexOf("DROP PROCEDURE [dbo].[GetLKSTimestamp]") < sql.IndexOf("CREATE PROCEDURE [dbo].[GetLKSTimestamp]"));
         }
+
+        [Fact]
+        public void ReportingDeploymentCreatesRDBStoredProceduresAndDeclaresEveryProcedureOfIt()
+        {
+            var manager = new DatabaseManager("127.0.0.1", string.Empty, new AuthenticationInfo { UseSqlAuth = true, UserId = "sa", Password = "pw" });
+            var server = (Microsoft.SqlServer.Management.Smo.Server)typeof(DatabaseManager).GetProperty("Server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+            server.ConnectionContext.SqlExecutionModes = SqlExecutionModes.CaptureSql;
+            // The file DeployReportingDatabase installs into ObvilixCoreReporting, after the tables script.
+            string dll = Obvilix.Console.Common.ConsoleConstants.SnapinDllExecutionDir() + "RDBStoredProcedures.dll";
+
+            var create = typeof(DatabaseManager).GetMethod("CreateAssembly", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Equal(DeploymentResult.Ok, create.Invoke(manager, new object[] { "ObvilixCoreReporting", "RDBStoredProcedures", dll }));
+            var deploy = typeof(DatabaseManager).GetMethod("DeployStoredProcedures", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True((bool)deploy.Invoke(manager, new object[] { "ObvilixCoreReporting", dll }));
+
+            string sql = string.Join("\n", server.ConnectionContext.CapturedSql.Text.Cast<string>());
+            Assert.Contains("USE ObvilixCoreReporting", sql);
+            Assert.Contains("CREATE ASSEMBLY RDBStoredProcedures FROM 0x4D5A", sql);
+            // Alert history (AlertsReportingDataStoreaAccess) calls these by name.
+            string[] procedures = Assembly.LoadFrom(dll).GetType("FCC_ReportingSP").GetMethods(BindingFlags.Public | BindingFlags.Static).Select(m => m.Name).ToArray();
+            Assert.All(procedures, name => Assert.Contains("CREATE PROCEDURE [dbo].[" + name + "] ", sql));
+            Assert.Contains("CREATE PROCEDURE [dbo].[AddAlert] @AlertDefinitionId [int],@AlertStatusId [int],@LogTime [datetime],@AlertDescription [nvarchar](4000) WITH EXECUTE AS CALLER AS EXTERNAL NAME [RDBStoredProcedures].[FCC_ReportingSP].[AddAlert]", sql);
+        }
     }
 }
