@@ -554,22 +554,31 @@ namespace Obvilix.Console.DataStore
             return table.Rows.Count > 0 ? new ProductId(new Guid((string)table.Rows[0][0])) : null;
         }
 
+        /// <summary>
+        /// The history deletions return the rows the database reports deleted.
+        /// </summary>
         public override int DeleteOldHistory(DateTime deleteToIncl)
         {
-            Fill("DeleteOldHistory", Param("@deleteToIncl", deleteToIncl));
-            return 0;
+            return Execute(conn =>
+            {
+                SqlCommand command = CreateProcedure("DeleteOldHistory", conn);
+                command.Parameters.Add(Param("@deleteToIncl", deleteToIncl));
+                return command.ExecuteNonQuery();
+            });
         }
 
         public override int DeleteWorkstationHistory(List<WorkstationId> workstationGuids, DateTime deleteFromIncl, DateTime deleteToIncl)
         {
-            Execute(conn => FillCommand(ProcedureWithTable(conn, "DeleteWorkstationHistory", "@tmpTableName", CreateWorkstationTable(conn, workstationGuids),
-                Param("@dtFromIncl", deleteFromIncl), Param("@dtToIncl", deleteToIncl))));
-            return 0;
+            return Execute(conn => ProcedureWithTable(conn, "DeleteWorkstationHistory", "@tmpTableName", CreateWorkstationTable(conn, workstationGuids),
+                Param("@dtFromIncl", deleteFromIncl), Param("@dtToIncl", deleteToIncl)).ExecuteNonQuery());
         }
 
+        /// <summary>
+        /// True when the database reports events newly marked to be deleted.
+        /// </summary>
         public override bool MarkEventsTobeDeleted(List<WorkstationProductEvent> workstationEvents)
         {
-            Execute(conn =>
+            return Execute(conn =>
             {
                 string table = TempTableName();
                 CreateCommand(string.Format("CREATE TABLE #{0} (LogEventId bigint, TransferDate datetime);", table), conn).ExecuteNonQuery();
@@ -580,9 +589,8 @@ namespace Obvilix.Console.DataStore
                     insert.Parameters.AddWithValue("@date", DateTime.Now);
                     insert.ExecuteNonQuery();
                 }
-                return FillCommand(ProcedureWithTable(conn, "MarkEventsTobeDeleted", "@tableName", table));
+                return ProcedureWithTable(conn, "MarkEventsTobeDeleted", "@tableName", table).ExecuteNonQuery() > 0;
             });
-            return true;
         }
 
         public override LogHistoryResult GetLogHistory(List<WorkstationId> workstationGuids)
