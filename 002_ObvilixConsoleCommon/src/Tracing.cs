@@ -29,6 +29,21 @@ namespace Obvilix.Console.Common
 			Error(ex, ex.Message);
 		}
 
+		public void Trace(string message, Exception ex)
+		{
+			Trace(ex, message);
+		}
+
+		public void Warning(string message, Exception ex)
+		{
+			Warning(ex, message);
+		}
+
+		public void Error(string message, Exception ex)
+		{
+			Error(ex, message);
+		}
+
 		public void Assert(bool condition)
 		{
 			Assert(condition, "Assertion failed");
