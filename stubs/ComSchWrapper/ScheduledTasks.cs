@@ -12,12 +12,6 @@ namespace ComSchWrapper.TaskScheduler
 	/// </summary>
 	public class Task
 	{
-		public string Name { get; private set; }
-
-		internal Task(string name)
-		{
-			Name = name;
-		}
 	}
 
 	/// <summary>
@@ -40,7 +34,7 @@ namespace ComSchWrapper.TaskScheduler
 		/// </summary>
 		public Task OpenTask(string name)
 		{
-			return File.Exists(JobFile(name)) ? new Task(name) : null;
+			return File.Exists(JobFile(name)) ? new Task() : null;
 		}
 
 		/// <summary>

@@ -1,7 +1,7 @@
 // Stand-in for the MMC host (Microsoft.ManagementConsole.dll), which exists only inside Windows' MMC 3.0.
-// It holds only what the product's code uses: PropertyPage (a page whose Control the host shows and
-// whose Dirty flag drives Apply/OK) and Advanced.MessageBoxParameters. With no MMC host here, the
-// page's overridables are called by whoever shows the page: Initialize, Apply, OK, Cancel, Destroy.
+// It holds only what the product's code uses: PropertyPage (the members the pages set, read and
+// override; no host shows a page here, so none is initialized or destroyed) and
+// Advanced.MessageBoxParameters.
 using System.Windows.Forms;
 
 namespace Microsoft.ManagementConsole
@@ -20,50 +20,12 @@ namespace Microsoft.ManagementConsole
             set { m_dirty = value; }
         }
 
-        public bool Initialized { get; private set; }
+        public bool Initialized { get; }
 
-        public bool Destroyed { get; private set; }
+        public bool Destroyed { get; }
 
         public PropertyPage()
         {
-        }
-
-        // ---- called as the host would ----
-
-        public void Initialize()
-        {
-            OnInitialize();
-            Initialized = true;
-        }
-
-        public bool Apply()
-        {
-            bool ok = OnApply();
-            if (ok)
-                Dirty = false;
-            return ok;
-        }
-
-        public bool OK()
-        {
-            bool ok = OnOK();
-            if (ok)
-                Dirty = false;
-            return ok;
-        }
-
-        public bool Cancel()
-        {
-            if (!QueryCancel())
-                return false;
-            OnCancel();
-            return true;
-        }
-
-        public void Destroy()
-        {
-            OnDestroy();
-            Destroyed = true;
         }
 
         // ---- overridables ----
@@ -111,9 +73,4 @@ namespace Microsoft.ManagementConsole.Advanced
         {
         }
     }
-}
-
-// Named by a using alias only (ApplyEnergyConsumptionProfileDlg.cs); no type of that name is used.
-namespace Microsoft.ManagementConsole.MessageBox
-{
 }
