@@ -1,5 +1,4 @@
 // Part of the Microsoft.Web.Administration stand-in (see ServerManager.cs).
-using System;
 using System.Xml.Linq;
 
 namespace Microsoft.Web.Administration
@@ -39,19 +38,16 @@ namespace Microsoft.Web.Administration
 
         public ManagedPipelineMode ManagedPipelineMode
         {
-            get { return (ManagedPipelineMode)Enum.Parse(typeof(ManagedPipelineMode), Get("managedPipelineMode", "Integrated")); }
             set { SetAttributeValue("managedPipelineMode", value); }
         }
 
         public bool Enable32BitAppOnWin64
         {
-            get { return bool.Parse(Get("enable32BitAppOnWin64", "false")); }
             set { SetAttributeValue("enable32BitAppOnWin64", value); }
         }
 
         public string ManagedRuntimeVersion
         {
-            get { return Get("managedRuntimeVersion", string.Empty); }
             set { SetAttributeValue("managedRuntimeVersion", value); }
         }
 
@@ -76,7 +72,6 @@ namespace Microsoft.Web.Administration
 
         public ProcessModelIdentityType IdentityType
         {
-            get { return (ProcessModelIdentityType)Enum.Parse(typeof(ProcessModelIdentityType), Get("identityType", "ApplicationPoolIdentity")); }
             set { SetAttributeValue("identityType", value); }
         }
     }

@@ -14,26 +14,18 @@ namespace Microsoft.Web.Administration
 {
     public enum ObjectState
     {
-        Starting,
         Started,
-        Stopping,
-        Stopped,
-        Unknown
+        Stopped
     }
 
     public enum ManagedPipelineMode
     {
-        Integrated,
-        Classic
+        Integrated
     }
 
     public enum ProcessModelIdentityType
     {
-        LocalSystem,
-        LocalService,
-        NetworkService,
-        SpecificUser,
-        ApplicationPoolIdentity
+        LocalSystem
     }
 
     public class ServerManager

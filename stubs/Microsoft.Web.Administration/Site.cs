@@ -28,7 +28,6 @@ namespace Microsoft.Web.Administration
         public string Name
         {
             get { return Get("name", null); }
-            set { SetAttributeValue("name", value); }
         }
 
         public long Id

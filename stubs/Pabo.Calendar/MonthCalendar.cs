@@ -11,7 +11,6 @@ namespace Pabo.Calendar
 {
     public enum mcSelectionMode
     {
-        None,
         One
     }
 
@@ -346,10 +345,6 @@ namespace Pabo.Calendar
                 {
                     ShowMonth(m_shown.AddMonths(1));
                 }
-                return;
-            }
-            if (SelectionMode == mcSelectionMode.None)
-            {
                 return;
             }
             DateTime day = GridStart;
