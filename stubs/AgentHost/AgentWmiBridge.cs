@@ -1,7 +1,7 @@
 // Stand-in for the workstation agent (see AgentHost.cs): the WMI bridge, by which the core server
 // calls methods of the workstation's WMI providers. There is no WMI here: the stand-in keeps each
-// call it gets (with the workstation the server addressed, from the Obvilix header) and answers as a
-// provider method that succeeded, giving back its input parameters and a ReturnValue of 0.
+// call it gets (with the workstation the server addressed, from the Obvilix header) and answers as the
+// agent does for a class its WMI does not hold: WMI's WBEM_E_NOT_FOUND as the HResult, no output.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,6 +30,9 @@ namespace Obvilix.Stubs.AgentHost
 
 	public partial class AgentServices
 	{
+		// WBEM_E_NOT_FOUND: WMI holds no such class.
+		const int WbemNotFound = unchecked((int)0x80041002);
+
 		readonly List<WmiInvocation> m_WmiInvocations = new List<WmiInvocation>();
 
 		/// <summary>
@@ -63,9 +66,7 @@ namespace Obvilix.Stubs.AgentHost
 			{
 				m_WmiInvocations.Add(invocation);
 			}
-			var output = parameters.ToList();
-			output.Add(new WmiParam { ParamName = "ReturnValue", ParamValue = 0 });
-			return new WmiMethodInvokeResult { HResult = 0, outParams = output.ToArray() };
+			return new WmiMethodInvokeResult { HResult = WbemNotFound, outParams = new WmiParam[0] };
 		}
 		#endregion
 	}

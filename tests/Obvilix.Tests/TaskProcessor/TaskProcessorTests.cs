@@ -68,15 +68,16 @@ namespace Obvilix.Tests.TaskProcessor
 
             TaskWorkstations result = RunToEnd(task, TimeSpan.FromSeconds(60));
 
-            Assert.True(result.AllWorkstationsSucceeded, string.Join(", ", result.All.Select(w => w.WksState + " " + w.ActionResult.ResultCode)));
+            // The agent's WMI holds no TestProvider: its error fails the action on each workstation.
             foreach (var workstation in new[] { first, second })
             {
-                var entry = (TaskActionLogEntry)result[workstation.Id].ActionResult;
-                Assert.Equal(task.Name, entry.Get<string>("text"));
+                Assert.Equal(EWksState.failed, result[workstation.Id].WksState);
+                Assert.Equal((int)Obvilix.Console.Common.ETaskManagerActionFailureCode.internalError, result[workstation.Id].ActionResult.ResultCode);
             }
             var calls = m_Agent.Services.WmiInvocations;
             Assert.Equal(new[] { first.Id, second.Id }.OrderBy(id => id.guid), calls.Select(call => call.Workstation).OrderBy(id => id.guid));
             Assert.All(calls, call => Assert.Equal("TestProvider.Echo", call.ClassName + "." + call.MethodName));
+            Assert.All(calls, call => Assert.Equal(task.Name, call.Parameters.Single(p => p.ParamName == "text").ParamValue));
             Assert.Null(m_Core.Value(first.Id, Obvilix.Console.MMC.TaskColumnManager.ActiveTask));
         }
 
@@ -88,9 +89,8 @@ namespace Obvilix.Tests.TaskProcessor
             task.Schedule = m_Processor.Factory.CreateTaskSchedule();
             task.Schedule.Add(m_Processor.Factory.CreateOneTimeTrigger(DateTime.Now.AddSeconds(2)));
 
-            TaskWorkstations result = RunToEnd(task, TimeSpan.FromSeconds(60));
+            RunToEnd(task, TimeSpan.FromSeconds(60));
 
-            Assert.True(result.AllWorkstationsSucceeded);
             Assert.Single(m_Agent.Services.WmiInvocations, call => call.Workstation.Equals(workstation.Id));
             Assert.True(m_Processor.CanDeleteThisTask(task.Id));
         }

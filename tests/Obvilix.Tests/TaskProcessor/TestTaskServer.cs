@@ -184,7 +184,8 @@ namespace Obvilix.Tests.TaskProcessor
     }
 
     /// <summary>
-    /// A loadin whose actions call the workstation's agent: Echo asks it for a WMI method; NotStarted
+    /// A loadin whose actions call the workstation's agent: Echo asks it for a WMI method and, as the
+    /// product's actions do, leaves a WMI error to the task processor; NotStarted
     /// answers "the agent's service is not running" (32); Hang does not answer.
     /// </summary>
     class TestLoadin : Loadin, IActionHandler
@@ -243,9 +244,7 @@ namespace Obvilix.Tests.TaskProcessor
                 object[] output;
                 CommunicationResult result = NetComm.InvokeRemoteMethod(threadInfo.WorkstationId, threadInfo.ConnectionInfo, "root\\Obvilix|TestProvider|", "Echo",
                     new object[] { "text", "string", threadInfo.TaskActionParams.TaskName }, out output);
-                var entry = new TaskActionLogEntry(result.ResultCode);
-                entry["text"] = NetComm.RetrieveParamValue(output, "text");
-                return entry;
+                return new TaskActionLogEntry(result.ResultCode);
             }
         }
 
