@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
@@ -6,8 +7,16 @@ using Xunit;
 
 namespace Obvilix.Tests.CoreLoadin
 {
-    public class ReportManagerTests
+    public class ReportManagerTests : IDisposable
     {
+        // The product's data folder, put back as this test found it.
+        readonly DataFolder m_DataFolder = new DataFolder();
+
+        public void Dispose()
+        {
+            m_DataFolder.Dispose();
+        }
+
         [Fact]
         public void ReportIsCreatedCheckedInExtractedMovedAndDeleted()
         {

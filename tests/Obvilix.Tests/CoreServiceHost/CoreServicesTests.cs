@@ -17,8 +17,16 @@ using Xunit;
 
 namespace Obvilix.Tests.Core
 {
-    public class CoreServicesTests
+    public class CoreServicesTests : IDisposable
     {
+        // The product's data folder, put back as this test found it.
+        readonly DataFolder m_DataFolder = new DataFolder();
+
+        public void Dispose()
+        {
+            m_DataFolder.Dispose();
+        }
+
         internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

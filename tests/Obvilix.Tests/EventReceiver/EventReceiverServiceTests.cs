@@ -28,8 +28,16 @@ namespace Obvilix.Tests.EventReceiver
         }
     }
 
-    public class EventReceiverServiceTests
+    public class EventReceiverServiceTests : IDisposable
     {
+        // The product's data folder, put back as this test found it.
+        readonly DataFolder m_DataFolder = new DataFolder();
+
+        public void Dispose()
+        {
+            m_DataFolder.Dispose();
+        }
+
         static readonly string QueueFile = ServerConstants.ServerConfigPath + "EventReceiverQueue.bin";
 
         [Fact]

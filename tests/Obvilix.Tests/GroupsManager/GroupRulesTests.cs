@@ -10,8 +10,16 @@ using Xunit;
 
 namespace Obvilix.Tests.GroupsManager
 {
-    public class GroupRulesTests
+    public class GroupRulesTests : IDisposable
     {
+        // The product's data folder, put back as this test found it.
+        readonly DataFolder m_DataFolder = new DataFolder();
+
+        public void Dispose()
+        {
+            m_DataFolder.Dispose();
+        }
+
         static readonly StatusItemId Domain = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, "DomainDns");
         static readonly StatusItemId Version = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, "AgentVersion");
         static readonly StatusItemId Laptop = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, "IsLaptop");

@@ -16,8 +16,16 @@ using Xunit;
 
 namespace Obvilix.Tests.GroupsManager
 {
-    public class GroupsManagerServerTests
+    public class GroupsManagerServerTests : IDisposable
     {
+        // The product's data folder, put back as this test found it.
+        readonly DataFolder m_DataFolder = new DataFolder();
+
+        public void Dispose()
+        {
+            m_DataFolder.Dispose();
+        }
+
         static readonly StatusItemId Domain = new StatusItemId(ObvilixCoreConstants.CoreLoadinProductId, "DomainDns");
         static readonly GroupId CustomGroups = new GroupId(ConsoleConstants.CustomWorkstationsGroupId);
 

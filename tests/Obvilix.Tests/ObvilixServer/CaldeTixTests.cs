@@ -11,8 +11,16 @@ using Xunit;
 
 namespace Obvilix.Tests.ObvilixServer
 {
-    public class CaldeTixTests
+    public class CaldeTixTests : IDisposable
     {
+        // The product's data folder, put back as this test found it.
+        readonly DataFolder m_DataFolder = new DataFolder();
+
+        public void Dispose()
+        {
+            m_DataFolder.Dispose();
+        }
+
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
         /// <summary>

@@ -16,12 +16,20 @@ namespace Obvilix.Tests.Scheduler
         private static readonly string SchedulesFile = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Obvilix", "Obvilix Scheduler", "Schedules.bin");
 
+        // The product's data folder, put back as this test found it.
+        private readonly DataFolder m_DataFolder = new DataFolder();
+
         public SchedulerServiceTests()
         {
-            Dispose();
+            DeleteSchedules();
         }
 
         public void Dispose()
+        {
+            m_DataFolder.Dispose();
+        }
+
+        private static void DeleteSchedules()
         {
             if (File.Exists(SchedulesFile))
             {
@@ -97,7 +105,7 @@ namespace Obvilix.Tests.Scheduler
                 Assert.Equal(new[] { new DateTime(2030, 1, 31, 8, 0, 0), new DateTime(2030, 3, 31, 8, 0, 0) },
                              Occurrences(service, new DateTime(2029, 12, 1), new DateTime(2030, 7, 1)));
             }
-            Dispose();
+            DeleteSchedules();
             using (var service = new SchedulerService())
             {
                 // Tuesday of the second Sunday-based week: 8 January, then 5 February (1 February is a Friday).

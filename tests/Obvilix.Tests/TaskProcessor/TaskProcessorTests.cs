@@ -14,6 +14,8 @@ namespace Obvilix.Tests.TaskProcessor
 {
     public class TaskProcessorTests : IDisposable
     {
+        // The product's data folder, put back as this test found it.
+        readonly DataFolder m_DataFolder = new DataFolder();
         readonly AgentHost m_Agent;
         readonly TestCore m_Core;
         readonly TaskProcessorBase m_Processor;
@@ -37,6 +39,7 @@ namespace Obvilix.Tests.TaskProcessor
         {
             m_Processor.Shutdown();
             m_Agent.Dispose();
+            m_DataFolder.Dispose();
         }
 
         Task NewTask(ActionId action, ETaskTense tense, params WorkstationInfo[] workstations)

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+
+namespace Obvilix.Tests
+{
+    /// <summary>
+    /// The product's data folder (&lt;CommonApplicationData&gt;/Obvilix), which the programs share with the
+    /// tests: copied aside when made, and put back as it was on Dispose (what a test added is removed,
+    /// what it changed or removed comes back; files it left unchanged are not touched).
+    /// </summary>
+    sealed class DataFolder : IDisposable
+    {
+        static readonly string Root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Obvilix");
+        readonly string m_Copy = Path.Combine(Path.GetTempPath(), "ObvilixDataFolder." + Guid.NewGuid().ToString("N"));
+
+        public DataFolder()
+        {
+            if (Directory.Exists(Root))
+            {
+                Restore(Root, m_Copy);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(m_Copy))
+            {
+                Restore(m_Copy, Root);
+                Directory.Delete(m_Copy, true);
+            }
+            else if (Directory.Exists(Root))
+            {
+                Directory.Delete(Root, true);
+            }
+        }
+
+        /// <summary>
+        /// Makes the folder to hold what the folder from holds.
+        /// </summary>
+        static void Restore(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string entry in Directory.GetFileSystemEntries(to))
+            {
+                string source = Path.Combine(from, Path.GetFileName(entry));
+                if (Directory.Exists(entry) && !Directory.Exists(source))
+                {
+                    Directory.Delete(entry, true);
+                }
+                else if (File.Exists(entry) && !File.Exists(source))
+                {
+                    File.Delete(entry);
+                }
+            }
+            foreach (string folder in Directory.GetDirectories(from))
+            {
+                Restore(folder, Path.Combine(to, Path.GetFileName(folder)));
+            }
+            foreach (string file in Directory.GetFiles(from))
+            {
+                string target = Path.Combine(to, Path.GetFileName(file));
+                if (!File.Exists(target) || !File.ReadAllBytes(target).SequenceEqual(File.ReadAllBytes(file)))
+                {
+                    File.Copy(file, target, true);
+                    File.SetLastWriteTimeUtc(target, File.GetLastWriteTimeUtc(file));
+                }
+            }
+        }
+    }
+}
