@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 namespace Obvilix.Tests
 {
@@ -62,8 +63,28 @@ namespace Obvilix.Tests
                 string target = Path.Combine(to, Path.GetFileName(file));
                 if (!File.Exists(target) || !File.ReadAllBytes(target).SequenceEqual(File.ReadAllBytes(file)))
                 {
-                    File.Copy(file, target, true);
+                    WhenFree(() => File.Copy(file, target, true));
                     File.SetLastWriteTimeUtc(target, File.GetLastWriteTimeUtc(file));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes once the product in this process has stopped reading the file (ServerConfig reads its
+        /// file again whenever it changes), as the product's own saves retry.
+        /// </summary>
+        public static void WhenFree(Action write)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    write();
+                    return;
+                }
+                catch (IOException) when (attempt < 50)
+                {
+                    Thread.Sleep(100);
                 }
             }
         }

@@ -83,7 +83,7 @@ namespace Obvilix.Tests.ObvilixServer
             public Server(string dataStore)
             {
                 InstalledWebSiteFiles();
-                File.WriteAllText(ServerConstants.ServerConfigPath + "ServerConfig.xml", File.ReadAllText(Path.Combine(Bin, "ServerConfig.xml")).Replace("</ServerConfig>", dataStore + "</ServerConfig>"));
+                DataFolder.WhenFree(() => File.WriteAllText(ServerConstants.ServerConfigPath + "ServerConfig.xml", File.ReadAllText(Path.Combine(Bin, "ServerConfig.xml")).Replace("</ServerConfig>", dataStore + "</ServerConfig>")));
                 // Left by an upgrade of an older server; the first start reads its task owner from the database.
                 string upgrade = ServerConstants.ServerConfigPath + "Upgrade";
                 if (Directory.Exists(upgrade) && !Directory.EnumerateFileSystemEntries(upgrade).Any())

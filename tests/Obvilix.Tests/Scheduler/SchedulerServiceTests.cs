@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Console.SDK;
@@ -19,6 +20,10 @@ namespace Obvilix.Tests.Scheduler
         // The product's data folder, put back as this test found it.
         private readonly DataFolder m_DataFolder = new DataFolder();
 
+        // A scheduler's engine thread saves the schedules after it starts and may do so after Dispose returns:
+        // a new scheduler, and the next test, start once the earlier schedulers' threads have ended.
+        private readonly List<Thread> m_EngineThreads = new List<Thread>();
+
         public SchedulerServiceTests()
         {
             DeleteSchedules();
@@ -26,11 +31,34 @@ namespace Obvilix.Tests.Scheduler
 
         public void Dispose()
         {
+            EngineThreadsEnded();
             m_DataFolder.Dispose();
         }
 
-        private static void DeleteSchedules()
+        private SchedulerService NewService()
         {
+            EngineThreadsEnded();
+            var service = new SchedulerService();
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            object scheduler = typeof(SchedulerService).GetProperty("Scheduler", flags).GetValue(service);
+            object engine = scheduler.GetType().GetField("m_SchedulerEngineThread", flags).GetValue(scheduler);
+            m_EngineThreads.Add((Thread)engine.GetType().BaseType.GetField("m_Thread", flags).GetValue(engine));
+            return service;
+        }
+
+        private void EngineThreadsEnded()
+        {
+            // A thread that missed the shutdown signal waits for its next event, saving nothing until then.
+            foreach (Thread thread in m_EngineThreads)
+            {
+                thread.Join(TimeSpan.FromSeconds(5));
+            }
+            m_EngineThreads.Clear();
+        }
+
+        private void DeleteSchedules()
+        {
+            EngineThreadsEnded();
             if (File.Exists(SchedulesFile))
             {
                 File.Delete(SchedulesFile);
@@ -61,7 +89,7 @@ namespace Obvilix.Tests.Scheduler
         [Fact]
         public void OneTimeEventFiresItsActionOnceAndIsThenRemoved()
         {
-            using (var service = new SchedulerService())
+            using (var service = NewService())
             {
                 var fired = new List<PublishedEventArgs>();
                 service.OnEvent += (sender, args) => { lock (fired) fired.Add(args); };
@@ -83,7 +111,7 @@ namespace Obvilix.Tests.Scheduler
         [Fact]
         public void WeeklyTriggerOccursOnItsDaysOfEveryIntervalWeek()
         {
-            using (var service = new SchedulerService())
+            using (var service = NewService())
             {
                 // From Wednesday 2 January 2030, Mondays and Thursdays of every second week.
                 Schedule(service, new WeeklyTriggerInfo(DaysOfTheWeek.Monday | DaysOfTheWeek.Thursday, 2, new DateTime(2030, 1, 2, 10, 0, 0)), "p");
@@ -98,7 +126,7 @@ namespace Obvilix.Tests.Scheduler
         [Fact]
         public void MonthlyTriggersSkipMonthsWithoutTheDayAndPickTheWeekday()
         {
-            using (var service = new SchedulerService())
+            using (var service = NewService())
             {
                 Schedule(service, new MonthlyTriggerInfo(31, MonthsOfTheYear.January | MonthsOfTheYear.February | MonthsOfTheYear.March | MonthsOfTheYear.April,
                                                          new DateTime(2030, 1, 1, 8, 0, 0)), "p");
@@ -106,7 +134,7 @@ namespace Obvilix.Tests.Scheduler
                              Occurrences(service, new DateTime(2029, 12, 1), new DateTime(2030, 7, 1)));
             }
             DeleteSchedules();
-            using (var service = new SchedulerService())
+            using (var service = NewService())
             {
                 // Tuesday of the second Sunday-based week: 8 January, then 5 February (1 February is a Friday).
                 Schedule(service, new MonthlyTriggerInfo(WhichWeek.Second, DaysOfTheWeek.Tuesday, MonthsOfTheYear.AllMonths, new DateTime(2030, 1, 1, 9, 0, 0)), "p");
@@ -120,12 +148,12 @@ namespace Obvilix.Tests.Scheduler
         {
             EventDefinition saved;
             var start = DateTime.Today.AddDays(10).AddHours(6.5);
-            using (var service = new SchedulerService())
+            using (var service = NewService())
             {
                 saved = Schedule(service, new DailyTriggerInfo(3, start), "p");
             }
 
-            using (var service = new SchedulerService())
+            using (var service = NewService())
             {
                 var loaded = service.GetEventDefinition(saved.TaskId);
                 Assert.NotNull(loaded);
@@ -140,7 +168,7 @@ namespace Obvilix.Tests.Scheduler
         {
             // As UninstallCleanup removes the scheduled tasks of one product.
             EventDefinition kept, deleted;
-            using (var service = new SchedulerService())
+            using (var service = NewService())
             {
                 kept = Schedule(service, new DailyTriggerInfo(1, new DateTime(2030, 1, 1)), "keep");
                 deleted = Schedule(service, new DailyTriggerInfo(1, new DateTime(2030, 1, 1)), "remove");
@@ -151,7 +179,7 @@ namespace Obvilix.Tests.Scheduler
                 }
             }
 
-            using (var service = new SchedulerService())
+            using (var service = NewService())
             {
                 Assert.NotNull(service.GetEventDefinition(kept.TaskId));
                 Assert.Null(service.GetEventDefinition(deleted.TaskId));

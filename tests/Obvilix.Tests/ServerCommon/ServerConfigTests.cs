@@ -8,8 +8,16 @@ using Xunit;
 
 namespace Obvilix.Tests.ServerCommon
 {
-    public class ServerConfigTests
+    public class ServerConfigTests : IDisposable
     {
+        // The product's data folder, put back as this test found it.
+        readonly DataFolder m_DataFolder = new DataFolder();
+
+        public void Dispose()
+        {
+            m_DataFolder.Dispose();
+        }
+
         static string FilePath
         {
             get { return ServerConstants.ServerConfigPath + ServerConstants.ServerConfigFilename; }

@@ -21,6 +21,8 @@ namespace Obvilix.Tests.UninstallCleanup
         private const string ProductA = "{AAAAAAAA-1111-1111-1111-111111111111}";
         private const string ProductB = "{BBBBBBBB-2222-2222-2222-222222222222}";
 
+        // The product's data folder, put back as this test found it.
+        private readonly DataFolder m_DataFolder = new DataFolder();
         private readonly List<string> m_log = new List<string>();
         private readonly LogListener m_listener;
 
@@ -80,6 +82,7 @@ namespace Obvilix.Tests.UninstallCleanup
                 ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
             }
             ConsoleConfig.Initialize();
+            m_DataFolder.Dispose();
         }
 
         private static void CopyFolder(string from, string to)
