@@ -37,7 +37,7 @@ namespace Obvilix.Tests
         }
 
         /// <summary>
-        /// Makes the folder to hold what the folder from holds.
+        /// Makes the folder <paramref name="to"/> hold what <paramref name="from"/> holds.
         /// </summary>
         static void Restore(string from, string to)
         {
