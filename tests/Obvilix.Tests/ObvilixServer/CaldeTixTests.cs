@@ -11,8 +11,16 @@ using Xunit;
 
 namespace Obvilix.Tests.ObvilixServer
 {
-    public class CaldeTixTests
+    public class CaldeTixTests : IDisposable
     {
+        // The product's data folder, put back as this test found it.
+        readonly DataFolder m_DataFolder = new DataFolder();
+
+        public void Dispose()
+        {
+            m_DataFolder.Dispose();
+        }
+
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
 
         /// <summary>
@@ -75,7 +83,7 @@ namespace Obvilix.Tests.ObvilixServer
             public Server(string dataStore)
             {
                 InstalledWebSiteFiles();
-                File.WriteAllText(ServerConstants.ServerConfigPath + "ServerConfig.xml", File.ReadAllText(Path.Combine(Bin, "ServerConfig.xml")).Replace("</ServerConfig>", dataStore + "</ServerConfig>"));
+                DataFolder.WhenFree(() => File.WriteAllText(ServerConstants.ServerConfigPath + "ServerConfig.xml", File.ReadAllText(Path.Combine(Bin, "ServerConfig.xml")).Replace("</ServerConfig>", dataStore + "</ServerConfig>")));
                 // Left by an upgrade of an older server; the first start reads its task owner from the database.
                 string upgrade = ServerConstants.ServerConfigPath + "Upgrade";
                 if (Directory.Exists(upgrade) && !Directory.EnumerateFileSystemEntries(upgrade).Any())
