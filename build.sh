@@ -9,6 +9,13 @@ if [ "${1:-}" = "test" ]; then
   # The tests share static state (resource managers, settings, ports), so each test folder's
   # namespace runs in its own xunit process, one after another. A run that ends without its
   # summary (Mono crashed or hung) is tried once more; failed tests are not.
+  # The run puts the product's data folder, the IIS stand-in's configuration and Mono's certificate and
+  # key stores (Mono's CommonApplicationData is /usr/share) back as it found them.
+  kept=$(mktemp -d)
+  places="/usr/share/Obvilix /usr/share/IIS /usr/share/.mono/keypairs /usr/share/.mono/certs $HOME/.config/.mono"
+  for p in $places; do if [ -e "$p" ]; then mkdir -p "$kept$p"; cp -a "$p/." "$kept$p/"; fi; done
+  restore() { for p in $places; do rm -rf "$p"; if [ -e "$kept$p" ]; then mkdir -p "$p"; cp -a "$kept$p/." "$p/"; fi; done; rm -rf "$kept"; }
+  trap restore EXIT
   log=$(mktemp)
   failed=""
   for ns in $(sed -n 's/.*<Compile Include="\([^"\\]*\)\\\*\*\\\*\.cs".*/\1/p' tests/Obvilix.Tests/Obvilix.Tests.csproj \
