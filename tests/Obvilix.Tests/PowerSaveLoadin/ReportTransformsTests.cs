@@ -1,7 +1,6 @@
 extern alias PowerSave;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
 using PowerSave::Obvilix.Console.MMC;
@@ -11,10 +10,8 @@ namespace Obvilix.Tests.PowerSave
 {
     public class ReportTransformsTests : IDisposable
     {
-        // The configuration writes the report transforms here; the folder is put back as it was.
-        private static readonly string DataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-            "Obvilix", "Obvilix Core 3", "Loadins", "Power Save");
-        private readonly string m_backup = Path.Combine(Path.GetTempPath(), "ReportTransformsTests." + Guid.NewGuid());
+        // The configuration writes the report transforms into the data folder, put back as it was.
+        private readonly DataFolder m_DataFolder = new DataFolder();
 
         private class Factory : TaskFactory
         {
@@ -34,24 +31,11 @@ namespace Obvilix.Tests.PowerSave
         public ReportTransformsTests()
         {
             PowerSaveResourceMgr.Initialize("Obvilix.Console.MMC.PowerSaveResources", typeof(Policy).Assembly);
-            if (Directory.Exists(DataDir)) Copy(DataDir, m_backup);
         }
 
         public void Dispose()
         {
-            if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
-            if (Directory.Exists(m_backup))
-            {
-                Copy(m_backup, DataDir);
-                Directory.Delete(m_backup, true);
-            }
-        }
-
-        private static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories)) Directory.CreateDirectory(to + dir.Substring(from.Length));
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories)) File.Copy(file, to + file.Substring(from.Length));
+            m_DataFolder.Dispose();
         }
 
         private static ReportData Workstation(string name, double kWh)

@@ -54,44 +54,6 @@ namespace Obvilix.Tests.PowerSave
         }
 
         /// <summary>
-        /// The files of a folder as they were before the test, put back after it.
-        /// </summary>
-        private sealed class KeptFolder : IDisposable
-        {
-            private readonly string m_dir;
-            private readonly Dictionary<string, byte[]> m_files;
-            private readonly string[] m_dirs;
-
-            public KeptFolder(params string[] path)
-            {
-                m_dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Path.Combine(path));
-                m_files = Directory.Exists(m_dir) ? Directory.GetFiles(m_dir, "*", SearchOption.AllDirectories).ToDictionary(f => f, File.ReadAllBytes) : null;
-                m_dirs = Directory.Exists(m_dir) ? Directory.GetDirectories(m_dir, "*", SearchOption.AllDirectories) : null;
-            }
-
-            public void Dispose()
-            {
-                if (m_files == null)
-                {
-                    Directory.Delete(m_dir, true);
-                    return;
-                }
-                foreach (string dir in Directory.GetDirectories(m_dir, "*", SearchOption.AllDirectories).Except(m_dirs))
-                {
-                    if (Directory.Exists(dir)) Directory.Delete(dir, true);
-                }
-                foreach (string file in Directory.GetFiles(m_dir, "*", SearchOption.AllDirectories).Where(f => !m_files.ContainsKey(f)))
-                {
-                    File.Delete(file);
-                }
-                foreach (KeyValuePair<string, byte[]> file in m_files.Where(f => !File.Exists(f.Key) || !File.ReadAllBytes(f.Key).SequenceEqual(f.Value)))
-                {
-                    File.WriteAllBytes(file.Key, file.Value);
-                }
-            }
-        }
-
-        /// <summary>
         /// The console host over a window, and the connected server played by a recording host
         /// that, as the console's server client does, hands the report and window calls on to it.
         /// </summary>
@@ -173,8 +135,7 @@ namespace Obvilix.Tests.PowerSave
         [Fact]
         public void ConfigurationSettingsReportIsCheckedInAndSelectedUnderTheReportsNode()
         {
-            using (new KeptFolder("Obvilix", "Obvilix Core 3", "Console", "Reports"))
-            using (new KeptFolder("Obvilix", "Obvilix Core 3", "Loadins", "Power Save"))
+            using (new DataFolder())
             {
                 MultiServerConsole console = StartConsole();
                 PsHost server;
@@ -198,8 +159,7 @@ namespace Obvilix.Tests.PowerSave
         [Fact]
         public void SavingsReportForTwoWorkstationsIsCheckedInWithBothAndAnEmptySelectionIsRefused()
         {
-            using (new KeptFolder("Obvilix", "Obvilix Core 3", "Console", "Reports"))
-            using (new KeptFolder("Obvilix", "Obvilix Core 3", "Loadins", "Power Save"))
+            using (new DataFolder())
             {
                 MultiServerConsole console = StartConsole();
                 PsHost server, groups;
@@ -273,8 +233,7 @@ namespace Obvilix.Tests.PowerSave
         [InlineData(PSReportType.systemActivity, "<systemactivity", "System activity from")]
         public void EachReportTypeIsFiledAsXmlAndTheHtmlOfItsTransform(PSReportType type, string xmlMark, string htmlMark)
         {
-            using (new KeptFolder("Obvilix", "Obvilix Core 3", "Console", "Reports"))
-            using (new KeptFolder("Obvilix", "Obvilix Core 3", "Loadins", "Power Save"))
+            using (new DataFolder())
             {
                 MultiServerConsole console = StartConsole();
                 PsHost server;

@@ -34,17 +34,8 @@ namespace Obvilix.Tests.UninstallCleanup
             public override void WriteLine(string message) { m_lines.Add(message); }
         }
 
-        // The program deletes the product's real folders: they are copied aside here and put back after each test.
-        private static readonly string[] SavedFolders = {
-            Path.Combine(ObvilixCore, "Console"), Path.Combine(ObvilixCore, "Server"), Path.Combine(ObvilixCore, "Data"), SchedulerFolder };
-        private readonly string m_backup = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
         public UninstallCleanupTests()
         {
-            for (int i = 0; i < SavedFolders.Length; i++)
-            {
-                CopyFolder(SavedFolders[i], Path.Combine(m_backup, i.ToString()));
-            }
             DeleteSchedules();
             m_listener = new LogListener(m_log);
             Trace.Listeners.Add(m_listener);
@@ -60,18 +51,8 @@ namespace Obvilix.Tests.UninstallCleanup
         public void Dispose()
         {
             Trace.Listeners.Remove(m_listener);
-            for (int i = 0; i < SavedFolders.Length; i++)
-            {
-                if (Directory.Exists(SavedFolders[i]))
-                {
-                    Directory.Delete(SavedFolders[i], true);
-                }
-                CopyFolder(Path.Combine(m_backup, i.ToString()), SavedFolders[i]);
-            }
-            if (Directory.Exists(m_backup))
-            {
-                Directory.Delete(m_backup, true);
-            }
+            // The program deletes the product's real folders: the data folder is put back as it was.
+            m_DataFolder.Dispose();
             // The server configuration watches its file in the folder deleted and put back: it watches the new one.
             var watcher = (FileSystemWatcher)typeof(ServerConfig).GetProperty("FileWatcher", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ServerConfig.Instance);
             watcher.EnableRaisingEvents = false;
@@ -82,23 +63,6 @@ namespace Obvilix.Tests.UninstallCleanup
                 ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
             }
             ConsoleConfig.Initialize();
-            m_DataFolder.Dispose();
-        }
-
-        private static void CopyFolder(string from, string to)
-        {
-            if (Directory.Exists(from))
-            {
-                Directory.CreateDirectory(to);
-                foreach (string folder in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
-                {
-                    Directory.CreateDirectory(to + folder.Substring(from.Length));
-                }
-                foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-                {
-                    File.Copy(file, to + file.Substring(from.Length));
-                }
-            }
         }
 
         // The program's own entry point, as the uninstaller starts it; its output is the trace log.
