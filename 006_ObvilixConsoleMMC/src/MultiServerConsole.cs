@@ -30,7 +30,6 @@ namespace Obvilix.Console.MMC
         private LoadinConfigurationRepository<ConsoleLoadinConfiguration> m_ConsoleConfigurations;
         private Dictionary<LoadinConfiguration, LockId> m_Locks = new Dictionary<LoadinConfiguration, LockId>();
         private ReportManager m_ReportManager;
-        private Dictionary<ReportId, ReportInfo> m_CurrentReports = new Dictionary<ReportId, ReportInfo>();
         private Dictionary<ReportId, ReportCancelledHandler> m_ReportCancelledHandlers = new Dictionary<ReportId, ReportCancelledHandler>();
 
         #endregion Private variables
@@ -209,16 +208,10 @@ namespace Obvilix.Console.MMC
 
         public IReportManager ReportManager => m_ReportManager ?? (m_ReportManager = new ReportManager());
 
-        public IEnumerable<ReportInfo> CurrentReports
-        {
-            get
-            {
-                lock (m_CurrentReports)
-                {
-                    return m_CurrentReports.Values.ToList();
-                }
-            }
-        }
+        /// <summary>
+        /// The console's reports: those in the repository, in progress or checked in.
+        /// </summary>
+        public IEnumerable<ReportInfo> CurrentReports => ((ReportManager)ReportManager).Reports.Values.ToList();
 
         public bool ConnectedToServer => m_Clients.Any(c => c.Connected);
 
@@ -240,10 +233,6 @@ namespace Obvilix.Console.MMC
         {
             reportInfo.DisplayName = reportName;
             reportInfo.UnderConstructionHtml = initialViewMessage;
-            lock (m_CurrentReports)
-            {
-                m_CurrentReports[reportInfo.ReportId] = reportInfo;
-            }
             return reportInfo.ReportId;
         }
 
@@ -254,16 +243,15 @@ namespace Obvilix.Console.MMC
 
         public void FinalizeReport(ReportId id)
         {
-            lock (m_CurrentReports)
+            lock (m_ReportCancelledHandlers)
             {
-                m_CurrentReports.Remove(id);
                 m_ReportCancelledHandlers.Remove(id);
             }
         }
 
         public void ReportCancelledSubscribe(ReportId reportId, ReportCancelledHandler handler)
         {
-            lock (m_CurrentReports)
+            lock (m_ReportCancelledHandlers)
             {
                 m_ReportCancelledHandlers.TryGetValue(reportId, out var handlers);
                 m_ReportCancelledHandlers[reportId] = handlers + handler;
@@ -272,7 +260,7 @@ namespace Obvilix.Console.MMC
 
         public void ReportCancelledUnsubscribe(ReportId reportId, ReportCancelledHandler handler)
         {
-            lock (m_CurrentReports)
+            lock (m_ReportCancelledHandlers)
             {
                 if (m_ReportCancelledHandlers.TryGetValue(reportId, out var handlers))
                 {

@@ -133,7 +133,7 @@ namespace Obvilix.Tests.PowerSave
         }
 
         [Fact]
-        public void ConfigurationSettingsReportIsCheckedInAndSelectedUnderTheReportsNode()
+        public void ConfigurationSettingsReportIsCheckedInAndSelectedUnderTheReportsNodeAndTheDaysSecondIsNumbered()
         {
             using (new DataFolder())
             {
@@ -141,9 +141,11 @@ namespace Obvilix.Tests.PowerSave
                 PsHost server;
                 ICoreConsole client = ConnectedClient(console, out server);
                 server.Values["CreateDataStoreAccessHelper"] = new ComputedStatusDataStoreAccess(false);
+                Loadin loadin = PowerSave(client);
+                List<WorkstationInfo> selection = new List<WorkstationInfo> {
+                    new WorkstationInfo(new WorkstationId(), "PC-01"), new WorkstationInfo(new WorkstationId(), "PC-02") };
 
-                PowerSave(client).GenerateReport(PowerSaveConstants.powerSaveConfigSettingsReport, new List<WorkstationInfo> {
-                    new WorkstationInfo(new WorkstationId(), "PC-01"), new WorkstationInfo(new WorkstationId(), "PC-02") });
+                loadin.GenerateReport(PowerSaveConstants.powerSaveConfigSettingsReport, selection);
 
                 Assert.True(SpinWait.SpinUntil(() => console.SelectedScopeNode != null, 30000), "no report was selected");
                 ReportInfo report = (ReportInfo)server.CallsTo("BeginNewReport").Single().Args[1];
@@ -151,8 +153,12 @@ namespace Obvilix.Tests.PowerSave
                 Assert.Equal("Reports", console.SelectedScopeNode.ScopeNodeParent.DisplayName);
                 Assert.EndsWith(PowerSaveResourceMgr.GetString("tag_wlv_ConfigurationSettingsReport"), report.DisplayName);
                 Assert.Equal(EReportState.ReportStateCheckIn, report.ReportState);
-                Assert.Empty(console.CurrentReports);
                 Assert.Contains("<html", Html(console, report));
+
+                // The day's second configuration report takes the next free name.
+                loadin.GenerateReport(PowerSaveConstants.powerSaveConfigSettingsReport, selection);
+                Assert.True(SpinWait.SpinUntil(() => console.SelectedScopeNode.DisplayName != report.DisplayName, 30000), "no second report was selected");
+                Assert.Equal(report.DisplayName + " (1)", ((ReportInfo)server.CallsTo("BeginNewReport")[1].Args[1]).DisplayName);
             }
         }
 
