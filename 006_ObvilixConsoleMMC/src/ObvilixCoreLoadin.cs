@@ -55,7 +55,11 @@ namespace Obvilix.Console.MMC
 
         public override IList<Privilege> ProductPrivileges => new List<Privilege> { new Privilege(ObvilixCoreConstants.CoreLoadinProductId, "canEditPropertiesServer", "Edit server properties") };
 
-        public override IList<PrivilegeGroup> DefaultPrivilegeGroups => new List<PrivilegeGroup>();
+        /// <summary>
+        /// The core administrators' role, "{core product id}:Administrator", holds the core privilege.
+        /// </summary>
+        public override IList<PrivilegeGroup> DefaultPrivilegeGroups => new List<PrivilegeGroup> {
+            new PrivilegeGroup("Administrator", "{" + ObvilixCoreConstants.CoreLoadinProductId + "}", "Administrator", new List<Privilege>(ProductPrivileges)) };
 
         public override ICollection<ActionInfo> Actions => new List<ActionInfo>();
 

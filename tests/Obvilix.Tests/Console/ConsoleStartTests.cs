@@ -1,15 +1,19 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using System.Windows.Forms;
 using Obvilix.Common.Loadins;
+using Obvilix.Common.ServiceInfrastructure;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
 using Obvilix.Server.Common;
 using Obvilix.Server.Core;
 using Xunit;
+using WcfServiceHost = Obvilix.Server.Core.WcfServiceHost;
 
 namespace Obvilix.Tests.Console
 {
@@ -87,6 +91,90 @@ namespace Obvilix.Tests.Console
             {
                 host.Close();
                 tcpServices.Shutdown();
+            }
+        }
+
+        // The server's role and membership services with the users' roles and the logged-in user
+        // given by the test (their ASP.NET providers need SQL Server).
+        class ServerRoles : RoleManager, IRoleManagerBase
+        {
+            public readonly Dictionary<string, string[]> OfUser = new Dictionary<string, string[]>();
+            public new string[] GetRolesForUser(string userName) => OfUser[userName];
+        }
+
+        class ServerMembership : MembershipManager, IMembershipManager
+        {
+            public string LoggedIn;
+            public new string GetLoggedInServiceUserName() => LoggedIn;
+        }
+
+        // The console's client on the plain net.tcp binding (Mono lacks WCF message security), with
+        // what its Connect would give it: its event client, the console's loadins and its role and
+        // membership proxies. Each service has a port of its own: Mono's net.tcp listens once per port.
+        class PlainClient : ConsoleServiceClient
+        {
+            readonly Dictionary<string, int> m_Ports;
+
+            public PlainClient(MultiServerConsole console, Dictionary<string, int> ports) : base(console, "127.0.0.1")
+            {
+                m_Ports = ports;
+                Set("EventService", new EventServiceClient(this));
+                Set("LoadinManager", console.LoadinManager);
+                Set("m_MembershipManagerProxy", CreateMembershipManagerProxy());
+                Set("m_RoleManagerProxy", CreateRoleManagerProxy());
+            }
+
+            protected override System.ServiceModel.Channels.Binding GetBinding(Type contractType) => GetNonSecureBinding();
+
+            protected override Uri GetAddress(string objectName, System.ServiceModel.Channels.Binding binding) =>
+                new UriBuilder(base.GetAddress(objectName, binding)) { Port = m_Ports[objectName] }.Uri;
+
+            void Set(string member, object value)
+            {
+                const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+                PropertyInfo property = typeof(CoreServiceClient).GetProperty(member, flags);
+                if (property != null) property.SetValue(this, value);
+                else typeof(CoreServiceClient).GetField(member, flags).SetValue(this, value);
+            }
+        }
+
+        static ServiceHost Serve<T>(string name, T service, Dictionary<string, int> ports)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ports[name] = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var tcpServices = new WcfServiceHost("127.0.0.1:" + ports[name], null, new Tracing("CoreServer", "Tests"), factory => new ServiceHost[0]);
+            ServiceHost host = tcpServices.MakeUnsecureServiceHost(name, service);
+            tcpServices.Shutdown();
+            host.Open();
+            return host;
+        }
+
+        [Fact]
+        public void CoreAdministratorsMayEditServerPropertiesAndUsersWithoutACoreRoleMayNot()
+        {
+            var roles = new ServerRoles();
+            roles.OfUser["admin"] = new[] { "{b6267655-c0de-4057-b801-f9ff8612a9c9}:Administrator" };
+            roles.OfUser["operator"] = new[] { "93b64489-596e-4822-9c53-c072becb3085:Administrator" }; // PowerSave's administrators
+            var membership = new ServerMembership();
+            var ports = new Dictionary<string, int>();
+            var hosts = new[] { Serve("RoleManager.svc", roles, ports), Serve("MembershipManager.svc", membership, ports) };
+            try
+            {
+                var console = StartConsole();
+                Func<string, bool> mayEditServer = user =>
+                {
+                    membership.LoggedIn = user;
+                    return new PlainClient(console, ports).DoesCurrentUserHaveCorePrivilege("canEditPropertiesServer");
+                };
+
+                Assert.True(mayEditServer("admin"));
+                Assert.False(mayEditServer("operator"));
+            }
+            finally
+            {
+                foreach (ServiceHost host in hosts) host.Close();
             }
         }
     }
