@@ -255,11 +255,20 @@ namespace Obvilix.Console.Common
 		//---------------------------------------------------------------
 		private string GenerateAssertMessage(string message)
 		{
-			// Skipping 1 frame drops this method, so frame 0 is LogMessage, not the code that
-			// asserted. File and line are only present when symbols are available; otherwise
-			// GetFileName is null and the line is 0.
+			// Skipping 1 frame drops this method; frames of the tracer classes are then skipped,
+			// so the frame used is the code that asserted. File and line are only present when
+			// symbols are available; otherwise GetFileName is null and the line is 0.
 			StackTrace stackTrace = new StackTrace(1, true);
 			StackFrame frame = stackTrace.GetFrame(0);
+			for (int i = 0; i < stackTrace.FrameCount; i++)
+			{
+				var method = stackTrace.GetFrame(i).GetMethod();
+				if (null == method || null == method.DeclaringType || !typeof(CoreTracer).IsAssignableFrom(method.DeclaringType))
+				{
+					frame = stackTrace.GetFrame(i);
+					break;
+				}
+			}
 			string fileName = Path.GetFileName(frame.GetFileName());
 
 			string msg = string.Empty;
