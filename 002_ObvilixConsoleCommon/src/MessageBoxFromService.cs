@@ -10,7 +10,7 @@ namespace Obvilix.Console.Common
     {
         static readonly IntPtr WTS_CURRENT_SERVER_HANDLE = IntPtr.Zero;
 
-        [DllImport("WtsApi32.dll", SetLastError = true)]
+        [DllImport("WtsApi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern bool WTSSendMessage(
             IntPtr hServer,
             [MarshalAs(UnmanagedType.U4)] UInt32 SessionId,
