@@ -633,10 +633,10 @@ namespace Obvilix.Console.Common
 					continue;
 				}
 
-				// Entries where exactly one side is null are treated as equal.
+				// Entries where exactly one side is null are treated as different.
 				if( ( oldValue == null ) || ( newValue == null ) )
 				{
-					continue;
+					return false;
 				}
 
 				if( oldValue.Equals( newValue ) )
@@ -890,9 +890,8 @@ namespace Obvilix.Console.Common
 
 						if( (type == null ) || ( type.IsPrimitive || type == typeof(string) || type.IsEnum ) )
 						{
-							// With a null element type, GetProperValue returns null for every
-							// item.
-							value = GetProperValue(type, reader.GetAttribute("value"));
+							// With a null element type, each item is read as its string value.
+							value = ( type == null ) ? reader.GetAttribute("value") : GetProperValue(type, reader.GetAttribute("value"));
 						}
 						else
 						{
