@@ -256,8 +256,13 @@ namespace Obvilix.Console.Common
             m_soapWksPortNo = src.m_soapWksPortNo;
 
             m_agentPassword = src.m_agentPassword;
+            m_agentPasswordSignature = src.m_agentPasswordSignature;
 
             m_agentPasswordEnabled = src.m_agentPasswordEnabled;
+
+            m_b64ServerPublicCertificate = src.m_b64ServerPublicCertificate;
+            m_ServerPublicCertificateName = src.m_ServerPublicCertificateName;
+            m_ServerPublicCertificateThumbprint = src.m_ServerPublicCertificateThumbprint;
 
             m_ReportingPeriodSec = src.m_ReportingPeriodSec;
             m_HeartbeatPeriodMins = src.m_HeartbeatPeriodMins;
@@ -457,7 +462,8 @@ namespace Obvilix.Console.Common
                 }
                 
                 XmlNode reportPeriodSeconds = xmlDoc.SelectSingleNode(strXPathEventReporting + "ReportPeriodSeconds");
-                ReportingPeriodSeconds = uint.Parse(GetTextValue(reportPeriodSeconds));
+                string strReportPeriod = GetTextValue(reportPeriodSeconds);
+                ReportingPeriodSeconds = string.IsNullOrEmpty(strReportPeriod) ? (uint?)null : uint.Parse(strReportPeriod);
 
                 XmlNode heartbeatPeriodMinute = xmlDoc.SelectSingleNode(strXPathEventReporting + "HeartbeatPeriodMinutes");
                 if (null != heartbeatPeriodMinute)
@@ -528,6 +534,10 @@ namespace Obvilix.Console.Common
         private string GetTextValue(XmlNode node)
         {
             string textValue = null;
+            if (null == node)
+            {
+                return textValue;
+            }
             if (node.HasChildNodes && node.ChildNodes.Count == 1)
             {
                 XmlNode childNode = node.FirstChild;
