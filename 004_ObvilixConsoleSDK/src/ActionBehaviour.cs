@@ -233,37 +233,36 @@ namespace Obvilix.Console.SDK
 		}
 
 		/// <summary>
-		/// Reads and writes the visible mask, not the editable mask, so it always matches
-		/// ShowActiveTime.
+		/// Reads and writes the editable mask, independently of ShowActiveTime.
 		/// </summary>
 		public bool IsActiveTimeEditable
 		{
-			get { return HasVisibleAttribute(EActionBehaviourAttributes.ActiveTime); }
-			set { SetVisibleAttribute(EActionBehaviourAttributes.ActiveTime, value); }
+			get { return HasEditableAttribute(EActionBehaviourAttributes.ActiveTime); }
+			set { SetEditableAttribute(EActionBehaviourAttributes.ActiveTime, value); }
 		}
 
 		public bool IsSoftActiveTimeEditable
 		{
-			get { return HasVisibleAttribute(EActionBehaviourAttributes.SoftActiveTime); }
-			set { SetVisibleAttribute(EActionBehaviourAttributes.SoftActiveTime, value); }
+			get { return HasEditableAttribute(EActionBehaviourAttributes.SoftActiveTime); }
+			set { SetEditableAttribute(EActionBehaviourAttributes.SoftActiveTime, value); }
 		}
 
 		public bool IsAutomaticWOLEditable
 		{
-			get { return HasVisibleAttribute(EActionBehaviourAttributes.AutomaticWOL); }
-			set { SetVisibleAttribute(EActionBehaviourAttributes.AutomaticWOL, value); }
+			get { return HasEditableAttribute(EActionBehaviourAttributes.AutomaticWOL); }
+			set { SetEditableAttribute(EActionBehaviourAttributes.AutomaticWOL, value); }
 		}
 
 		public bool IsAlwaysPromptEditable
 		{
-			get { return HasVisibleAttribute(EActionBehaviourAttributes.AlwaysShowBehaviourPrompt); }
-			set { SetVisibleAttribute(EActionBehaviourAttributes.AlwaysShowBehaviourPrompt, value); }
+			get { return HasEditableAttribute(EActionBehaviourAttributes.AlwaysShowBehaviourPrompt); }
+			set { SetEditableAttribute(EActionBehaviourAttributes.AlwaysShowBehaviourPrompt, value); }
 		}
 
 		public bool IsNotifyOnCompletionEditable
 		{
-			get { return HasVisibleAttribute(EActionBehaviourAttributes.NotifyOnCompletion); }
-			set { SetVisibleAttribute(EActionBehaviourAttributes.NotifyOnCompletion, value); }
+			get { return HasEditableAttribute(EActionBehaviourAttributes.NotifyOnCompletion); }
+			set { SetEditableAttribute(EActionBehaviourAttributes.NotifyOnCompletion, value); }
 		}
 		#endregion visibility and editable properties
 
