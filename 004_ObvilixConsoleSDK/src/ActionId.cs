@@ -113,6 +113,9 @@ namespace Obvilix.Console.SDK {
 			if (bNormalized) {
                 // For example product "P" and action "Reboot" give "P:Reboot", which Parse splits
                 // back apart.
+                if (object.ReferenceEquals(m_productId, null)) {
+                    return m_actionId;
+                }
                 return m_productId.ToString() + g_normalizeSeparatorChar + m_actionId;
 			}
 			else {
