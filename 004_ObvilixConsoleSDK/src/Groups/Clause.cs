@@ -63,11 +63,11 @@ namespace Obvilix.Console.SDK.Groups
         }
 
         /// <summary>
-        /// Hash stays per instance, so equal clauses can land in different hash buckets.
+        /// Hash is built from item, operation and value, so equal clauses share a hash bucket.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return StatusItem.GetHashCode() ^ Operation.GetHashCode() ^ (CompareValue == null ? 0 : CompareValue.GetHashCode());
         }
 
         /// <summary>
