@@ -72,6 +72,11 @@ namespace Obvilix.Console.SDK
             return false;
         }
 
+        public override int GetHashCode()
+        {
+            return m_privilegeName == null ? 0 : m_privilegeName.GetHashCode();
+        }
+
         private Privilege() { }
 
         public static bool operator ==(Privilege a, Privilege b)
