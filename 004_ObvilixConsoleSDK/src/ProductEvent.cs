@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Management;
+using System.Runtime.Serialization;
 
 using Obvilix.Console.Common;
 
@@ -295,6 +296,22 @@ namespace Obvilix.Console.SDK
                 Tracer.Trace("An exception occured while trying to load optional xml for product event message. Product event id is " + m_eventId.ToString() + " and Xml string is : " + xmlString, ex);
             }
         } // public void SetXmlData(string xmlString)
+
+        [OnSerializing]
+        private void OnSerializing(StreamingContext context)
+        {
+            XmlDocument doc = XmlData;
+            if (doc != null)
+            {
+                m_xmlString = doc.OuterXml;
+            }
+        }
+
+        [OnSerialized]
+        private void OnSerialized(StreamingContext context)
+        {
+            m_xmlString = null;
+        }
 
         /// <summary>
         /// Produces ProductEventInfo/wksId/event with productId, eventId, timestamp, sequence and
