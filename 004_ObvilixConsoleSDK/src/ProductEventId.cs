@@ -30,8 +30,7 @@ namespace Obvilix.Console.SDK
         /// <param name="eventCode"></param>
         public ProductEventId(int eventCode)
         {
-            // Left null, so Equals and GetHashCode on this value throw because they dereference
-            // the product id.
+            // Left null; Equals and GetHashCode treat a null product id as a valid value.
             m_productId   = null;
             m_eventCode   = eventCode;
         } // public ProductEventId(int eventCode)
@@ -59,17 +58,19 @@ namespace Obvilix.Console.SDK
 
         public override bool Equals(object comp)
         {
-            // The cast throws for null or any other type instead of returning false.
+            // Null or any other type is never equal.
+            if (!(comp is ProductEventId))
+                return false;
             ProductEventId    compare = (ProductEventId)comp;
 
-            return m_productId.Equals(compare.m_productId) &&
+            return object.Equals(m_productId, compare.m_productId) &&
                    m_eventCode == compare.m_eventCode;
         } // public override bool Equals(object comp)
 
         public override int GetHashCode()
         {
             // OR-ing the two hashes keeps equal ids hashing equal but makes collisions common.
-            return m_productId.GetHashCode() | m_eventCode.GetHashCode();
+            return (object.ReferenceEquals(m_productId, null) ? 0 : m_productId.GetHashCode()) | m_eventCode.GetHashCode();
         } // public override int GetHashCode()
         
         public int EventCode	
