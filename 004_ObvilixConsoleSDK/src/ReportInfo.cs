@@ -150,6 +150,7 @@ namespace Obvilix.Console.SDK
             // Reassigning an already escaped name passes it through the escape check again.
             clone.BaseHtmlFilename = this.BaseHtmlFilename;
             clone.CreationDate = this.CreationDate;
+            clone.IsUpgraded = this.IsUpgraded;
             clone.RawDataFilename = this.RawDataFilename;
             clone.ReportId = this.ReportId;
             clone.ReportState = this.ReportState;
