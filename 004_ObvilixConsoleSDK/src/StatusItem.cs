@@ -185,8 +185,12 @@ namespace Obvilix.Console.SDK
         public override string ToString()
         {
             string valueString = String.Empty;
-            // Every cast below throws when Value is null or DBNull, and _Char falls through to the
+            // A null or DBNull Value gives an empty string; an unknown type falls through to the
             // exception.
+            if (IsNull())
+            {
+                return valueString;
+            }
             switch (m_statusItemType)
             {
                 case StatusItemType._Bool: valueString = ((System.Boolean)m_statusItemValue).ToString(); break;
@@ -202,6 +206,7 @@ namespace Obvilix.Console.SDK
                     // The "D" format is 32 hex digits with hyphens and no braces.
                     valueString = ((System.Guid)m_statusItemValue).ToString("D");
                     break;
+                case StatusItemType._Char: valueString = ((System.Char)m_statusItemValue).ToString(); break;
                 default: throw new ConsoleException("bad status item type in ToString");
             }
             return valueString;
