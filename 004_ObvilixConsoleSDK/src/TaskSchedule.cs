@@ -116,9 +116,9 @@ namespace Obvilix.Console.SDK
                 // written, without holding it.
                 lockAcquired = Monitor.TryEnter(taskToSchedulesMap, 3000);
 
-                // FileMode.Create truncates an existing file, so a failed serialization can leave
-                // it empty or partly written.
-                using (Stream stream = File.Open(fileName, FileMode.Create))
+                // The map is serialized into memory first and the file is overwritten only when
+                // that succeeds, so a failed serialization leaves an existing file untouched.
+                using (var stream = new MemoryStream())
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
                     try
@@ -127,6 +127,7 @@ namespace Obvilix.Console.SDK
                         // written; any of them that is not serializable raises
                         // SerializationException here.
                         formatter.Serialize(stream, taskToSchedulesMap);
+                        File.WriteAllBytes(fileName, stream.ToArray());
                     }
                     catch (SerializationException sException)
                     {
