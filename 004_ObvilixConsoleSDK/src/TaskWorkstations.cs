@@ -192,11 +192,17 @@ namespace Obvilix.Console.SDK
 
     public void UpdateStatus( WorkstationId wksId, EWksState eNewStatus )
     {
-      // Only this method locks; other members read and write without the lock, and an exception
-      // here leaves the monitor held.
+      // Only this method locks; other members read and write without the lock, and the monitor
+      // is released even when the lookup throws.
       Monitor.Enter( m_workstations );
-      m_workstations[wksId].WksState = eNewStatus;
-      Monitor.Exit( m_workstations );
+      try
+      {
+        m_workstations[wksId].WksState = eNewStatus;
+      }
+      finally
+      {
+        Monitor.Exit( m_workstations );
+      }
     }
 
     private WorkstationTaskStatus[] GetWorkstationsByStatus( EWksState status )
