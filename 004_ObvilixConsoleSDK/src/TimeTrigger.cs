@@ -30,9 +30,9 @@ namespace Obvilix.Console.SDK
 
         public override int GetHashCode()
         {
-            // OR-ing hash values keeps the result consistent with Equals, because equal fire times
+            // Hashing the fire time alone keeps the result consistent with Equals, because equal fire times
             // always give equal bits.
-            return FireTime.GetHashCode() | base.GetHashCode();
+            return FireTime.GetHashCode();
         }
     }
 }
