@@ -63,7 +63,7 @@ namespace CoreInstallHelper
                 
                 // Select the download URL and commandline required for the respective OS.
                 Version osVersion = Environment.OSVersion.Version;
-                if (osVersion.Major >= 6)
+                if (osVersion >= new Version(6, 2))
                 {
                     sqlSetupDownloadURL = sqlSetupDownloadLinkFor2016;
                     sqlSetupCommandLine = sqlSetupCommandLineFor2016;
