@@ -257,16 +257,18 @@ namespace Obvilix.Console.MMC
         }
 
         /// <summary>
-        /// A non-empty cache is taken as the complete list. An empty cache always goes to the
-        /// service, and that result is not cached here.
+        /// The list always comes from the service, and cached alerts missing from it are dropped.
+        /// That result is not cached here.
         /// </summary>
         public List<AlertId> GetAlerts()
         {
-            if (AlertCache.Any())
-                return AlertCache.GetAll();
-
             // A failed call yields an empty list.
-            return RemoteCall(service => service.GetAlerts()).OnError(() => new List<AlertId>()).Execute();
+            List<AlertId> alerts = RemoteCall(service => service.GetAlerts()).OnError(() => null).Execute();
+            if (alerts == null)
+                return new List<AlertId>();
+
+            AlertCache.Intersect(alerts);
+            return alerts;
         }
 
         public void AddAlertModel(AlertModel alertModel)
