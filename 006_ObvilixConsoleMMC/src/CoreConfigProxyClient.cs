@@ -99,8 +99,9 @@ namespace Obvilix.Console.MMC
                 // Core returns the cached instance when one exists, so this assignment changes the
                 // cached object before SaveSettings sends it; if the save fails the cache still
                 // holds the new value.
-                Core.Certificate = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.Certificate = value;
+                SaveSettings(core);
             }
         }
 
@@ -612,7 +613,14 @@ namespace Obvilix.Console.MMC
             {
                 // Logout is only sent the first time; the timer is then nulled so a second dispose
                 // skips it.
-                RemoteCall(service => service.Logout()).Execute();
+                try
+                {
+                    RemoteCall(service => service.Logout()).Execute();
+                }
+                catch (Exception e)
+                {
+                    Tracer.Error("Logout failed during dispose", e);
+                }
 
                 RefreshLoginTimer.Dispose();
                 RefreshLoginTimer = null;
@@ -644,7 +652,7 @@ namespace Obvilix.Console.MMC
                 return;
             }
         
-            // Only the remote call is built here; unlike other calls no Execute follows.
+            // Sends a keep-alive to the server while the result is outstanding.
             RemoteCall(service =>
             {
                 return service.KeepAlive();
@@ -653,7 +661,7 @@ namespace Obvilix.Console.MMC
                 ClearTimer();
 
                 return false;
-            });
+            }).Execute();
         }
 
         // -------------------------------------------------------------------------
