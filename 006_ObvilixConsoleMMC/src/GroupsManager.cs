@@ -31,6 +31,8 @@ namespace Obvilix.Console.MMC
             set;
         }
 
+        private readonly object cacheLock = new object();
+
         internal GroupsManager(CoreServiceClient coreClient, GetDisplayStringDelegate displayStringHandler)
           : base(coreClient, "GroupsManager.svc", coreClient.TaskProcessor, coreClient.CreateDataStoreAccessHelper(false), displayStringHandler, new Tracing("CoreServiceClient", "GroupsManager"))
         {
@@ -51,21 +53,32 @@ namespace Obvilix.Console.MMC
             }
 
             GroupInfo cachedGroup;
+            bool isCached;
+            lock (cacheLock)
+            {
+                isCached = GroupCache.TryGetValue(group, out cachedGroup);
+            }
             // A null entry was flushed by an event, so it is refetched and stored like a missing
             // one.
-            if (GroupCache.TryGetValue(group, out cachedGroup))
+            if (isCached)
             {
                 if (cachedGroup == null)
                 {
                     cachedGroup = base.GetGroupInfo(group);
-                    GroupCache[group] = cachedGroup;
+                    lock (cacheLock)
+                    {
+                        GroupCache[group] = cachedGroup;
+                    }
                     return cachedGroup;
                 }
                 return cachedGroup;
             }
             
             cachedGroup = base.GetGroupInfo(group);
-            GroupCache[group] = cachedGroup;
+            lock (cacheLock)
+            {
+                GroupCache[group] = cachedGroup;
+            }
             return cachedGroup;
         }
 
@@ -88,24 +101,27 @@ namespace Obvilix.Console.MMC
             GroupId groupId = args.AffectedGroup;
             var eventType = args.EventMask;
 
-            // if a group gets added, flush the cache for that group
-            if ((eventType & EWorkstationGroupsEvents.GroupAdded) != 0)
+            lock (cacheLock)
             {
-                GroupCache[groupId] = null;
-            }
+                // if a group gets added, flush the cache for that group
+                if ((eventType & EWorkstationGroupsEvents.GroupAdded) != 0)
+                {
+                    GroupCache[groupId] = null;
+                }
 
-            // if a group gets deleted, remove it from the cache
-            if ((eventType & EWorkstationGroupsEvents.GroupDeleted) != 0)
-            {
-                GroupCache.Remove(groupId);
-            }
+                // if a group gets deleted, remove it from the cache
+                if ((eventType & EWorkstationGroupsEvents.GroupDeleted) != 0)
+                {
+                    GroupCache.Remove(groupId);
+                }
 
-            // if group details change, flush the cache
-            if (((eventType & EWorkstationGroupsEvents.GroupContentChanged) != 0)
-                || ((eventType & EWorkstationGroupsEvents.GroupRenamed) != 0)
-                || ((eventType & EWorkstationGroupsEvents.WorkstationChanged) != 0))
-            {
-                GroupCache[groupId] = null;
+                // if group details change, flush the cache
+                if (((eventType & EWorkstationGroupsEvents.GroupContentChanged) != 0)
+                    || ((eventType & EWorkstationGroupsEvents.GroupRenamed) != 0)
+                    || ((eventType & EWorkstationGroupsEvents.WorkstationChanged) != 0))
+                {
+                    GroupCache[groupId] = null;
+                }
             }
 
             base.OnGroupCallback(handlers, args);
@@ -122,9 +138,14 @@ namespace Obvilix.Console.MMC
 
                 foreach (GroupId groupId in GetAllGroups())
                 {
+                    bool isCached;
+                    lock (cacheLock)
+                    {
+                        isCached = GroupCache.ContainsKey(groupId);
+                    }
                     // Groups already cached are reported as content changed, unknown ones as
                     // added.
-                    if (GroupCache.ContainsKey(groupId))
+                    if (isCached)
                     {
                         GenerateGroupEvent(groupId, EWorkstationGroupsEvents.GroupContentChanged);
                         fakedGroups.Add(groupId);
@@ -138,10 +159,15 @@ namespace Obvilix.Console.MMC
                     Thread.Sleep(sleepFor);
                 }
 
+                List<GroupId> cachedIds;
+                lock (cacheLock)
+                {
+                    cachedIds = new List<GroupId>(GroupCache.Keys);
+                }
                 // Iterates a snapshot of the keys so the loop is not broken if the cache changes
                 // meanwhile. Cached groups the server no longer returns are reported deleted,
                 // except discovery groups.
-                foreach (GroupId oldGroupId in new List<GroupId>(GroupCache.Keys))
+                foreach (GroupId oldGroupId in cachedIds)
                 {
                     if (!fakedGroups.Contains(oldGroupId) && !IsNetworkDiscoveryGroup(oldGroupId))
                     {
