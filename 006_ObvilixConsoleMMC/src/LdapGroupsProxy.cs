@@ -359,9 +359,8 @@ namespace Obvilix.Console.MMC
         /// <returns></returns>
         public bool RefreshLock(LockId key)
         {
-            // Returns true whenever no exception escapes; a failed call still reports success.
-            RemoteCall(service => service.RefreshLock(key)).Execute();
-            return true;
+            // Returns the server's answer, so a key that was not renewed is reported.
+            return RemoteCall(service => service.RefreshLock(key)).Execute();
         }
 	}
 }
