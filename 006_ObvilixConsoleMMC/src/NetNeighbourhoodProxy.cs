@@ -66,9 +66,10 @@ namespace Obvilix.Console.MMC
 
         public NetworkGroupRefreshResult EndGroupRefresh(IAsyncResult asyncResult)
         {
-            // Expects the AsyncRequestResult handed to the callback; any other IAsyncResult fails
-            // this cast with InvalidCastException.
-            AsyncRequestResult<NetworkGroupRefreshResult> result = (AsyncRequestResult<NetworkGroupRefreshResult>)asyncResult;
+            // Accepts the AsyncRequestResult handed to the callback, or the handle returned by
+            // BeginGroupRefresh, which wraps the service result and whose state is the request data.
+            AsyncRequestResult<NetworkGroupRefreshResult> result = asyncResult as AsyncRequestResult<NetworkGroupRefreshResult>
+                ?? new AsyncRequestResult<NetworkGroupRefreshResult>(((ClientAsyncResult<INetNeighbourhoodManager>)asyncResult).Instance, (AsyncRequestData<NetworkGroupRefreshResult>)asyncResult.AsyncState);
             return Client.RemoteEnd(result.Data.AsyncResult, service => service.EndGroupRefresh(result.AsyncResult))
                 .Catch((Exception ex) => Tracer.Trace("Caught and handled exception while refreshing a workgroup", ex))
                 .Execute();
