@@ -1180,8 +1180,13 @@ namespace Obvilix.Server.Core
                 try
                 {
                     m_tracer.Error("Shutting down Obvilix Core Service because network is no longer available.");
-                    // The thread reference is cleared without stopping that thread; a running
-                    // initialization keeps going while the host shuts down.
+                    // Waits for a running initialization to finish before clearing the reference,
+                    // so the host is not shut down while startup is still in progress.
+                    Thread initializationThread = FinishInitializationThread;
+                    if (initializationThread != null)
+                    {
+                        initializationThread.Join();
+                    }
                     FinishInitializationThread = null;
                     ShutdownCoreServiceHost();
                 }
