@@ -105,6 +105,8 @@ namespace Obvilix.Server.Core
         {
             private AsyncCallback Callback { get; set; }
             private System.Threading.AutoResetEvent Handle { get; set; }
+            private readonly System.Threading.ManualResetEvent CompletedEvent =
+                new System.Threading.ManualResetEvent(false);
             public int Start { get; private set; }
             public int Max { get; private set; }
 
@@ -122,7 +124,7 @@ namespace Obvilix.Server.Core
 
             public System.Threading.WaitHandle AsyncWaitHandle
             {
-                get { return Handle; }
+                get { return CompletedEvent; }
             }
 
             public bool CompletedSynchronously { get; set; }
@@ -134,7 +136,7 @@ namespace Obvilix.Server.Core
                 // Marked complete before the handle is signalled and the callback runs. The
                 // callback may call End straight away.
                 IsCompleted = true;
-                Handle.Set();
+                CompletedEvent.Set();
                 if (Callback != null)
                     Callback(this);
             }
