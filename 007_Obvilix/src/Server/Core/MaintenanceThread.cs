@@ -297,7 +297,7 @@ namespace Obvilix.Server.Core
 			catch (DataStoreException ex)
 			{
 				// Only database errors are caught; any other exception reaches the thread loop's
-				// catch and ends the thread.
+				// catch and is logged there.
 				this.m_tracer.Warning("Database error while trying to clear workstation transitions table: " + ex.ORIGINALDESCRIPTION);
 			}
 		}
@@ -378,6 +378,8 @@ namespace Obvilix.Server.Core
 						this.m_coreServerAnalyticsEvent,
 					});
 
+					try
+					{
 					switch (I)
 					{
 						#region //---------------
@@ -482,8 +484,8 @@ namespace Obvilix.Server.Core
 
 						case 1:
 							// Created lazily here too so a failed creation at Start is retried;
-							// cdsa can still be null after this, and the call below then throws
-							// and ends the thread.
+							// cdsa can still be null after this, and the deletion is then skipped
+							// until the next event.
 							cdsa = GetCDSA(cdsa);
 							this.m_tracer.Trace("Got logCleanupEvent in MaintenanceThreadProc()");
 
@@ -499,8 +501,11 @@ namespace Obvilix.Server.Core
 										DateTime.Now.Date
 										- ServerConfig.Instance.LogEventsExpiry;
 
-								var numberOfItemsDeleted = cdsa.DeleteOldHistory(oldestAllowedDateTime);
-								this.m_tracer.Trace(string.Format("Deleted {0} entries older than: {1}", numberOfItemsDeleted, oldestAllowedDateTime.ToString()));
+								if (cdsa != null)
+								{
+									var numberOfItemsDeleted = cdsa.DeleteOldHistory(oldestAllowedDateTime);
+									this.m_tracer.Trace(string.Format("Deleted {0} entries older than: {1}", numberOfItemsDeleted, oldestAllowedDateTime.ToString()));
+								}
 								//...........................
 
 								var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(ConsoleConstants.LogCleanupTimeOfDay);
@@ -618,6 +623,11 @@ namespace Obvilix.Server.Core
 							break;
 
 							#endregion
+					}
+					}
+					catch (Exception ex) when (!(ex is ThreadAbortException))
+					{
+						this.m_tracer.Error("got exception in MaintenanceThreadProc(), continuing", ex);
 					}
 				} while (bContinue);
 			}
