@@ -158,6 +158,16 @@ namespace Obvilix.Server.Core
         private void OnServiceOpened(IAsyncResult ar)
         {
             ServiceHost service = (ServiceHost)ar.AsyncState;
+            try
+            {
+                service.EndOpen(ar);
+            }
+            catch (Exception ex)
+            {
+                Tracer.Error("Error starting service", ex);
+                Started = false;
+                return;
+            }
             Tracer.Trace("Started: " + service.Description.Name);
         }
 
