@@ -68,9 +68,8 @@ namespace Obvilix.Console.DataStore
       // Computed ids are recorded before either store is called, so they stay registered even if a
       // call below throws.
       UpdateComputedItems(computedItems);
-      // Because || short-circuits, Computed.CheckProductLoadin is not called when Persisted
-      // returns true.
-      return Persisted.CheckProductLoadin(productInfo, persistedItems) || Computed.CheckProductLoadin(productInfo, computedItems);
+      // Both stores are always checked; the result is true when either returns true.
+      return Persisted.CheckProductLoadin(productInfo, persistedItems) | Computed.CheckProductLoadin(productInfo, computedItems);
     }
 
     public override bool CreateProductStatusTable(ProductInfo productInfo, IEnumerable<StatusItemInfo> columns)
@@ -78,8 +77,8 @@ namespace Obvilix.Console.DataStore
       var persistedItems = columns.Where(column => (column.Options & StatusItemOptions.Computed_Value) != StatusItemOptions.Computed_Value);
       var computedItems = columns.Where(column => (column.Options & StatusItemOptions.Computed_Value) == StatusItemOptions.Computed_Value);
       UpdateComputedItems(computedItems);
-      // Because || short-circuits, the computed table is not created when Persisted returns true.
-      return Persisted.CreateProductStatusTable(productInfo, persistedItems) || Computed.CreateProductStatusTable(productInfo, computedItems);
+      // Both tables are always created; the result is true when either call returns true.
+      return Persisted.CreateProductStatusTable(productInfo, persistedItems) | Computed.CreateProductStatusTable(productInfo, computedItems);
     }
 
     public override StatusDataResult GetStatusData(List<StatusItemId> statusItemsIds)
