@@ -80,7 +80,7 @@ namespace Obvilix.Console.DataStore {
     }
 
     public StatusDataResult GetStatus(ProductId productId, IEnumerable<WorkstationId> workstations) {
-      return GetStatus(workstations, Columns);
+      return GetStatus(workstations, Columns.Where(item => item.ProductId.Guid == productId.Guid));
     }
 
     public IEnumerable<WorkstationStatus> UpdateStatus(IEnumerable<WorkstationStatus> workstationStatus) {
