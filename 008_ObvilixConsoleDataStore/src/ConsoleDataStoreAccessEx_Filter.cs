@@ -398,12 +398,13 @@ namespace Obvilix.Console.DataStore
                 }
 
                 // Only workstations that were in the cache are reported as removed
-                removed = data.Data.Keys.Where(workstation => !matchingWorkstations.Contains(workstation) && Cache.Contains(workstation)).ToList();
-                foreach (var workstation in removed)
+                var noLongerMatching = data.Data.Keys.Where(workstation => !matchingWorkstations.Contains(workstation) && Cache.Contains(workstation)).ToList();
+                foreach (var workstation in noLongerMatching)
                 {
                     Cache.Remove(workstation);
                     RecentWorkstations.Remove(workstation);
                 }
+                removed.AddRange(noLongerMatching);
             }
 
             return changedFlag;
@@ -561,7 +562,7 @@ namespace Obvilix.Console.DataStore
             {
                 var recentWorkstations = new List<WorkstationId>(RecentWorkstations);
                 RecentWorkstations.Clear();
-                return DataStore.GetStatusDataRecent2(prm);
+                return DataStore.GetStatusData(recentWorkstations);
             }
         }
 
@@ -734,14 +735,14 @@ namespace Obvilix.Console.DataStore
 
             var rowsToRemove = new System.Collections.Generic.List<DataRow>();
 
-            foreach (System.Data.DataRow row in status.DataTable.Rows)
+            foreach (System.Data.DataRow row in input.DataTable.Rows)
             {
                 var wsid = new WorkstationId(row["MachineId"].ToString());
 
                 if (!Filter.Evaluate(status.Data[wsid]))
                 {
                     rowsToRemove.Add(row);
-                    status.Data.Remove(wsid);
+                    input.Data.Remove(wsid);
                 }
             }
 
