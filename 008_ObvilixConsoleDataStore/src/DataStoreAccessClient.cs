@@ -417,6 +417,10 @@ namespace Obvilix.Console.DataStore
             {
                 prodId = "tbl" + product.ToString().Trim('{', '}').Replace('-', '_');
             }
+            if (CacheTable == null)
+            {
+                return result;
+            }
             DataTable resultTable = new DataTable(CacheTable.TableName, CacheTable.Namespace);
             foreach (DataColumn column in CacheTable.Columns)
             {
@@ -494,6 +498,8 @@ namespace Obvilix.Console.DataStore
 
             WcfStatusDataResult resultData = RemoteCall(
                 service => service.GetStatusData(LastStatus, workstations)).Execute();
+            // A partial fetch keeps the shared stamp where it was.
+            resultData.TimeStamp = LastStatus;
             UpdateWorkstationStatus(type, resultData);
         }
 
