@@ -34,9 +34,9 @@ namespace Obvilix.Console.DataStore
 					// encrypted the data, so a changed ConsoleGuid makes stored data unreadable.
 					byte[] unencryptedDatastream = ProtectedData.Unprotect(encrypted, GetThisMachineGuid(), DataProtectionScope.LocalMachine);
 
-					// ASCII on both sides, so non-ASCII characters turn into '?' when encrypted
-					// and do not round-trip.
-					unencrypted = Encoding.ASCII.GetString(unencryptedDatastream);
+					// UTF-8 on both sides, so non-ASCII characters round-trip and ASCII-only
+					// data reads the same as before.
+					unencrypted = Encoding.UTF8.GetString(unencryptedDatastream);
 					result = true;
 				}
 				catch (CryptographicException e)
@@ -58,7 +58,7 @@ namespace Obvilix.Console.DataStore
 			byte[] result = null;
 			if (toEncrypt != null)
 			{
-				byte[] bsToEncrypt = Encoding.ASCII.GetBytes(toEncrypt);
+				byte[] bsToEncrypt = Encoding.UTF8.GetBytes(toEncrypt);
 				result = ProtectedData.Protect(bsToEncrypt, GetThisMachineGuid(),
 					DataProtectionScope.LocalMachine);
 			}
