@@ -29,13 +29,13 @@ namespace Obvilix.Console.DataStore
         private static string GetFiltersFromProductId = "Declare @ProductNumberId int Set @ProductNumberId=ObvilixCore.dbo.GetProductIdFromProductGuid('{0}'); "
                                     +"SELECT FilterId FROM tbl_Filters WHERE FilterId IN (SELECT FilterId FROM tbl_FilterClauses WHERE ProductNumberId = @ProductNumberId)";
         /// <summary>
-        /// IDENT_CURRENT comes back from ExecuteScalar as a boxed decimal, so callers unbox to
+        /// SCOPE_IDENTITY comes back from ExecuteScalar as a boxed decimal, so callers unbox to
         /// decimal before narrowing to int.
         /// </summary>
         private static string CreateFilterCommandFormat = "INSERT tbl_Filters DEFAULT VALUES "
-                                                        + "SELECT IDENT_CURRENT('tbl_Filters');";
+                                                        + "SELECT SCOPE_IDENTITY();";
         private static string CreateFilterClauseCommandFormat = "Declare @ProductNumberId int Set @ProductNumberId=ObvilixCore.dbo.GetProductIdFromProductGuid(@ProductGuid); "
-                                                        + "INSERT INTO tbl_FilterClauses(FilterId, ClauseId, ActionEventId, ProductNumberId) VALUES ({0}, {1}, {2}, @ProductNumberId); SELECT IDENT_CURRENT('tbl_FilterClauses');";
+                                                        + "INSERT INTO tbl_FilterClauses(FilterId, ClauseId, ActionEventId, ProductNumberId) VALUES ({0}, {1}, {2}, @ProductNumberId); SELECT SCOPE_IDENTITY();";
         private static string CreateFilterClauseWorkstationsCommandFormat
                                                         = "INSERT INTO tbl_FilterClauseWorkstations(MachineId, FilterClauseId) VALUES (@MachineId, @FilterClauseId);";
         /// <summary>
