@@ -73,7 +73,7 @@ namespace Obvilix.Console.DataStore
             {
                 try
                 {
-                    command.CommandType = CommandType.Text;
+                    command.CommandType = CommandType.StoredProcedure;
                     command.Parameters.AddWithValue("@filterId", filter.FilterId);
 
                     command.ExecuteNonQuery();
