@@ -247,6 +247,7 @@ namespace Obvilix.Console.DataStore
         /// <param name="loadedProducts"></param>
         public void EnsureAllValidProductTables(List<string> loadedProducts)
         {
+            lock (cacheLock)
             try
             {
                 // An empty or null list leaves the caches untouched and EnsuredValidProductTables
@@ -263,8 +264,8 @@ namespace Obvilix.Console.DataStore
                 string productsJoined = string.Join("', '", loadedProducts.ToArray());
                 productsJoined = "'" + productsJoined + "'";
 
-                // This method does not take cacheLock itself; only the call from InitializeCache
-                // runs under the lock.
+                // This method takes cacheLock itself; the call from InitializeCache already holds
+                // it, which a Monitor lock allows on the same thread.
                 DataRow[] rowsToRemove = ProductTableNamesCache.Select(string.Format("ProductId NOT IN ({0})", productsJoined));
                 if (rowsToRemove != null && rowsToRemove.Any())
                 {
