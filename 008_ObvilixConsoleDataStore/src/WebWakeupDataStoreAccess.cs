@@ -201,7 +201,10 @@ namespace Obvilix.Console.DataStore
             catch (Exception ex)
             {
                 m_tracer.Error("Cannot fetch data from database. " + ex.Message);
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                {
+                    Debugger.Break();
+                }
                 // On any database error, an empty table with the same name is returned instead of
                 // throwing.
                 return new DataTable("WorkstationsThatMatch");
