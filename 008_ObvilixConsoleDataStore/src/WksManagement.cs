@@ -980,10 +980,9 @@ namespace Obvilix.Console.DataStore
             }
             else if( wksRequestFilter == AgentState.ReportedAgent )
             {
-                // These clauses are joined by OR with no surrounding parentheses. An appended "
-                // AND inClause" then binds only to the last term, so the IN restriction does not
-                // apply to the whole condition.
-                query = " " + isNotDiscovered + " OR " + wksHasUninstalledEvent + " OR " + wksHasInstalledEvent;
+                // These clauses are joined by OR inside surrounding parentheses. An appended "
+                // AND inClause" then applies to the whole condition.
+                query = " (" + isNotDiscovered + " OR " + wksHasUninstalledEvent + " OR " + wksHasInstalledEvent + ")";
             }
             else if( wksRequestFilter == AgentState.ReportedAndDiscoveredAgent )
             {
