@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Security.Cryptography;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using DBCommon;
@@ -128,7 +129,7 @@ namespace Obvilix.Server.DBMaintenance
                 // The master key is created over a separate SqlConnection opened from
                 // ConnectionString, not through srv's connection, so it runs outside the
                 // transaction begun above.
-                CreateMasterKey(srv, "MASTER_KEY_PASSWORD");
+                CreateMasterKey(srv, GenerateMasterKeyPassword());
 
                 m_TracerDBCreate.Trace("About to commit changes in DoCreateDatabase.");
                 srv.ConnectionContext.CommitTransaction();
@@ -191,6 +192,14 @@ namespace Obvilix.Server.DBMaintenance
                     if (sqlConnection.State == System.Data.ConnectionState.Open)
                         sqlConnection.Close();
             }
+        }
+
+        private static string GenerateMasterKeyPassword()
+        {
+            byte[] bytes = new byte[32];
+            RandomNumberGenerator.Create().GetBytes(bytes);
+            // The suffix keeps the password within the server's complexity policy.
+            return Convert.ToBase64String(bytes) + "aA1!";
         }
 
         private void WriteDBVersion(Microsoft.SqlServer.Management.Smo.Server srv)
