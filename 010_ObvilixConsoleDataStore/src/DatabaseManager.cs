@@ -324,7 +324,7 @@ namespace Obvilix.Console.DataStore
 					// each one is dropped.
 					database.DatabaseOptions.UserAccess = Microsoft.SqlServer.Management.Smo.DatabaseUserAccess.Single;
 					database.Alter(Microsoft.SqlServer.Management.Smo.TerminationClause.RollbackTransactionsImmediately);
-					foreach (Microsoft.SqlServer.Management.Smo.Table t in database.Tables)
+					foreach (Microsoft.SqlServer.Management.Smo.Table t in new ArrayList(database.Tables))
 						t.Drop();
 				}
 				return true;
@@ -1481,6 +1481,10 @@ namespace Obvilix.Console.DataStore
 
 			catch (Microsoft.SqlServer.Management.Common.ExecutionFailureException ex)
 			{
+				if (0 < this.Server.ConnectionContext.TransactionDepth)
+				{
+					this.Server.ConnectionContext.RollBackTransaction();
+				}
 				if (ex.Message.Contains("restart the server"))
 				{
 					skipRollback_AdvOptEnableClr = true;
@@ -2457,6 +2461,7 @@ namespace Obvilix.Console.DataStore
 					{
 						this.Server.Configuration.IsSqlClrEnabled.ConfigValue = 0;
 					}
+					this.Server.Configuration.Alter();
 				}
 			}
 			catch (Exception e)
