@@ -39,10 +39,10 @@ namespace Obvilix.Console.DataStore
                 lock (m_sync)
                 {
                     // The handle is made on first request; if the work has already completed it
-                    // starts unset and is never set afterwards.
+                    // starts set.
                     if (m_Handle == null)
                     {
-                        m_Handle = new ManualResetEvent(false);
+                        m_Handle = new ManualResetEvent(IsCompleted);
                     }
                 }
                 return m_Handle;
