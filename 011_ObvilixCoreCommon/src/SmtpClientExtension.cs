@@ -19,6 +19,11 @@ namespace Obvilix.Core.Common
             BindingFlags findFlags = BindingFlags.SetProperty | BindingFlags.Instance | BindingFlags.Public;
             foreach (PropertyInfo property in smtpClient.GetType().GetProperties(findFlags))
             {
+                if (!property.CanWrite)
+                {
+                    continue;
+                }
+
                 bool bDeepCopy = false;
                 if (property.PropertyType.GetInterface(typeof(IDictionary).FullName) != null)
                 {
@@ -101,7 +106,14 @@ namespace Obvilix.Core.Common
 
             if (mailInfo != null)
             {
-                SendMailUsingWebMail(mailInfo.SmtpClient, mailInfo.MailMessage);
+                try
+                {
+                    SendMailUsingWebMail(mailInfo.SmtpClient, mailInfo.MailMessage);
+                }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Trace.TraceError(ex.ToString());
+                }
             }
         }
 
@@ -116,9 +128,12 @@ namespace Obvilix.Core.Common
             webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserver", smtpClient.Host);
             webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserverport", smtpClient.Port);
             webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusing", cdoSendUsingPort);
-            webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpauthenticate", cdoBasic);
-            webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", smptServerCredential.UserName);
-            webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", smptServerCredential.Password);
+            if (smptServerCredential != null)
+            {
+                webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpauthenticate", cdoBasic);
+                webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendusername", smptServerCredential.UserName);
+                webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword", smptServerCredential.Password);
+            }
             webMailMessage.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpusessl", smtpClient.EnableSsl);
 
             webMailMessage.From = mailMessage.From.Address;
@@ -137,16 +152,35 @@ namespace Obvilix.Core.Common
             webMailMessage.BodyFormat = mailMessage.IsBodyHtml ? System.Web.Mail.MailFormat.Html : System.Web.Mail.MailFormat.Text;
             webMailMessage.Body = mailMessage.Body;
 
-            if (mailMessage.Attachments != null)
+            ArrayList attachmentDirectories = new ArrayList();
+            try
             {
-                foreach (Attachment attachment in mailMessage.Attachments)
+                if (mailMessage.Attachments != null)
                 {
-                    webMailMessage.Attachments.Add(attachment);
+                    foreach (Attachment attachment in mailMessage.Attachments)
+                    {
+                        string attachmentDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+                        Directory.CreateDirectory(attachmentDirectory);
+                        attachmentDirectories.Add(attachmentDirectory);
+                        string attachmentPath = Path.Combine(attachmentDirectory, Path.GetFileName(attachment.Name));
+                        using (FileStream fileStream = File.Create(attachmentPath))
+                        {
+                            attachment.ContentStream.CopyTo(fileStream);
+                        }
+                        webMailMessage.Attachments.Add(new System.Web.Mail.MailAttachment(attachmentPath));
+                    }
+                }
+
+                System.Web.Mail.SmtpMail.SmtpServer = smtpClient.Host;
+                System.Web.Mail.SmtpMail.Send(webMailMessage);
+            }
+            finally
+            {
+                foreach (string attachmentDirectory in attachmentDirectories)
+                {
+                    Directory.Delete(attachmentDirectory, true);
                 }
             }
-
-            System.Web.Mail.SmtpMail.SmtpServer = smtpClient.Host;
-            System.Web.Mail.SmtpMail.Send(webMailMessage);
         }
     }
 }
