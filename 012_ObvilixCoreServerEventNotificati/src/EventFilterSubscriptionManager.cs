@@ -91,13 +91,12 @@ namespace Obvilix.Core.Server.EventNotification
     /// </summary>    
     override protected void ReleaseManagedResources()
     {
-      // These events are created in Start, so disposing before Start has run would hit null
-      // handles.
+      // These events are created in Start, so they are null if Start has not run.
       m_filterManager.Dispose();
 
-      m_shutdownEvent.Dispose();
-      m_timerEvent.Dispose();
-      m_pollingPeriodChangeEvent.Dispose();
+      if (m_shutdownEvent != null) m_shutdownEvent.Dispose();
+      if (m_timerEvent != null) m_timerEvent.Dispose();
+      if (m_pollingPeriodChangeEvent != null) m_pollingPeriodChangeEvent.Dispose();
     }
 
     override protected void ReleaseUnmanagedResources()
@@ -189,7 +188,8 @@ namespace Obvilix.Core.Server.EventNotification
 
           // Wakes the poll thread so a shorter interval takes effect without waiting out the old
           // timer.
-          m_pollingPeriodChangeEvent.Set();
+          if (m_pollingPeriodChangeEvent != null)
+            m_pollingPeriodChangeEvent.Set();
         }
       } // End lock
     }
@@ -398,7 +398,14 @@ namespace Obvilix.Core.Server.EventNotification
             lock (m_queueLock)
             {
               Dictionary<int, List<WorkstationProductEvent>> recentMatches = null;
-              recentMatches = m_notificationQueue.PopRecentEventFilterMatches();
+              try
+              {
+                recentMatches = m_notificationQueue.PopRecentEventFilterMatches();
+              }
+              catch (Exception e)
+              {
+                m_tracer.Error("Failed to read event filter matches in event filter notification manager", e);
+              }
 
               // Process the recent match queue just read from the database and call the delegates asynchronously
               if (recentMatches != null && recentMatches.Count > 0)
