@@ -281,8 +281,7 @@ namespace Obvilix.Console.EventReceiver
                     reader.Read(); // now read the first node after wksId, should be "event"
 
                     // Loops until an end element is reached; nodes that are not "event" elements
-                    // are passed over without advancing the reader, so any other node here keeps
-                    // the loop on the same node.
+                    // are skipped, and the loop stops if the input ends.
                     do
                     {
                         if (reader.NodeType == XmlNodeType.Element && reader.Name == "event")
@@ -311,6 +310,14 @@ namespace Obvilix.Console.EventReceiver
                             else
                             {
                                 m_tracer.Warning("Failed to understand event sent by workstation.  Skipping event.");
+                            }
+                        }
+                        else
+                        {
+                            reader.Skip();
+                            if (reader.EOF)
+                            {
+                                break;
                             }
                         }
                     } while (reader.NodeType != XmlNodeType.EndElement);
@@ -561,17 +568,22 @@ namespace Obvilix.Console.EventReceiver
                         catch (DataStoreException Dex)
                         {
                             // Deadlock makes the call report false and schema mismatch reports
-                            // true; any other DataStoreException is traced by neither branch and
-                            // leaves bSuccess true.
+                            // true; any other DataStoreException propagates and AddStatusUpdate
+                            // turns it into false.
                             if (Dex.ORIGINALDESCRIPTION.Contains("deadlock"))
                             {
                                 m_tracer.Trace("In EventReceiver.AddStatusUpdateRaw(), Deadlock occurred, workstation cache will be ignored - no user action is required. Details:  " + Dex.ORIGINALDESCRIPTION);
                                 bSuccess = false;
                             }
-                            if (Dex.ORIGINALDESCRIPTION.Contains("Schema error"))
+                            else if (Dex.ORIGINALDESCRIPTION.Contains("Schema error"))
                             {
                                 m_tracer.Trace("In EventReceiver.AddStatusUpdateRaw(), Schema mismatch occurred, workstation cache will be ignored - no user action is required. Details:  " + Dex.ORIGINALDESCRIPTION);
                                 bSuccess = true;
+                            }
+                            else
+                            {
+                                reader.Close();
+                                throw;
                             }
                         }
                         catch (Exception ex)
