@@ -467,6 +467,7 @@ namespace Obvilix.Console.EventReceiverWebService
                                                 {
                                                     dataStoreAccess.UpdateStatus(workstationStatus);
                                                 }
+                                                bRet = true;
                                             }
                                         }
                                     }
