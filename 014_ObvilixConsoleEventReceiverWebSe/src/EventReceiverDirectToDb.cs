@@ -359,6 +359,7 @@ namespace Obvilix.Console.EventReceiverWebService
                                         {
                                             dsah.UpdateStatus(status);
                                         }
+                                        retVal = true;
                                     }
                                 }
                             }
