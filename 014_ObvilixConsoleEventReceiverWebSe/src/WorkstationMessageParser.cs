@@ -352,6 +352,10 @@ namespace Obvilix.Console.EventReceiverWebService
                         messages.Add(null);
                     }
                 }
+                else
+                {
+                    reader.Skip();
+                }
             }
             while (reader.NodeType != XmlNodeType.EndElement);    // end of list of logs
             
