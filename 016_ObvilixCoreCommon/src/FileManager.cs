@@ -79,8 +79,10 @@ namespace Obvilix.CoreCommon
             }
 
             ManagedFileInfo files;
-            // This lookup runs without taking FileLock, unlike RemoveFile and UploadFile.
-            if (Files.TryGetValue(file, out files))
+            Boolean found;
+            // This lookup takes FileLock, like RemoveFile and UploadFile.
+            lock (FileLock) { found = Files.TryGetValue(file, out files); }
+            if (found)
             {
                 FileInfo info = files.Info;
                 if (info.Exists)
@@ -101,7 +103,9 @@ namespace Obvilix.CoreCommon
         public Int64 GetFileSize(FileId file)
         {
             ManagedFileInfo files;
-            if (Files.TryGetValue(file, out files))
+            Boolean found;
+            lock (FileLock) { found = Files.TryGetValue(file, out files); }
+            if (found)
             {
                 FileInfo info = files.Info;
                 Tracer.Trace("Returning " + info.Length + " as size of file: " + file);
@@ -117,7 +121,9 @@ namespace Obvilix.CoreCommon
         public String GetFileName(FileId file)
         {
             ManagedFileInfo files;
-            if (Files.TryGetValue(file, out files))
+            Boolean found;
+            lock (FileLock) { found = Files.TryGetValue(file, out files); }
+            if (found)
             {
                 FileInfo info = files.Info;
                 Tracer.Trace("Returning " + info.Name + " as the name of the file: " + file);
@@ -139,7 +145,10 @@ namespace Obvilix.CoreCommon
             }
 
             ManagedFileInfo files;
-            return (Files.TryGetValue(file, out files) && files.Info.Exists);
+            lock (FileLock)
+            {
+                return (Files.TryGetValue(file, out files) && files.Info.Exists);
+            }
         }
 
         public Boolean RemoveFile(FileId file)
@@ -215,7 +224,9 @@ namespace Obvilix.CoreCommon
             Boolean success = false;
 
             ManagedFileInfo managedFileInfo;
-            if (Files.TryGetValue(file, out managedFileInfo))
+            Boolean found;
+            lock (FileLock) { found = Files.TryGetValue(file, out managedFileInfo); }
+            if (found)
             {
                 Tracer.Trace("Renaming " + managedFileInfo.FileName + " to " + Convert.ToString(newName) + " (file id:" + file + ")");
                 // A rename through ManagedFileInfo throws on externally registered files or on
@@ -238,7 +249,9 @@ namespace Obvilix.CoreCommon
             Boolean success = false;
 
             ManagedFileInfo managedFileInfo;
-            if (Files.TryGetValue(file, out managedFileInfo))
+            Boolean found;
+            lock (FileLock) { found = Files.TryGetValue(file, out managedFileInfo); }
+            if (found)
             {
                 Tracer.Trace("Moving " + managedFileInfo.FileName + " to " + location + " (file id:" + file + ")");
                 // Move returns true in every case, so a false result here only means the id was
@@ -279,8 +292,11 @@ namespace Obvilix.CoreCommon
                 FileId ID = new FileId();
                 // An external file is referenced in place and is not copied into the repository,
                 // so removing it later leaves the file on disk.
-                Files[ID] = new ManagedFileInfo(this, fileInfo);
-                SavePermanentFiles();
+                lock (FileLock)
+                {
+                    Files[ID] = new ManagedFileInfo(this, fileInfo);
+                    SavePermanentFiles();
+                }
 
                 return ID;
             }
@@ -475,6 +491,12 @@ namespace Obvilix.CoreCommon
             public override Type BindToType(string assemblyName, string typeName)
             {
                 string currentAssemblyType = "Obvilix.Server.Core.FileManagerServer+ManagedFileInfo, CoreServiceHost";
+
+                // Entries themselves carry the old type name and assembly as separate arguments.
+                if (typeName + ", " + new AssemblyName(assemblyName).Name == currentAssemblyType)
+                {
+                    return typeof(ManagedFileInfo);
+                }
 
                 // Only the substring is replaced, so the same rewrite applies when the old name
                 // appears inside generic type arguments, such as the dictionary's value type.
