@@ -87,11 +87,9 @@ namespace Obvilix.CoreCommon
             {
                 String currentDirectory = Info.DirectoryName;
 
-                // Location is set first so that Info.DirectoryName resolves to the target folder.
-                Location = location;
-
+                // The target folder is resolved from the new location; Location changes only after the move.
                 // Move the entire directory containing this file to new location
-                String destinationDirectory = Info.DirectoryName;
+                String destinationDirectory = new FileInfo(GetLocationPath(location) + InternalName).DirectoryName;
                 // Moves the whole Guid folder. For stream-added files with no subfolder, this
                 // moves the location root itself.
                 Directory.Move(currentDirectory, destinationDirectory);
@@ -178,10 +176,15 @@ namespace Obvilix.CoreCommon
             if (FileOwner)
             {
                 DirectoryInfo directory = info.Directory;
-                if (directory.Exists)
+                if (string.IsNullOrEmpty(Path.GetDirectoryName(InternalName)))
                 {
-                    // Deletes the whole containing folder. For stream-added temporary files, this
-                    // folder is the temporary root itself.
+                    // Files stored directly in the location root are deleted on their own.
+                    info.Delete();
+                    info.Refresh();
+                }
+                else if (directory.Exists)
+                {
+                    // Deletes the whole containing folder.
                     directory.Delete(true);
                     info.Refresh();
                 }
