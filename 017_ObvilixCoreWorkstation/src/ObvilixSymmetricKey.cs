@@ -52,7 +52,11 @@ namespace Obvilix.CoreWorkstation
         /// <returns>RijndaelManaged.</returns>
         public RijndaelManaged ToRijndael()
         {
-            return new RijndaelManaged() { Key = this.Key, IV = this.IV };
+            RijndaelManaged rijndael = new RijndaelManaged() { Key = this.Key };
+            byte[] iv = new byte[rijndael.BlockSize / 8];
+            Array.Copy(this.IV, iv, Math.Min(this.IV.Length, iv.Length));
+            rijndael.IV = iv;
+            return rijndael;
         }
 
         /// <summary>
