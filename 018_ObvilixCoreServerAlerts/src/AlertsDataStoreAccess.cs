@@ -100,7 +100,18 @@ namespace Obvilix.Core.Server.Alerts
                     // A rollback is only attempted once a transaction exists. A failure in Open
                     // leaves transaction null.
                     if (transaction != null)
-                        transaction.Rollback();
+                    {
+                        // Disposing an uncommitted transaction has already rolled it back, so a
+                        // failure here is only traced.
+                        try
+                        {
+                            transaction.Rollback();
+                        }
+                        catch (Exception rollbackException)
+                        {
+                            Tracer.Trace("AlertsDataStoreAccess.AddAlert: rollback not performed. " + rollbackException.Message);
+                        }
+                    }
                     Tracer.Warning("Error occured in AlertsDataStoreAccess.AddAlert() method.", e);
                 }
                 finally
