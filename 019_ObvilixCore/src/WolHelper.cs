@@ -167,6 +167,7 @@ namespace Obvilix.Core
 			EWolSendSuccess wolSendResult = EWolSendSuccess.invalid;
 
 			UdpClient client = new UdpClient();
+			client.EnableBroadcast = true;
 			
 			foreach (int port in portNumbers)
 			{
