@@ -81,9 +81,13 @@ namespace Obvilix.CoreCommon
         {
             var name = typeof(TService).FullName + ":" + binding.Name + "@" + address.ToString();
             ChannelFactory factoryObj;
-            if (!Factories.TryGetValue(name, out factoryObj))
+            lock (Factories)
             {
-                factoryObj = CreateFactory<TService>(factory, binding);
+                if (!Factories.TryGetValue(name, out factoryObj))
+                {
+                    factoryObj = CreateFactory<TService>(factory, binding);
+                    Factories.Add(name, factoryObj);
+                }
             }
             return (ChannelFactory<TService>) factoryObj;
         }
