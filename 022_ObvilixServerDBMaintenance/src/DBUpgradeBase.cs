@@ -101,9 +101,11 @@ namespace Obvilix.Server.DBMaintenance
             {
                 return true; // an upgrade is required since the DB is not yet ready.
             }
-            // This is a culture-sensitive string comparison, not a numeric one, so "4.10" sorts
-            // before "4.9".
-            var res = string.Compare(FCDBversion, FarCoreVersion);
+            // Versions are compared numerically when both parse, so "4.9" sorts before "4.10".
+            Version dbVer, coreVer;
+            var res = (Version.TryParse(FCDBversion, out dbVer) && Version.TryParse(FarCoreVersion, out coreVer))
+                ? dbVer.CompareTo(coreVer)
+                : string.Compare(FCDBversion, FarCoreVersion);
 
             if (res < 0)
             {
