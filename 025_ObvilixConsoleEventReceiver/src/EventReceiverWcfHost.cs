@@ -80,7 +80,7 @@ namespace Obvilix.Console.EventReceiver
     }
 
     /// <summary>
-    /// Any failure is traced and swallowed, so the service still reports Running even if the host
+    /// Any failure is traced and rethrown, so the service does not report Running if the host
     /// never opened.
     /// </summary>
     protected override void OnStart(string[] args)
@@ -159,6 +159,7 @@ namespace Obvilix.Console.EventReceiver
       catch (Exception ex)
       {
         m_tracer.Error("Got exception in EventReceiverWcfHost::OnStart().", ex);
+        throw;
       }
     }
 
@@ -171,14 +172,21 @@ namespace Obvilix.Console.EventReceiver
         if (m_strategySpecificState is QueueStrategyState)
         {
           QueueStrategyState qState = m_strategySpecificState as QueueStrategyState;
+          qState.QuitEvent.Set();
+
+          // The host is closed before saving so no events are enqueued while or after the queue
+          // is written.
+          if (m_ServiceHost != null)
+          {
+            m_ServiceHost.Close();
+          }
+
           // Stopped before saving so the processor no longer removes messages while the queue is
           // written.
           qState.Processor.StopProcessingMessages();
 
           // Save message queue to disk.
           WorkstationMessageQueue.Save(qState.Queue, m_Default_QueueFilePath);
-
-          qState.QuitEvent.Set();
         }
         else
         {
