@@ -66,10 +66,13 @@ namespace Obvilix.Console.EventReceiver
       try
       {
         this.serviceController1.Start();
-        // No timeout is given, so this waits until the service reaches Running.
-        this.serviceController1.WaitForStatus(ServiceControllerStatus.Running);
+        // Waits for the service to reach Running, but not longer than the timeout.
+        this.serviceController1.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
       }
       catch (InvalidOperationException)
+      {
+      }
+      catch (System.ServiceProcess.TimeoutException)
       {
       }
       base.OnCommitted(savedState);
