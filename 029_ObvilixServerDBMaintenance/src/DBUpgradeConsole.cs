@@ -49,8 +49,8 @@ namespace Obvilix.Server.DBMaintenance
         }
         
         /// <summary>
-        /// Returns false both when no upgrade is needed and when the check throws, because the
-        /// exception is traced and bRetVal keeps its initial false.
+        /// Returns false when no upgrade is needed. If the check throws, the exception is traced
+        /// and passed on to the caller.
         /// </summary>
         public bool CheckIfUpgradeDBNeeded()
         {
@@ -64,6 +64,7 @@ namespace Obvilix.Server.DBMaintenance
             {
                 const string strMethodName = "An exception was caught while executing IsDBUpgradeNeeded(). ";
                 m_tracer.Trace(strMethodName, ex);
+                throw;
             }
             return bRetVal;
         }
@@ -183,7 +184,8 @@ namespace Obvilix.Server.DBMaintenance
             {
                 // If the DBUpgrade constructor throws, the error is traced and m_dbUpgrade stays
                 // null. The later call then throws inside the try blocks of UpgradeDB or
-                // CheckIfUpgradeDBNeeded, and that is traced and reported as a false result.
+                // CheckIfUpgradeDBNeeded, and that is traced; UpgradeDB reports it as a false
+                // result, while the check failure is reported below as g_RETVAL_UPGRADE_FAIL.
                 DBUpgradeConsole upgrConsole = new DBUpgradeConsole(connectionString);
                 switch(upgTaskType)
                 {
@@ -201,15 +203,23 @@ namespace Obvilix.Server.DBMaintenance
                         break;
                     case EUpgradeConsoleTaskType.Check:
                         {
-                            if(upgrConsole.CheckIfUpgradeDBNeeded())
+                            try
                             {
-                                DBUpgConsStaticHelper.ShowMessage("Database needs to be upgraded. ");      
-                                retVal = g_RETVAL_CHECK_UPGRADE_NEEDED;
+                                if(upgrConsole.CheckIfUpgradeDBNeeded())
+                                {
+                                    DBUpgConsStaticHelper.ShowMessage("Database needs to be upgraded. ");      
+                                    retVal = g_RETVAL_CHECK_UPGRADE_NEEDED;
+                                }
+                                else
+                                {
+                                    DBUpgConsStaticHelper.ShowMessage("Database does not need to be upgraded. ");
+                                    retVal = g_RETVAL_CHECK_UPGRADE_NOT_NEEDED;
+                                }
                             }
-                            else
+                            catch (Exception)
                             {
-                                DBUpgConsStaticHelper.ShowMessage("Database does not need to be upgraded. ");
-                                retVal = g_RETVAL_CHECK_UPGRADE_NOT_NEEDED;
+                                DBUpgConsStaticHelper.ShowErrorMessage("The database upgrade check could not be completed. ");
+                                retVal = g_RETVAL_UPGRADE_FAIL;
                             }
                         }
                         break;
