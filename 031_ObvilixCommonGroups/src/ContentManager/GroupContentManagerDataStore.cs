@@ -307,15 +307,7 @@ namespace Obvilix.Common.Groups.ContentManager
 
             public bool Match(IEnumerable<WorkstationId> workstations)
             {
-                foreach (WorkstationId workstation in workstations)
-                {
-                    if (!Workstations.Contains(workstation))
-                    {
-                        return false;
-                    }
-                }
-
-                return true;
+                return Workstations.SetEquals(workstations);
             }
 
             public override bool Equals(object obj)
