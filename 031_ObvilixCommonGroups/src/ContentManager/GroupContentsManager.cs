@@ -514,7 +514,8 @@ namespace Obvilix.Common.Groups.ContentManager
                     ETaskEventType.TaskEventType_Created |
                     ETaskEventType.TaskEventType_Changed |
                     ETaskEventType.TaskEventType_Active |
-                    ETaskEventType.TaskEventType_WorkstationsChanged;
+                    ETaskEventType.TaskEventType_WorkstationsChanged |
+                    ETaskEventType.TaskEventType_Deleted;
 
                 CoreServer.TaskProcessor.SubscribeToTaskEvents( null, types, this );
             }
