@@ -88,7 +88,13 @@ namespace Obvilix.Common.Groups
         {
             // Returns a copy, so callers can enumerate while others add or remove workstations;
             // later changes do not show up in the returned set.
-            get { return new HashSet<WorkstationId>(StaticWorkstations); }
+            get
+            {
+                lock (WorkstationsListSync)
+                {
+                    return new HashSet<WorkstationId>(StaticWorkstations);
+                }
+            }
         }
 
         /// <summary>
