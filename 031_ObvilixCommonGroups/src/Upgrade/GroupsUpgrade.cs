@@ -808,6 +808,10 @@ namespace Obvilix.Common.Groups.Upgrade
                     {
                         ret = factory.CreateDateTimeRelativeClause(siid, oper, new TimeSpan(-1 * dateDef.m_iDelay, 0, 0, 0));
                     }
+                    else if(dateDef.m_sDelay == ComparisonStrings.sDateToday)
+                    {
+                        ret = factory.CreateDateTimeRelativeClause(siid, oper, TimeSpan.Zero);
+                    }
                 }
             }
             else if(def is BoolClauseDef)
