@@ -222,11 +222,13 @@ namespace Obvilix.Common.Groups
             var productIdsGroup = new GroupId(CoreConstants.CoreLoadinProductId.Guid);
             var sortedList = new HashSet<GroupId>();
 
-            // The list is scanned repeatedly until every group has been placed. For example, if a
+            // The list is scanned repeatedly until every group has been placed or a pass places no
+            // new group. For example, if a
             // child is listed before its parent, the first pass adds only the parent and the
             // second pass adds the child. The HashSet makes repeated additions harmless.
             while (sortedList.Count < groups.Count)
             {
+                var placedBefore = sortedList.Count;
                 foreach (var group in groups)
                 {
                     // A group counts as placeable when it is a root, a child of the core product
@@ -237,6 +239,11 @@ namespace Obvilix.Common.Groups
                     {
                         sortedList.Add(group.Id);
                     }
+                }
+
+                if (sortedList.Count == placedBefore)
+                {
+                    break;
                 }
             }
 
@@ -771,28 +778,44 @@ namespace Obvilix.Common.Groups
             try
             {
                 var fileInfo = new FileInfo(file);
-                if (fileInfo.Exists)
-                {
-                    File.Delete(file);
-                }
+                var tempFile = file + ".tmp";
 
                 var persistentGroups = new List<Group>();
-                // This loop reads Groups without taking the group lock.
-                foreach (var group in Groups.Values)
+                // This loop reads Groups under the group lock.
+                lock (GroupLock)
                 {
-                    if (group.Info.Persistent &&
-                        !IsProductGroup(group))
+                    foreach (var group in Groups.Values)
                     {
-                        persistentGroups.Add(group);
+                        if (group.Info.Persistent &&
+                            !IsProductGroup(group))
+                        {
+                            persistentGroups.Add(group);
+                        }
                     }
                 }
 
+                Dictionary<RuleId, PublicRule> rules;
+                lock (RuleLock)
+                {
+                    rules = new Dictionary<RuleId, PublicRule>(Rules);
+                }
+
                 Tracer.Trace("Saving user group data");
-                using (var stream = fileInfo.OpenWrite())
+                using (var stream = File.Create(tempFile))
                 {
                     var formatter = new BinaryFormatter();
-                    formatter.Serialize(stream, Rules);
+                    formatter.Serialize(stream, rules);
                     formatter.Serialize(stream, persistentGroups);
+                }
+
+                fileInfo.Refresh();
+                if (fileInfo.Exists)
+                {
+                    File.Replace(tempFile, file, null);
+                }
+                else
+                {
+                    File.Move(tempFile, file);
                 }
 
                 Tracer.Trace(string.Format("Finished saving user group data, {0} group(s), {1} rule(s)", Groups.Count, Rules.Count));
