@@ -224,8 +224,8 @@ namespace Obvilix.Common.Loadins
                 }
             }
 
-            bool isSuccess = this.SaveConfigurationMap();
-            isSuccess = this.SaveLoadinConfiguration(key, configuration) && isSuccess;
+            bool isSuccess = this.SaveLoadinConfiguration(key, configuration);
+            isSuccess = this.SaveConfigurationMap() && isSuccess;
             // The configuration has changed, raise the changed event
             if (isSuccess)
             {
