@@ -105,8 +105,6 @@ namespace Obvilix.Common.Loadins
                         }
                     }
 
-                    // A descriptor lacking either element keeps a null path; it passes here and
-                    // fails later when the library is loaded.
                     if (bSuccessfullyParsedFile == false) {
                         reader.Close();
                         reader = null;
@@ -115,6 +113,13 @@ namespace Obvilix.Common.Loadins
                         Thread.Sleep(1000);
 
                         HandleLoadinDllNotFound( fle );
+                        continue;
+                    }
+
+                    // A descriptor lacking either element keeps a null path; it is skipped here so
+                    // the remaining modules still load.
+                    if (info.LoadinDllPath == null || info.ActionHandlerDllPath == null) {
+                        TraceLog.Warning("Skipping load file without module or action handler path: " + fle);
                         continue;
                     }
 
