@@ -279,7 +279,7 @@ namespace Obvilix.Common.Loadins
             Tracer.Trace(String.Format("Saving file: {0} for {1} ({2} bytes)", file.FullName, file.Loadin.DisplayName, file.Length));
 
             // write Lens file to disk
-            using (var fs = File.OpenWrite(localFileName))
+            using (var fs = File.Create(localFileName))
             {
                using (var serverStream = client.RemoteCall(lm => lm.DownloadLoadinFile(file)).Throws<Exception>().Execute())
                {
