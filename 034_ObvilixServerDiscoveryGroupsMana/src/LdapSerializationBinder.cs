@@ -35,7 +35,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                     {
                         // For generic lists only the inner type and assembly names are rewritten
                         // inside the full type string; the outer List keeps its own assembly.
-                        string nsNewCoreTypes = serializableType.Replace("Obvilix.Console.MMC", "Obvilix.Console.Common");
+                        string nsNewCoreTypes = serializableType.Replace(serializableType.Contains("Obvilix.Console.MMC.LDAP_Discovery") ? "Obvilix.Console.MMC.LDAP_Discovery" : "Obvilix.Console.MMC", "Obvilix.Console.Common");
                         typeName = typeName.Replace(serializableType, nsNewCoreTypes).Replace("ObvilixConsoleSnapin", "CommonTypes");
                         break;
                     }
