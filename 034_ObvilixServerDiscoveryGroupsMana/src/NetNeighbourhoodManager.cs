@@ -201,6 +201,8 @@ namespace Obvilix.Server.DiscoveryGroupsManager
 			        int entriesRead;
 			        uint bufferSize = BufferSizeDefault;
 			        IntPtr buffer = Marshal.AllocHGlobal((int) bufferSize);
+			        try
+			        {
 
 			        do
 			        {
@@ -245,6 +247,13 @@ namespace Obvilix.Server.DiscoveryGroupsManager
 						        discoveredChildren.AddResourceChild(item, IsComputer(item), IsGroup(item));
 					        }
 				        }
+				        else if (returnValue == WNetError.MoreData)
+				        {
+					        // bufferSize now holds the size needed for the next entry.
+					        IntPtr largerBuffer = Marshal.AllocHGlobal((int) bufferSize);
+					        Marshal.FreeHGlobal(buffer);
+					        buffer = largerBuffer;
+				        }
 				        else if (returnValue == WNetError.ExtendedError)
 				        {
 					        Int32 logicalErrorCode;
@@ -270,6 +279,11 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                             m_trace.Trace(String.Format("NNGD: WNetEnumResource failed with result: {0} [tid: {1}]", returnValue.ToString(), Thread.CurrentThread.ManagedThreadId));
 				        }
 			        } while (returnValue == WNetError.NoError || returnValue == WNetError.MoreData);
+			        }
+			        finally
+			        {
+				        Marshal.FreeHGlobal(buffer);
+			        }
 		        }
 				else if (returnValue == WNetError.ExtendedError) // Could not enumerate Windows network as domain member.
 				{
