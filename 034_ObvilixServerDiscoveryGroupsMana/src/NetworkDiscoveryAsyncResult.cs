@@ -78,7 +78,10 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                                                      // On failure the callback still runs, with empty
                                                      // discovery data for the original resource, so
                                                      // callers are never left waiting.
-                                                     Complete(Result.Resource, new NetNeighbourhoodGroupData(Result.Resource));
+                                                     if (!IsCompleted)
+                                                     {
+                                                         Complete(Result.Resource, new NetNeighbourhoodGroupData(Result.Resource));
+                                                     }
                                                  }
                                              });
         }
