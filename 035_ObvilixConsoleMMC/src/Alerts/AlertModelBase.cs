@@ -21,6 +21,7 @@ namespace Obvilix.Console.MMC.Alerts
         private Timer _AlertModelTimer = null;
         private bool _ContinueAlertModelDetectionThread = false;
         private bool _IsSubscribed = false;
+        private readonly object _AlertModelLock = new object();
 
         /// <summary>
         /// Hour and minute of the daily check; seconds are ignored.
@@ -60,10 +61,16 @@ namespace Obvilix.Console.MMC.Alerts
                 }
 
                 // Init and start thread
-                _AlertModelDetectionThread = new Thread(new ThreadStart(CheckIfAlertNeedsToBeAddedThread));
-                // A background thread does not keep the process alive at shutdown.
-                _AlertModelDetectionThread.IsBackground = true;
-                _AlertModelDetectionThread.Start();
+                lock (_AlertModelLock)
+                {
+                    // Reset resources used in thread
+                    _AlertModelAutoResetEvent = new AutoResetEvent(false);
+                    _ContinueAlertModelDetectionThread = true;
+                    _AlertModelDetectionThread = new Thread(new ThreadStart(CheckIfAlertNeedsToBeAddedThread));
+                    // A background thread does not keep the process alive at shutdown.
+                    _AlertModelDetectionThread.IsBackground = true;
+                    _AlertModelDetectionThread.Start();
+                }
                 _IsSubscribed = true;
             }
             catch (Exception)
@@ -117,9 +124,16 @@ namespace Obvilix.Console.MMC.Alerts
         /// </summary>
         private void CheckIfAlertNeedsToBeAddedThread()
         {
-            // Reset resources used in thread
-            _AlertModelAutoResetEvent = new AutoResetEvent(false);
-            _ContinueAlertModelDetectionThread = true;
+            // Resources used in thread are reset by SubscribeForAlert before the thread starts
+            AutoResetEvent alertModelAutoResetEvent;
+            lock (_AlertModelLock)
+            {
+                if (_AlertModelDetectionThread != Thread.CurrentThread)
+                {
+                    return;
+                }
+                alertModelAutoResetEvent = _AlertModelAutoResetEvent;
+            }
 
             // Timer period: no periodic signalling, the timer is rescheduled manually
             TimeSpan timeToFireScheduled = new TimeSpan(0, 0, 0, 0, -1);
@@ -142,21 +156,22 @@ namespace Obvilix.Console.MMC.Alerts
 
             // The timer only signals the event with a period of -1, so it fires once and the loop
             // reschedules it after each check.
-            _AlertModelTimer = new Timer((evt) =>
+            Timer alertModelTimer = new Timer((evt) =>
             {
                 ((AutoResetEvent)evt).Set();
-            }, _AlertModelAutoResetEvent, timeSpanToFireNow, timeToFireScheduled);
+            }, alertModelAutoResetEvent, timeSpanToFireNow, timeToFireScheduled);
+            _AlertModelTimer = alertModelTimer;
 
             try
             {
-                while (_ContinueAlertModelDetectionThread)
+                while (_ContinueAlertModelDetectionThread && _AlertModelDetectionThread == Thread.CurrentThread)
                 {
                     // Wait for the timer to signal thread to process
-                    bool threadSignalled = WaitHandle.WaitAll(new WaitHandle[] { _AlertModelAutoResetEvent });
+                    bool threadSignalled = WaitHandle.WaitAll(new WaitHandle[] { alertModelAutoResetEvent });
 
                     // A Set from UnsubscribeToAlert also wakes the wait; the flag check keeps that
                     // wake-up from running a check.
-                    if (threadSignalled && _ContinueAlertModelDetectionThread)
+                    if (threadSignalled && _ContinueAlertModelDetectionThread && _AlertModelDetectionThread == Thread.CurrentThread)
                     {
                         // Check sheduled time has elapsed since last fire ?
                         double timeFromLastFireInHrs = 0;
@@ -173,19 +188,29 @@ namespace Obvilix.Console.MMC.Alerts
                         if (scheduledTimeInHrs <= timeFromLastFireInHrs)
                         {
                             // Check if alert needs to be added
-                            CheckAndAddAlertIfRequired();
+                            try
+                            {
+                                CheckAndAddAlertIfRequired();
+                            }
+                            catch (Exception)
+                            {
+                            }
                         }
 
                         // Reschedule next day alert check
                         timeSpanToFireNow = new TimeSpan(24, 0, 0);
                         // The next check is 24 hours from now, so the check time drifts by however
                         // long the check itself took.
-                        _AlertModelTimer.Change(timeSpanToFireNow, timeToFireScheduled);
+                        alertModelTimer.Change(timeSpanToFireNow, timeToFireScheduled);
                     }
                 }
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                alertModelTimer.Dispose();
             }
         }
         #endregion
