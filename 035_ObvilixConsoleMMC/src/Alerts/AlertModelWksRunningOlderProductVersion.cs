@@ -83,11 +83,17 @@ namespace Obvilix.Console.MMC.Alerts
                 //Save last fire time to powersave configuration
                 _AlertLastFireTime =
                     _PowerSaveServerConfiguration.AlertModelConfiguration.WksRunningOlderProductVersion.AlertLastFireTime = DateTime.Now.Date;
-                // Lock, save and unlock run in that order; an exception between them skips the
-                // unlock.
+                // Lock, save and unlock run in that order; the unlock runs even if the save
+                // throws.
                 LockId id = _OwnerServer.Lock(_PowerSaveServerConfiguration);
-                _OwnerServer.SaveConfiguration(id, _PowerSaveServerConfiguration);
-                _OwnerServer.Unlock(id, _PowerSaveServerConfiguration);
+                try
+                {
+                    _OwnerServer.SaveConfiguration(id, _PowerSaveServerConfiguration);
+                }
+                finally
+                {
+                    _OwnerServer.Unlock(id, _PowerSaveServerConfiguration);
+                }
             }
             catch (Exception)
             {
