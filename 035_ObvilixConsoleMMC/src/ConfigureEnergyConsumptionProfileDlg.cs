@@ -331,7 +331,7 @@ namespace Obvilix.Console.MMC
             }
 
             // check the list which has existed
-            if (comboBox_ECPName.Items.Contains(textBox_ECPName.Text))
+            if (textBox_ECPName.Visible && comboBox_ECPName.Items.Contains(textBox_ECPName.Text))
             {
                 ShowCustomMessage(String.Format(PowerSaveResourceMgr.GetString("tag_SameECPNameExist"), textBox_ECPName.Text),
                         PowerSaveResourceMgr.GetString("tag_ErrorMsgBoxTitle"), MessageBoxButtons.OK, MessageBoxIcon.Error);
