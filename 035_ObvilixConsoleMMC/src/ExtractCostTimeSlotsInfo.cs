@@ -82,7 +82,10 @@ namespace Obvilix.Console.MMC
             // This should be the day which we have processed before the startDayOfTheWeek
             DaysOfTheWeek dayOfWeek = (DaysOfTheWeek)Math.Pow(2, dayOfTheWeek);
             // Update the first event power cost id to the last processed power cost Id (which was at the end of startDayOfTheWeek)
-            weekdaysCostTimeSlots.UpdateFirstEventPowerCostId(dayOfWeek, powerCostId, powerCost);
+            if (!GetSortedStartTimePerDay(lstCostEvent, dayOfWeek).ContainsKey(0))
+            {
+                weekdaysCostTimeSlots.UpdateFirstEventPowerCostId(dayOfWeek, powerCostId, powerCost);
+            }
             return weekdaysCostTimeSlots;
         }
 
