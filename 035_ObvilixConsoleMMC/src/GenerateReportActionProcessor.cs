@@ -296,7 +296,7 @@ namespace Obvilix.Console.MMC
                 // Starts as the report end; computers with power save installed overwrite it with
                 // their own first event time.
                 wksPowerData.firstEventDateTime = reportDuration;
-                wksPowerData.wksGuid = threadProcInfo.WorkstationId.guid.ToString();
+                wksPowerData.wksGuid = wksInfo.Value.WorkstationGuid.ToString();
                 wksPowerData.wksIpAddress = wksInfo.Value.IpAddress;
                 wksPowerData.wksMacAddress = wksInfo.Value.MacAddress;
 
@@ -579,6 +579,7 @@ namespace Obvilix.Console.MMC
 
 			if (powerSaveWorkstationInfo.LastEventTime <= endTime )
 			{
+				double energySavedBefore = report.energySavedInKWHUnits;
 				 MonitorPowerMode psMode_Monitor                     = MonitorPowerMode.notPowerSaving;
 				 WorkstationPowerMode psMode_Pc                              = WorkstationPowerMode.notPowerSaving;
 				ProductEvent productEvent;
@@ -719,8 +720,9 @@ namespace Obvilix.Console.MMC
                     data.AccumulatedPowerConsumed += report.energyConsumedInKWHUnits;
                     data.AccumulatedConsumptions  += report.consumptionInMoneyUnits;
 
-                    data.AccumulatedPowerSaved           += report.energySavedInKWHUnits;
-                    report.savingsInMoneyUnits            = report.energySavedInKWHUnits * powerDataToUse.ElectrictyPriceMoneyUnitsPerKWh;
+                    double energySavedInSpan = report.energySavedInKWHUnits - energySavedBefore;
+                    data.AccumulatedPowerSaved           += energySavedInSpan;
+                    report.savingsInMoneyUnits            = energySavedInSpan * powerDataToUse.ElectrictyPriceMoneyUnitsPerKWh;
                     data.AccumulatedSavings              += report.savingsInMoneyUnits;
 
                 }
