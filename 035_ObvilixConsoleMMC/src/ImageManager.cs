@@ -98,6 +98,10 @@ namespace Obvilix.Console.MMC
             catch 
             {
             }
+            finally
+            {
+                reader.Close();
+            }
         }
 
         private void ToImageConfigXml()
@@ -237,8 +241,10 @@ namespace Obvilix.Console.MMC
                 // argument picks the encoding itself.
                 string destImageFileName = m_imageDir + "\\" + m_LastImageId.ToString() + ".bmp";
                 
-                Image destBitmap = Image.FromFile(@file);
-                destBitmap.Save(destImageFileName);
+                using (Image destBitmap = Image.FromFile(@file))
+                {
+                    destBitmap.Save(destImageFileName);
+                }
 
                 m_ImageIdToImageInfo.Add(m_LastImageId, new ImageFileInfo(m_LastImageId, System.IO.Path.GetFileName(destImageFileName), fileHash));
                 // The index file is rewritten after every added image.
@@ -264,9 +270,11 @@ namespace Obvilix.Console.MMC
                 return false;
             }
 
-            Image image = Image.FromFile(m_imageDir + "\\" + imageInfo.m_ImageFileName);
-            // Always re-encoded as BMP regardless of how the stored file was saved.
-            image.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+            using (Image image = Image.FromFile(m_imageDir + "\\" + imageInfo.m_ImageFileName))
+            {
+                // Always re-encoded as BMP regardless of how the stored file was saved.
+                image.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Bmp);
+            }
             imageData = memoryStream.ToArray();
 
             return true;
