@@ -125,9 +125,8 @@ namespace Obvilix.Console.MMC
                 taskActionResult = new PowerSaveActionResult(PowerSaveActionFailureCode.TimeOut);
             }
 
-            // When actionParams is null, policyObject stays null and this block would dereference
-            // it.
-            if (taskActionResult.ResultCode == 1)
+            // When actionParams is null, policyObject stays null and this block is skipped.
+            if (taskActionResult.ResultCode == 1 && policyObject != null)
             {
                 TaskSynchronisationHelper synchHelper = new TaskSynchronisationHelper(dataStoreAccessHelper, threadProcInfo.WorkstationId);
                 StatusItemId idForIdAfterPolicyApply = new StatusItemId(PowerSaveConstants.ProductId, "PolicyId");
