@@ -303,7 +303,7 @@ namespace Obvilix.Console.MMC
                     }
                     Version workstationAssemblyVersion = new Version(version.ToString());
                     Version consoleAssemblyVersion = new Version(PowerSaveConstants.AssemblyVersion.ToString());
-                    return workstationAssemblyVersion.CompareTo(consoleAssemblyVersion) >= 0;
+                    return workstationAssemblyVersion.CompareTo(consoleAssemblyVersion) < 0;
                 }
                 catch (Exception)
                 {
