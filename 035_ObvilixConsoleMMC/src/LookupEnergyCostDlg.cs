@@ -496,7 +496,16 @@ namespace Obvilix.Console.MMC
             // THIS FUNCTION IS CALLED ONLY IF DOWNLOADED SUCCESSFULLY.....
 
             // RE-READ ENERGYCOST XML.....
-            Dictionary<string, CountryDetails> countryToCountryDetailsList = ReadEnergyCostXML();
+            Dictionary<string, CountryDetails> countryToCountryDetailsList = null;
+            try
+            {
+                countryToCountryDetailsList = ReadEnergyCostXML();
+            }
+            catch (Exception)
+            {
+                iUpadetDownloaded = 0;
+                return;
+            }
 
             // An empty result keeps the existing list in memory.
             if (countryToCountryDetailsList.Count <= 0)
@@ -542,12 +551,34 @@ namespace Obvilix.Console.MMC
 				// WRITE NEW FILE ON HARD DISK.....
 				WebClient wcl = new WebClient();
 				// Downloads to the temp file first, so a failed download leaves the live file
-				// untouched. Any failure shows a message box from the worker thread and returns
-				// false.
+				// untouched. A failed download or copy shows a message box from the worker thread
+				// and returns false. Content that cannot be read is replaced by the previous file.
 				wcl.DownloadFile(PowerSaveConstants.PowerSaveEnergyCostLookupXMLWebLocation, sTempFilename);
 
+				string sBackupFilename = sRawPath + "BackupEnergyCosts.xml";
+				bool bHadOldFile = File.Exists(actualFilePath);
+				if (bHadOldFile)
+					File.Copy(actualFilePath, sBackupFilename, true);
 				File.Copy(sTempFilename, actualFilePath, true);
 				File.Delete(sTempFilename);
+				bool bValid = false;
+				try
+				{
+					bValid = ReadEnergyCostXML().Count > 0;
+				}
+				catch (Exception)
+				{
+				}
+				if (!bValid)
+				{
+					if (bHadOldFile)
+						File.Copy(sBackupFilename, actualFilePath, true);
+					else
+						File.Delete(actualFilePath);
+					bFileDownloaded = false;
+				}
+				if (bHadOldFile)
+					File.Delete(sBackupFilename);
 			}
 			catch (Exception)
 			{
