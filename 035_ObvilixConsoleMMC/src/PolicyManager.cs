@@ -88,8 +88,8 @@ namespace Obvilix.Console.MMC
         }
 
         /// <summary>
-        /// The id returned by the service is not applied to the policy; the same object that was
-        /// passed in is returned whether or not the save succeeded.
+        /// The id returned by the service is applied to the policy that was passed in, which is
+        /// returned; a failed save leaves its id as it was.
         /// </summary>
         internal Policy InsertOrUpdatePolicy(Policy policy)
         {
@@ -102,6 +102,8 @@ namespace Obvilix.Console.MMC
                 catch (System.Exception)
                 { }
             });
+            if (policyId != 0)
+                policy.Id = policyId;
             return policy;
 
         }
