@@ -357,6 +357,10 @@ namespace Obvilix.Console.MMC
                  UpdateEnergyConsumptionProfileStatus(threadProcInfo.WorkstationId, threadProcInfo.DataStoreAccessHelper);
              }
          }
+         else if (resultCodeObj == null)
+         {
+             result = new SetPowerSaveConfigActionResult(PowerSaveActionFailureCode.failed);
+         }
          else if (int.Parse(resultCodeObj.ToString()) == 1)
          {
              result = new SetPowerSaveConfigActionResult(PowerSaveActionFailureCode.trialExpired);
@@ -391,9 +395,11 @@ namespace Obvilix.Console.MMC
              if (wksStatus != null) //not null
              {
                  StatusItemId lastConfigUpdate = new StatusItemId( PowerSaveConstants.ProductId, "LastConfigUpdate" );
-                 // This throws if the status row exists but has no LastConfigUpdate value or the
+                 // A missing LastConfigUpdate value keeps the fallback baseline. This throws if the
                  // value cannot be parsed as a date.
-                 dtBefore = DateTime.Parse(wksStatus.GetStatusItemValue(lastConfigUpdate).ToString());
+                 object lastConfigUpdateValue = wksStatus.GetStatusItemValue(lastConfigUpdate);
+                 if (lastConfigUpdateValue != null)
+                     dtBefore = DateTime.Parse(lastConfigUpdateValue.ToString());
              }
             
              TaskSynchronisationHelper syncHelper = new TaskSynchronisationHelper( ds, threadProcInfo.WorkstationId );
