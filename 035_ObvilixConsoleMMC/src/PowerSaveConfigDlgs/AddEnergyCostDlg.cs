@@ -562,8 +562,12 @@ namespace Obvilix.Console.MMC.PowerSaveConfigDlgs
                     } 
                     else 
                     {
-                        // The 24-hour list carries no suffix, so any typed a or p is dropped. Hour
-                        // 24 becomes 0.
+                        // The 24-hour list carries no suffix, so any typed a or p is folded into
+                        // the hour and then dropped. Hour 24 becomes 0.
+                        if (amOrpm == "PM" && hours < 12)
+                            hours += 12;
+                        else if (amOrpm == "AM" && hours == 12)
+                            hours = 0;
                         amOrpm = "";
                         //hour is 24 hours
                         if (hours > 24)
