@@ -198,6 +198,10 @@ namespace Obvilix.Console.MMC.PowerSaveConfigDlgs
             if (string.IsNullOrEmpty(strfileName))
                 return bValid;
 
+            // a name holding an invalid path char cannot pass, so return before reading its extension
+            if (strfileName.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
+                return bValid;
+
             // if extension is empty return immediately
             if (string.IsNullOrEmpty(Path.GetExtension(strfileName)))
                 return bValid;
@@ -629,6 +633,8 @@ namespace Obvilix.Console.MMC.PowerSaveConfigDlgs
         /// <param name="e">Event Args</param>
         private void btnAddIgnrApps_Click(object sender, EventArgs e)
         {
+            tbIgnrApp.Text = tbIgnrApp.Text.Trim();
+
             if (IsValidFileName(tbIgnrApp.Text) == false)
             {
                 MessageBox.Show(PowerSaveResourceMgr.GetString("tag_InvalidApp"),
