@@ -665,7 +665,16 @@ namespace Obvilix.Console.MMC.PowerSaveConfigDlgs
                     }
                     else
                     {
-                        // 24-hour mode ignores any letters typed, and 24 wraps to 0.
+                        // 24-hour mode converts a typed AM or PM to 24-hour form, then drops it,
+                        // and 24 wraps to 0.
+                        if (amPm == "PM" && hourValue < 12)
+                        {
+                            hourValue += 12;
+                        }
+                        else if (amPm == "AM" && hourValue == 12 && strDigits.Length != 0)
+                        {
+                            hourValue = 0;
+                        }
                         amPm = "";
                         if (hourValue > 24)
                         {
@@ -995,18 +1004,23 @@ namespace Obvilix.Console.MMC.PowerSaveConfigDlgs
                     (cbSa.Checked),
                     (cbSu.Checked)};
 
-            // Must run before IsDuplicateItem, which compares against the updated
-            // m_currentPowerEvent. The row values above are taken from the controls and do not
-            // depend on this.
-            UpdatePowerEventObject();
-
+            // IsDuplicateItem compares against m_currentPowerEvent filled from the form. The row
+            // values above are taken from the controls and do not depend on this.
             if (m_dgvPowerSchedule.SelectedRows.Count > 0)
             {
                 int selectedRowIndex = m_dgvPowerSchedule.CurrentRow.Index;
-                if (IsDuplicateItem(m_dgvPowerSchedule, selectedRowIndex))
+                // A separate object is filled for the check so the row's stored event is only
+                // changed once the edit is accepted.
+                PowerEvent editedPowerEvent = m_currentPowerEvent;
+                m_currentPowerEvent = new ShutdownPowerEvent();
+                FillBasicPowerEvent();
+                bool bDuplicate = IsDuplicateItem(m_dgvPowerSchedule, selectedRowIndex);
+                m_currentPowerEvent = editedPowerEvent;
+                if (bDuplicate)
                 {
                     return;
                 }
+                UpdatePowerEventObject();
                 // The old note, read from the "Note" column, leaves the shared set before the new
                 // one enters. A renamed event frees its old name, and an unchanged one stays
                 // listed.
@@ -1021,6 +1035,7 @@ namespace Obvilix.Console.MMC.PowerSaveConfigDlgs
             }
             else
             {
+                UpdatePowerEventObject();
                 if (IsDuplicateItem(m_dgvPowerSchedule, -1))
                 {
                     return;
