@@ -862,11 +862,12 @@ namespace Obvilix.Console.MMC
                 settings.IndentChars = "\t";
                 writer = XmlWriter.Create(fileName, settings);
                 // Passing true marks this as an export, so the license key is encrypted.
-                // Exceptions are swallowed, which can leave a partial or missing file.
+                // Exceptions reach the caller.
                 ToXml(writer, selectedNodesBitFlags, true);
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -1027,6 +1028,7 @@ namespace Obvilix.Console.MMC
                     case m_csCriticalApplications:
                         m_ApplicationMonitoring.MonitorCriticalApps = reader.MoveToAttribute(m_csEnabled) ? XmlConvert.ToBoolean(reader.Value.ToLower()) : false;
                         m_ApplicationMonitoring.ManageMonitorPower = reader.MoveToAttribute(m_csManageMonitorPower) ? XmlConvert.ToBoolean(reader.Value.ToLower()) : false;
+                        reader.MoveToElement();
 
                         // A self-closing element has no group to read. Its existing group list is
                         // left as it is instead of being cleared.
@@ -1049,6 +1051,7 @@ namespace Obvilix.Console.MMC
                     #region new add  application monitoring non critical
                     case m_csNonCriticalApplications:
                         m_ApplicationMonitoring.IgnoreNonCriticalApps = reader.MoveToAttribute(m_csEnabled) ? XmlConvert.ToBoolean(reader.Value.ToLower()) : false;
+                        reader.MoveToElement();
 
                         if (reader.NodeType == XmlNodeType.EndElement || reader.IsEmptyElement)
                         {
@@ -1541,10 +1544,12 @@ namespace Obvilix.Console.MMC
                         bool bMonitorPrograms = false;
                         progGroup = ReadProgramGroup(ref reader, true);
                         // If the reader reaches the end of the document without finding a
-                        // programs_group, ReadProgramGroup gives null. Both this call and the
-                        // Count below then use that null.
-                        oPowerPolicy.InactivityDefinition.ProgramGroupsDef.AddProgramGroup(progGroup);
-                        if (progGroup.Programs.Count > 0)
+                        // programs_group, ReadProgramGroup gives null, and no group is added.
+                        if (progGroup != null)
+                        {
+                            oPowerPolicy.InactivityDefinition.ProgramGroupsDef.AddProgramGroup(progGroup);
+                        }
+                        if (progGroup != null && progGroup.Programs.Count > 0)
                         {
                             bMonitorPrograms = true;
                         }
@@ -1987,6 +1992,7 @@ namespace Obvilix.Console.MMC
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
