@@ -75,10 +75,10 @@ namespace Obvilix.Console.MMC
                 {
                     passwordActionParams.OptionalParamString = encryptedPWString;
                 }
-                //if encryption fails, send the unencrypted password.
+                //if encryption fails, do not send the password.
                 else
                 {
-                    passwordActionParams.OptionalParamString = passwordDialog.Password;
+                    return;
                 }
 
                 passwordActionParams.TaskName = actionInfo.DisplayName + " " + actionInfo.SubmenuPath;
