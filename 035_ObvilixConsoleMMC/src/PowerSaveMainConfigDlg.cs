@@ -579,7 +579,7 @@ namespace Obvilix.Console.MMC
                 m_CurrentForm.Enabled = true;
                 CleanupPowerSaveSettings();
             }
-            if( PSSettingLockId != null )
+            if( e.Cancel == false && PSSettingLockId != null )
             {
                 m_console.Unlock(PSSettingLockId, m_PowerSaveSettings);
             }
