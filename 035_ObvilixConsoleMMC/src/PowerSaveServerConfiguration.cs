@@ -1468,9 +1468,9 @@ namespace Obvilix.Console.MMC
 
         public void DeleteECP(string ecpName)
         {
-            // Removes the current profile, and the ecpName argument is not used.
-            m_ECPNamesToPowerValues.Remove(m_CurrentECPName);
-            m_ConsumptionProfileIdToName.Remove(GetConsumptionProfileIdFromName(m_CurrentECPName));
+            // Removes the named profile from both maps.
+            m_ECPNamesToPowerValues.Remove(ecpName);
+            m_ConsumptionProfileIdToName.Remove(GetConsumptionProfileIdFromName(ecpName));
         }
 
         public string[] AllECPNames(bool bAddMacECP)
