@@ -527,7 +527,7 @@ namespace Obvilix.Console.MMC
                     {
                         powerSaveSettings.TryGetPowerPolicyFormName(policyName, out policy);
                     }
-                    if (policyName != null)
+                    if (policy != null)
                     {
                         WritePowerPolicySection(writer, policy);
                     }
@@ -670,6 +670,10 @@ namespace Obvilix.Console.MMC
                                 break;
                             case m_csProgramsSetting:
                                 powerPolicy.InactivityDefinition.MonitorPrograms = reader.MoveToAttribute(m_csEnabled) ? bool.Parse(reader.Value) : false;
+                                if (reader.MoveToAttribute(m_csManageMonitorPower))
+                                {
+                                    powerPolicy.InactivityDefinition.ManageMonitorPower = bool.Parse(reader.Value);
+                                }
                                 break;
                             // ReadProgramGroup advances the shared reader up to the groups end
                             // tag, so the groups end tag is never seen by this loop.
@@ -681,9 +685,10 @@ namespace Obvilix.Console.MMC
                                     if (!reader.IsEmptyElement)
                                     {
                                         reportProgramGroup = ReadProgramGroup(ref reader);
-                                        if (reportProgramGroup != null)
+                                        while (reportProgramGroup != null)
                                         {
                                             powerPolicy.InactivityDefinition.ProgramGroupsDef.AddProgramGroup(reportProgramGroup);
+                                            reportProgramGroup = ReadProgramGroup(ref reader);
                                         }
                                     }
                                 }
@@ -885,8 +890,8 @@ namespace Obvilix.Console.MMC
             // Programs Setting
             writer.WriteStartElement(m_csProgramsSetting);
             writer.WriteAttributeString(m_csEnabled, powerPolicy.InactivityDefinition.MonitorPrograms.ToString());
-            // manage_monitor_power is written here, but the programs_setting case in
-            // ReadPowerPlansFromXml reads only enabled.
+            // manage_monitor_power is written here and read back by the programs_setting case in
+            // ReadPowerPlansFromXml.
             writer.WriteAttributeString(m_csManageMonitorPower, powerPolicy.InactivityDefinition.ManageMonitorPower.ToString());
             writer.WriteEndElement();
 
@@ -1065,9 +1070,9 @@ namespace Obvilix.Console.MMC
         #endregion
         #region ReadProgramGroup
         /// <summary>
-        /// Advances the shared reader until the groups end tag, so the caller resumes after the
-        /// whole groups block. programGroup is replaced by each programs_group element read, and
-        /// that value is what is returned.
+        /// Reads the next programs_group and returns it, leaving the reader on its end tag. At the
+        /// groups end tag it returns null, so calling it until null consumes the whole groups
+        /// block.
         /// </summary>
         private static ProgramGroup ReadProgramGroup(ref XmlReader reader)
         {            
@@ -1090,8 +1095,7 @@ namespace Obvilix.Console.MMC
                         reader.Read();
 
                         // The inner loop stops at the next programs_group or groups name. The
-                        // outer loop then sees that node and either starts the next group or
-                        // stops.
+                        // group is then returned to the caller.
                         if (reader.NodeType == XmlNodeType.EndElement || reader.Name != m_csProgramsGroup)
                         {
                             while (reader.Name != m_csProgramsGroup && reader.Name != m_csGroups)
@@ -1122,6 +1126,7 @@ namespace Obvilix.Console.MMC
                             }
                         }
                     }
+                    return programGroup;
                 }
                 else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == m_csGroups)
                 {
