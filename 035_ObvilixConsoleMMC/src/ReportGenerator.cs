@@ -40,8 +40,8 @@ namespace Obvilix.Console.MMC
         }
 
         /// <summary>
-        /// The cache is keyed by XSLT path and shared by every instance. It has no lock, and
-        /// reports are built on background threads.
+        /// The cache is keyed by XSLT path and shared by every instance. Access locks the cache
+        /// itself, because reports are built on background threads.
         /// </summary>
         static Dictionary<string, XslCompiledTransform> s_xslTransformsCache = new Dictionary<string, XslCompiledTransform>();
         bool m_bReportHasBeenCancelled;
@@ -666,15 +666,18 @@ namespace Obvilix.Console.MMC
 
             try
             {
-                if (s_xslTransformsCache.ContainsKey(xsltFileName))
+                lock (s_xslTransformsCache)
                 {
-                    xsltTransform = s_xslTransformsCache[xsltFileName];
-                }
-                else
-                {
-                    xsltTransform = new XslCompiledTransform();
-                    xsltTransform.Load(xsltFileName);
-                    s_xslTransformsCache.Add(xsltFileName, xsltTransform);
+                    if (s_xslTransformsCache.ContainsKey(xsltFileName))
+                    {
+                        xsltTransform = s_xslTransformsCache[xsltFileName];
+                    }
+                    else
+                    {
+                        xsltTransform = new XslCompiledTransform();
+                        xsltTransform.Load(xsltFileName);
+                        s_xslTransformsCache.Add(xsltFileName, xsltTransform);
+                    }
                 }
 
                 // The input is rewound because the caller has just written it and left it
@@ -1359,12 +1362,12 @@ namespace Obvilix.Console.MMC
             }
             else
             {
-                // When only events between set times count, each calendar day from the day of the
+                // When only events between set times count, each calendar day from the day before the
                 // previous action up to the current action is walked and only the part of the gap
                 // inside that day's window is added. Example: window 09:00 to 17:00, previous
                 // action at 08:00 and current at 18:00 on one chosen weekday gives one span of 8
                 // hours. Days whose day-of-week number is not in m_csReportWeekDays add nothing.
-                for (DateTime currDay= new DateTime(prevActionTime.Year, prevActionTime.Month, prevActionTime.Day, 0, 0, 0) ; currDay <= currActionTime; currDay = currDay.AddDays(1))
+                for (DateTime currDay= new DateTime(prevActionTime.Year, prevActionTime.Month, prevActionTime.Day, 0, 0, 0).AddDays(-1) ; currDay <= currActionTime; currDay = currDay.AddDays(1))
                 {
                     DateTime endTime;
                     DateTime startTime;
