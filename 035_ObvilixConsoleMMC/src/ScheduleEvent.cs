@@ -119,11 +119,9 @@ namespace Obvilix.Console.MMC
                 else if (time == 12)
                     time -= 12;
 
-                // Remove(0, 2) assumes a two-digit hour, so "1:30 PM" becomes "13" + "30 PM" and
-                // keeps its hour digit only when the hour has two characters. Remove(5) keeps
-                // "hh:mm".
-                bTimeVal = time.ToString() + bTimeVal.Remove(0, 2);
-                bTimeVal = bTimeVal.Remove(5);
+                // Substring(indx, 3) keeps ":mm" after the hour, whether the hour has one or two
+                // digits, so "1:30 PM" becomes "13" + ":30".
+                bTimeVal = time.ToString() + bTimeVal.Substring(indx, 3);
                 i_strTimeConv = bTimeVal;
             }
             return true;
