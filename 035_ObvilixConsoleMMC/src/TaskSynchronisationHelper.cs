@@ -105,6 +105,7 @@ namespace Obvilix.Console.MMC
                     objStatusValue = wksStatus.GetStatusItemValue(sid);
                     if (objStatusValue != null && !string.IsNullOrEmpty(objStatusValue.ToString()))
                     {
+                        status = -1;
                         // DateTime values match when the reported time is later than the expected
                         // one, not when they are equal.
                         if (objStatusValue.GetType() == typeof(DateTime))
