@@ -312,6 +312,8 @@ namespace Obvilix.Console.MMC
 			double eventMinutes = (currEventTime - evtday).TotalMinutes;
 			// Day flags are powers of two indexed by DayOfWeek, e.g. Wednesday (3) gives 8.
 			DaysOfTheWeek eventDayOfWeek = (DaysOfTheWeek)(short)Math.Pow(2, (int)currEventTime.DayOfWeek);
+			if (!_WorkstationDetails.DaysCostTimeSlots.Data.ContainsKey(eventDayOfWeek))
+				return RetPowerCostId;
 			DayCostTimeSlots daysCostTimeSlots = _WorkstationDetails.DaysCostTimeSlots.Data[eventDayOfWeek];
 			foreach(CostTimeSlot slot in daysCostTimeSlots.CostTimeSlots)
 			{
@@ -409,9 +411,9 @@ namespace Obvilix.Console.MMC
 					{
 						_WorkstationDetails.PowerCostId = currSplit.PowerCostId;
 						currRetEventTime = currSplit.EventTime;
-						// Every part but the last ends at midnight, so the summaries treat its end
-						// as minute 1440 instead of 0.
-						bool bSplitPartOfCurrEvent = (index != currEventTimeParts.Count - 1);
+						// Every part but the last ends at midnight, so the summaries treat the split
+						// ending there as minute 1440 instead of 0.
+						bool bSplitPartOfCurrEvent = (index != currEventTimeParts.Count - 1) && currSplit.EventTime == currEventTimeParts[index];
 						UpdateWorkstationSavings(currRetEventTime, bSplitPartOfCurrEvent);
 						UpdateWorkstationConsumption(currRetEventTime, bSplitPartOfCurrEvent);
 						_WorkstationDetails.LastEventTime = currRetEventTime;
@@ -780,7 +782,8 @@ namespace Obvilix.Console.MMC
 				workstationPowerConsumptionSummary.MonitorStandby += oldEventTimeSaving;
 				newPowerConsumptionSummary.MonitorStandby = newEventTimeSaving;
 			}
-			if (_WorkstationDetails.PrevPowerAction == PowerAction.full_pcStandby)
+			if (_WorkstationDetails.PrevPowerAction == PowerAction.full_pcStandby ||
+				 _WorkstationDetails.PrevPowerAction == PowerAction.native_pcStandby)
 			{
 				workstationPowerConsumptionSummary.ComputerStandby += oldEventTimeSaving;
 				newPowerConsumptionSummary.ComputerStandby = newEventTimeSaving;
