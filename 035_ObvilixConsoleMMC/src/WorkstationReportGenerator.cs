@@ -184,6 +184,8 @@ namespace Obvilix.Console.MMC
             }
             TimeSpan savingsSpan = savingsEndTime - savingsStartTime;
             TimeSpan applicableSpan = TimeSpan.Zero;
+            if (savingsSpan == TimeSpan.Zero)
+                return 0;
 
             
             // A start later than the end means the window crosses midnight. It is split into
