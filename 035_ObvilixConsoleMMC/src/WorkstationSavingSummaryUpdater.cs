@@ -113,7 +113,14 @@ namespace Obvilix.Console.MMC
 
                         if (totalHoursToDiscover <= totalHoursBetweenCurrentAndLastDiscoveryDate)
                         {
-                            EnqueueSendSavingsSummaryToWksTask();                            
+                            try
+                            {
+                                EnqueueSendSavingsSummaryToWksTask();
+                            }
+                            catch (Exception ex)
+                            {
+                                _Tracer.Error(ex);
+                            }
                         }
                         // Next call will not be before 24 hours
                         firstDetectionTime = new TimeSpan(24, 0, 0);
