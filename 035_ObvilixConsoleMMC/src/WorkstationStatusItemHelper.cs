@@ -149,13 +149,14 @@ namespace Obvilix.Console.MMC
         }
 
         /// <summary>
-        /// Rows holding "-1" are skipped. The value is taken only from row 0, so if row 0 is "-1" a
-        /// later non-matching row is compared against "Default".
+        /// Rows holding "-1" are skipped. The value is taken from the first row not holding "-1",
+        /// and later rows are compared against it.
         /// </summary>
         public bool IsNotifImageSameForAllWks(List<WorkstationId> i_WorkstationIdList, ref string o_NotificationImage)
         {
             bool bResult = true;
             o_NotificationImage = "Default";
+            bool bFirstFound = false;
             StatusDataResult result = m_DataStoreAccessHelper.GetStatusData(PowerSaveConstants.ProductId, i_WorkstationIdList);
             for (int i = 0; i < result.DataTable.Rows.Count; i++)
             {
@@ -164,8 +165,9 @@ namespace Obvilix.Console.MMC
                 {
                     if (status.Equals("-1") == false)
                     {
-                        if (i == 0)
+                        if (!bFirstFound)
                         {
+                            bFirstFound = true;
                             o_NotificationImage = status;
                         }
                         else
@@ -451,13 +453,13 @@ namespace Obvilix.Console.MMC
                 }
             }
 
-            // Bitness is always read from absolute index 10, not relative to baseIndex. In v1 that
-            // is ProcessorArchitecture; in v2 it is whichever field falls at index 10.
-            if (osInfoItems[10].Equals("32"))
+            // Bitness is read relative to baseIndex, at +8, so in v1 it is index 10 and in v2
+            // it follows the shifted Windows fields.
+            if (osInfoItems[baseIndex + 8].Equals("32"))
             {
                 osInfo.OsBit = OsBit.Bit32;
             }
-            if (osInfoItems[10].Equals("64"))
+            if (osInfoItems[baseIndex + 8].Equals("64"))
             {
                 osInfo.OsBit = OsBit.Bit64;
             }
