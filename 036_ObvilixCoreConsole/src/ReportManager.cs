@@ -555,7 +555,7 @@ namespace Obvilix.Core.Console
                 if (!fileNameHash.Equals(Path.GetFileName(filePathInReport), StringComparison.CurrentCultureIgnoreCase))
                 {
                     File.Copy(filePathInReport, storagePath, true);
-                    fileNamesMap.Add(fileNameHash, Path.GetFileName(filePathInReport));
+                    fileNamesMap[fileNameHash] = Path.GetFileName(filePathInReport);
 
                     if (File.Exists(filePathInReport))
                         File.Delete(filePathInReport);
@@ -845,7 +845,7 @@ namespace Obvilix.Core.Console
             string tempFileName = Path.Combine(tempPath, destName);
 
             File.WriteAllText(tempFileName, fileContents);
-            AddFile(reportId, tempFileName, destDir);
+            AddFile(reportId, tempFileName, destDir + Path.DirectorySeparatorChar);
 
             File.Delete(tempFileName);
             Directory.Delete(tempPath);
@@ -1002,12 +1002,14 @@ namespace Obvilix.Core.Console
 
             using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(reportPath))
             {
-                if (!zip.EntryFileNames.Contains(filePathInReport))
+                string pathInZip = TrimVolumeAndSwapSlashes(Path.Combine(Path.GetDirectoryName(filePathInReport), EscapeFileName(Path.GetFileName(filePathInReport))));
+
+                if (!zip.EntryFileNames.Contains(pathInZip))
                 {
                     throw new ConsoleException(ERR_FILE_NOT_FOUND);
                 }
 
-                zip[filePathInReport].Extract(fs);
+                zip[pathInZip].Extract(fs);
             }
 
             fs.Close();
@@ -1044,6 +1046,11 @@ namespace Obvilix.Core.Console
             {
                 zip.ExtractAll(reportTempDir, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
             }
+
+            //Old reports carry no file names map; do not keep one from the archive.
+            string extractedMapPath = Path.Combine(reportTempDir, FILE_NAMES_MAP_FILE_NAME);
+            if (File.Exists(extractedMapPath))
+                File.Delete(extractedMapPath);
 
             //Reading XML file.
             string oldMetaInfoFileName = oldmetaInfoFileName + ".MetaInfo.xml";
