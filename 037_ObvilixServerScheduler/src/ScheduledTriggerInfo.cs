@@ -343,10 +343,10 @@ namespace Obvilix.Server.Scheduler
                 startTime = new DateTime(startTime.Year, startTime.Month, startTime.Day, EventStartTime.Hour, EventStartTime.Minute, EventStartTime.Second);
 
                 //Calculate the number of weeks between the events first week and the week of the current event start time
-                var firstEventWeek = currentCalendar.GetWeekOfYear(EventStartTime, System.Globalization.CalendarWeekRule.FirstDay, DayOfWeek.Sunday);
-                // Week-of-year difference; it resets at a year boundary, so a window starting in a
-                // later year can give zero or a negative value and then no shift is applied.
-                var startTimeWeek = currentCalendar.GetWeekOfYear(startTime, System.Globalization.CalendarWeekRule.FirstDay, DayOfWeek.Sunday) - firstEventWeek;
+                var firstEventWeek = EventStartTime.Date.AddDays(-(int)currentCalendar.GetDayOfWeek(EventStartTime));
+                // Whole weeks between the Sunday-start week of EventStartTime and that of startTime,
+                // counted across year boundaries.
+                var startTimeWeek = (startTime.Date.AddDays(-(int)currentCalendar.GetDayOfWeek(startTime)) - firstEventWeek).Days / 7;
 
                 if (startTimeWeek > 0) //accounts for when the start time's week is the same as the event's start time or ahead (doesn't require shift)
                 {
@@ -512,9 +512,9 @@ namespace Obvilix.Server.Scheduler
             {
                 //Fix start time considering EventStartTime
                 var timeIncementFlag = startTime;
-                // Throws for a February 29 EventStartTime when startTime falls in a non-leap year.
+                // A February 29 EventStartTime falls back to February 28 when startTime is in a non-leap year.
                 startTime = new DateTime(startTime.Year, EventStartTime.Month,
-                    EventStartTime.Day, EventStartTime.Hour, EventStartTime.Minute, EventStartTime.Second);
+                    Math.Min(EventStartTime.Day, DateTime.DaysInMonth(startTime.Year, EventStartTime.Month)), EventStartTime.Hour, EventStartTime.Minute, EventStartTime.Second);
                 var yearsDifference = startTime.Date.Year - EventStartTime.Date.Year;
                 // Example: start in 2, interval 3 years, difference 5, 5 % 3 = 2, so shift 1 year
                 // to reach difference 6.
