@@ -68,6 +68,11 @@ namespace Obvilix.Server.Scheduler
                 {
                     Calendars = schedulerInfo.Calendars;
                     DefaultCalendar = FindCalendar(DEFAULT_CALENDAR_NAME);
+                    if (DefaultCalendar == null)
+                    {
+                        DefaultCalendar = new CalendarImpl(DEFAULT_CALENDAR_NAME);
+                        m_Calendars.Add(DefaultCalendar);
+                    }
                 }
                 else
                 {
