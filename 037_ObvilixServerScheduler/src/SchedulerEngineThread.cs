@@ -221,6 +221,13 @@ namespace Obvilix.Server.Scheduler
                                    action.ActionDefinition.ActionName + ": " + action.ActionDefinition.TaskId);
                     OnFireEventFailure(action);
                 }
+                else
+                {
+                    lock (MisfiredActions.SyncRoot)
+                    {
+                        MisfiredActions.Remove(action);
+                    }
+                }
             }
         }
 
