@@ -142,7 +142,7 @@ namespace Obvilix.Common.Server.Security
         /// </param>
         /// 
         /// <param name="certificate">
-        /// The certificate and its bound private-key, used for encrypting the message payload.
+        /// The certificate and its public key, used for encrypting the message payload.
         /// </param>
         /// <param name="numAllowedUsers">
         /// Specifies how many messages should be decrypted on the server-backend for each sessionID
@@ -182,7 +182,7 @@ namespace Obvilix.Common.Server.Security
 
             Byte[] ByteMsg = SerializeSessionStateIntoNegotiateKeyResponseMessage(sessionState);
 
-            System.Security.Cryptography.RSACryptoServiceProvider objRSAEncryption = (System.Security.Cryptography.RSACryptoServiceProvider)certificate.PrivateKey;
+            System.Security.Cryptography.RSACryptoServiceProvider objRSAEncryption = (System.Security.Cryptography.RSACryptoServiceProvider)certificate.PublicKey.Key;
 
             return System.Convert.ToBase64String(CryptoLibrary.RSAEncrypt(ByteMsg, objRSAEncryption, false));
         }
