@@ -89,12 +89,16 @@ namespace Obvilix.Server.Common
                 // DateTime.Now.ToString() writes local time in the current culture's format.
                 // Reading it back with DateTime.Parse depends on the same culture, and a parse
                 // failure there yields MinValue.
-                logContextNode.Attributes[m_AttributeLastLogTime].Value = DateTime.Now.ToString();
+                DateTime now = DateTime.Now;
+                DateTime previousLogTime;
+                bool isSameDay = DateTime.TryParse(logContextNode.Attributes[m_AttributeLastLogTime].Value, out previousLogTime)
+                                 && previousLogTime.Date == now.Date;
+                logContextNode.Attributes[m_AttributeLastLogTime].Value = now.ToString();
                 XmlAttribute logCountForTheDayAttribute = logContextNode.Attributes[m_AttributeLogCountForTheDay];
 
-                // Nothing in this class resets the count, so it grows with every call whatever the
+                // The count starts again from zero when the previous log time is not on today's
                 // date.
-                int logCountForTheDay = int.Parse(logCountForTheDayAttribute.Value);
+                int logCountForTheDay = isSameDay ? int.Parse(logCountForTheDayAttribute.Value) : 0;
 
                 logCountForTheDayAttribute.Value = (logCountForTheDay + 1).ToString();
 
