@@ -794,7 +794,7 @@ namespace Obvilix.Server.Common
         protected override void LoadXml(XmlReader reader)
         {
             // A missing attribute reads as 0, below FileVersion, so every upgrade applies. A
-            // non-numeric value makes int.Parse throw, and the load retry loop tries again.
+            // non-numeric value makes int.Parse throw, and the unreadable file is deleted.
             UpgradeVersion = int.Parse(reader.GetAttribute("version") ?? "0");
             // A missing serverid falls back to the default GUID, which keeps Configured false.
             MachineId = reader.GetAttribute("serverid") ?? ServerConstants.DefaultServerGuid;
@@ -1149,9 +1149,14 @@ namespace Obvilix.Server.Common
             }
             catch (System.Runtime.Serialization.SerializationException e)
             {
-                // Only this exception type deletes the file; the next Save writes a new one from
-                // the values in memory.
+                // Only this exception type and the serializer's InvalidOperationException delete
+                // the file; the next Save writes a new one from the values in memory.
                 Tracer.Error("Serialization exception loading server config xml. Deleting file.", e);
+                File.Delete(FileFullName);
+            }
+            catch (InvalidOperationException e)
+            {
+                Tracer.Error("Exception deserializing server config xml. Deleting file.", e);
                 File.Delete(FileFullName);
             }
 
