@@ -31,6 +31,7 @@ namespace Obvilix.Common.ServiceInfrastructure {
       public void CloseChannel() {
          ICommunicationObject commObject = ActiveChannel as ICommunicationObject;
          base.CloseChannel(commObject);
+         ActiveChannel = default(I);
       }
 
       public void ForceClose() {
