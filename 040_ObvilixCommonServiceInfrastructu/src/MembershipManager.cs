@@ -210,8 +210,8 @@ namespace Obvilix.Common.ServiceInfrastructure
         {
             try
             {
-                // Password should contain alphanumeric characters and one special character
-                if ( string.IsNullOrEmpty ( email ) || !Regex.IsMatch ( email, @"^(?=.*[0-9(.*\W)])(?=.*[a-zA-Z])\S{8,15}$" ) )
+                // Email must be provided
+                if ( string.IsNullOrEmpty ( email ) )
                 {
                     return string.Empty;
                 }
@@ -605,6 +605,7 @@ namespace Obvilix.Common.ServiceInfrastructure
         {
             var prov = GetSettings ( name );
             var coll = prov.Parameters;
+            coll.Remove ( "name" );
             Initialize ( name, coll );
         }
         public override void Initialize ( string name, System.Collections.Specialized.NameValueCollection config )
