@@ -12,7 +12,13 @@ namespace Obvilix.Common.ServiceInfrastructure {
       public RemoteCallStream(IRemoteCallState<I> state, Func<I, Stream> main) : base(state, main) {}
 
       protected override Stream OnExecute(I serviceChannel) {
-         Stream stream = base.OnExecute(serviceChannel);
+         Stream stream;
+         try {
+            stream = base.OnExecute(serviceChannel);
+         } catch {
+            base.OnFinally(serviceChannel);
+            throw;
+         }
          if (stream == null) {
             // With no stream there is no cleanup, and OnFinally is a no-op, so in that case the
             // channel is not closed here.
