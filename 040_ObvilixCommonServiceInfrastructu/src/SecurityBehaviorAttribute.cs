@@ -25,19 +25,28 @@ namespace Obvilix.Common.ServiceInfrastructure
         /// </summary>
         public SecurityBehaviorAttribute()
         {
-            // Needs a current OperationContext whose Host is a ServiceHost. Without one, this
-            // throws NullReferenceException, and another host type gives InvalidCastException.
-            this.securityBehavior = new SecurityBehavior((ServiceHost)OperationContext.Current.Host);
+            // The inner behavior is created from the ServiceHost passed to the first
+            // IServiceBehavior call; another host type gives InvalidCastException.
+        }
+
+        private SecurityBehavior GetSecurityBehavior(ServiceHostBase serviceHostBase)
+        {
+            if (this.securityBehavior == null)
+            {
+                this.securityBehavior = new SecurityBehavior((ServiceHost)serviceHostBase);
+            }
+
+            return this.securityBehavior;
         }
 
         void IServiceBehavior.AddBindingParameters(ServiceDescription description, ServiceHostBase serviceHostbase, Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters)
         {
-            this.securityBehavior.AddBindingParameters(description, serviceHostbase, endpoints, parameters);
+            this.GetSecurityBehavior(serviceHostbase).AddBindingParameters(description, serviceHostbase, endpoints, parameters);
         }
 
         void IServiceBehavior.Validate(ServiceDescription description, ServiceHostBase serviceHostBase)
         {
-            this.securityBehavior.Validate(description, serviceHostBase);
+            this.GetSecurityBehavior(serviceHostBase).Validate(description, serviceHostBase);
         }
 
         void IServiceBehavior.ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
