@@ -50,11 +50,11 @@ namespace Obvilix.Common.ServiceInfrastructure {
          }
       }
       public bool CompletedSynchronously { get; set; }
-      public bool IsCompleted { get { return _Result != null; } }
+      public bool IsCompleted { get { lock (_sync) { return _Completed; } } }
       #endregion
 
       public T GetResult() {
-         if (_Result == null && _Error == null) {
+         if (!_Completed && _Error == null) {
             // Blocks until Complete runs. Once an error is recorded it skips the wait and
             // rethrows.
             AsyncWaitHandle.WaitOne();
