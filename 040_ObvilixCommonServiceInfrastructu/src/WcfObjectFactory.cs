@@ -86,7 +86,8 @@ namespace Obvilix.Common.ServiceInfrastructure
 
         /// <summary>
         /// Plain TCP with no security and no credentials; the address uses the net.tcp scheme of
-        /// the unsecured binding.
+        /// the unsecured binding. The binding keeps the framework defaults, because a console
+        /// reads the server's limits through it before it has any of its own.
         /// </summary>
         internal virtual ChannelFactory<T> GetOneWayNonSecureClientFactory<T>(String objectName)
         {
@@ -171,6 +172,7 @@ namespace Obvilix.Common.ServiceInfrastructure
             var host = new ServiceHost(singletonInstance);
 
             var binding = GetNonSecureBinding();
+            ConfigureTCPBinding(binding);
             var address = GetAddress(objectName, binding);
             host.AddServiceEndpoint(contractType, binding, address);
 
