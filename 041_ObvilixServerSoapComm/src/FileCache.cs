@@ -38,11 +38,11 @@ namespace Obvilix.Server.SoapComm
                     c = new Base64ChunkCache(_Chunkers, filename);
                     _Chunkers[filename] = c;
                 }
-            }
 
-            // Each caller gets its own read position. The CachedChunker constructor takes the
-            // reference that its Dispose gives back.
-            return new CachedChunker(c);
+                // Each caller gets its own read position. The CachedChunker constructor takes the
+                // reference that its Dispose gives back.
+                return new CachedChunker(c);
+            }
         }
 
         #region Chunker and Cached Chunker Classes
@@ -112,18 +112,17 @@ namespace Obvilix.Server.SoapComm
 
             public void Release()
             {
-                System.Threading.Interlocked.Decrement(ref _RefCount);
-                // Once the count is zero, the next GetFileChunker for this file opens a new FC
-                // instead of getting this disposed one.
-                if (_RefCount == 0)
+                lock (_Owner)
                 {
-                    lock (_Owner)
+                    // Once the count is zero, the next GetFileChunker for this file opens a new FC
+                    // instead of getting this disposed one.
+                    if (System.Threading.Interlocked.Decrement(ref _RefCount) == 0)
                     {
                         _Owner.Remove(_FileName);
+
+                        // Dispose of our underlying chunker
+                        Chunker.Dispose();
                     }
-                    
-                    // Dispose of our underlying chunker
-                    Chunker.Dispose();
                 }
             }
 
