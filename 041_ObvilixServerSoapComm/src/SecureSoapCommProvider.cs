@@ -949,11 +949,10 @@ namespace Obvilix.Server.SoapComm
                                             var deleteFileParams = new FileTransferParams(fileTransferParams);
                                             deleteFileParams.FilePath = remoteFileFullPath;
                                             DeleteFile(deleteFileParams);
-                                            // The cast assumes both append paths return
-                                            // SoapCommunicationResult, which
-                                            // InvokeRemoteMethod_UsingSpecificSoapClient and
-                                            // UnencryptedFileTransfer do on failure.
-                                            throw new SendFileOverSOAPCommunicationException("Error in SendFileAppendChunk, hr = " + result.ResultCode, (SoapCommunicationResult)result);
+                                            // A result that is not a SoapCommunicationResult (for
+                                            // example a security result from session negotiation)
+                                            // is reported as a SOAP invoke error.
+                                            throw new SendFileOverSOAPCommunicationException("Error in SendFileAppendChunk, hr = " + result.ResultCode, (result as SoapCommunicationResult) ?? new SoapCommunicationResult(ESoapCommunicationError.InvokeMethodError));
                                         }
                                         else // retry the chunk send
                                         {
@@ -1151,16 +1150,8 @@ namespace Obvilix.Server.SoapComm
             object[] inputParamsWithMethodName = null;
             string method = isRemoteAgentMethod ? "InvokeAgentMethod" : "InvokeWMIMethod";
 
-            // The array is rebuilt here without the base64 conversion. A byte[] parameter is
-            // therefore passed through raw on retry.
-            int inputParamsLength = inputParams == null ? 0 : inputParams.Length;
-
-            inputParamsWithMethodName = new object[inputParamsLength + 1];  // add one for method name at beginning
-            inputParamsWithMethodName[0] = serviceName + methodName;
-            if (inputParams != null)
-            {
-                Array.Copy(inputParams, 0, inputParamsWithMethodName, 1, inputParamsLength);
-            }
+            // The array is rebuilt with the same base64 conversion as the first attempt.
+            inputParamsWithMethodName = GenerateInputParams(serviceName, methodName, inputParams);  // method name at beginning
 
             Guid currentSessionStateHandle = SessionManager.Instance.HandleLookup(targetWorkstation);
             Guid newSessionStateHandle = Guid.Empty;
