@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using System.IO;
 using System.ServiceModel;
 using System.Security.Cryptography;
+using System.Globalization;
 using Obvilix.Server.CommonTypes;
 using Obvilix.Server.SoapComm;
 
@@ -342,22 +343,22 @@ namespace Obvilix.Server.SoapComm
             if (xmlReader.IsStartElement(SoapFault,SoapNamespace))
             {
                 xmlReader.ReadStartElement(SoapFault, SoapNamespace);
-                // Here faultcode and faultstring are expected in the SOAP namespace; the response
-                // readers further down expect them unqualified.
-                xmlReader.ReadStartElement(SoapFaultCode, SoapNamespace);
+                // Here faultcode and faultstring are expected unqualified, as in the response
+                // readers further down.
+                xmlReader.ReadStartElement(SoapFaultCode);
                 String faultCode = xmlReader.ReadContentAsString();
                 xmlReader.ReadEndElement();
 
-                xmlReader.ReadStartElement(SoapFaultMessage, SoapNamespace);
+                xmlReader.ReadStartElement(SoapFaultMessage);
                 String faultMessage = xmlReader.ReadContentAsString();
                 String faultDetail = string.Empty;
                 xmlReader.ReadEndElement();
 
                 // The detail element is optional; when absent the exception carries an empty
                 // detail message.
-                if (xmlReader.IsStartElement(SoapFaultDetail, SoapNamespace))
+                if (xmlReader.IsStartElement(SoapFaultDetail))
                 {
-                    xmlReader.ReadStartElement(SoapFaultDetail, SoapNamespace);
+                    xmlReader.ReadStartElement(SoapFaultDetail);
                     faultDetail = xmlReader.ReadContentAsString();
                     xmlReader.ReadEndElement();
                 }
@@ -462,8 +463,7 @@ namespace Obvilix.Server.SoapComm
                     xmlReader.ReadStartElement(SoapEmbeddedSoapMethodResultOutParams);
                     {
                         // Each out parameter is read in document order; empty or uncastable items
-                        // are skipped, so positions in OutParams can shift relative to the
-                        // sender's list.
+                        // are kept as null, so positions in OutParams match the sender's list.
                         while (xmlReader.IsStartElement(SoapEmbeddedSoapMethodResultOutParamItem))
                         {
                             String type = String.Empty;
@@ -475,15 +475,12 @@ namespace Obvilix.Server.SoapComm
                             xmlReader.ReadStartElement(SoapEmbeddedSoapMethodResultOutParamItem);
                             {
                                 tempReadContent = xmlReader.ReadContentAsString();
+                                object outParamValue = null;
                                 if (tempReadContent != String.Empty)
                                 {
-                                    object outParamValue;
                                     CastObject(type, tempReadContent, out outParamValue);
-                                    if (outParamValue != null)
-                                    {
-                                        paramValues.Add(outParamValue);
-                                    }
                                 }
+                                paramValues.Add(outParamValue);
                             }
                             xmlReader.ReadEndElement();
 
@@ -503,7 +500,7 @@ namespace Obvilix.Server.SoapComm
             else if (xmlReader.IsStartElement(SoapFault, SoapNamespace))
             {
                 xmlReader.ReadStartElement(SoapFault, SoapNamespace);
-                // Unlike the generic Deserialize, the fault children here are read without a
+                // As in the generic Deserialize, the fault children here are read without a
                 // namespace.
                 xmlReader.ReadStartElement(SoapFaultCode);
                 String faultCode = xmlReader.ReadContentAsString();
@@ -682,11 +679,11 @@ namespace Obvilix.Server.SoapComm
             }
             else if (type.EndsWith(XmlSchemaTypes_Double))
             {
-                returnValue = Convert.ToDouble(tempReadContent);
+                returnValue = Convert.ToDouble(tempReadContent, CultureInfo.InvariantCulture);
             }
             else if (type.EndsWith(XmlSchemaTypes_Float))
             {
-                returnValue = Single.Parse(tempReadContent);
+                returnValue = Single.Parse(tempReadContent, CultureInfo.InvariantCulture);
             }
             else if (type.EndsWith(XmlSchemaTypes_Short))
             {
