@@ -57,6 +57,7 @@ namespace Obvilix.Server.SoapComm
                 {
                     ProductId pId = new ProductId(ReadStringAttribute("value", reader));
                     reader.MoveToElement();
+                    bool isEmptyProduct = reader.IsEmptyElement;
                     bool hasStatusItem = reader.ReadToDescendant("statusItem");
 
                     while (hasStatusItem)
@@ -71,7 +72,10 @@ namespace Obvilix.Server.SoapComm
                         }
                         hasStatusItem = reader.ReadToNextSibling("statusItem");
                     }
-                    reader.ReadEndElement();
+                    if (isEmptyProduct)
+                        reader.Read();
+                    else
+                        reader.ReadEndElement();
                     isProductElement = reader.IsStartElement() && reader.Name == "productId";
                 }
                 reader.ReadEndElement();
