@@ -237,7 +237,7 @@ public class StoredProcedures
     public static void GetAlertsByNewerThanDate(SqlDateTime dtDate)
     {
         var queryStr = new StringBuilder();
-        queryStr.AppendLine("SELECT * FROM tbl_Alerts as a inner join tbl_AlertDefinitionsHistory as c on a.AlertDefinitionId = c.AlertDefinitionId inner join tbl_Products as d on c.ProductId = d.ProductId WHERE a.LogTime < @dtDate");
+        queryStr.AppendLine("SELECT * FROM tbl_Alerts as a inner join tbl_AlertDefinitionsHistory as c on a.AlertDefinitionId = c.AlertDefinitionId inner join tbl_Products as d on c.ProductId = d.ProductId WHERE a.LogTime > @dtDate");
 
         using (SqlConnection conn = new SqlConnection("context connection=true"))
         {
@@ -689,7 +689,7 @@ public class StoredProcedures
             try
             {
                 string queryStr = " INSERT INTO tbl_Alerts (AlertDefinitionId,AlertStatusId,LogTime,AlertDescription) VALUES(@AlertDefinitionId,@AlertStatusId,@LogTime,@AlertDescription);";
-                queryStr = queryStr + " SELECT IDENT_CURRENT('tbl_Alerts')";
+                queryStr = queryStr + " SELECT SCOPE_IDENTITY()";
 
                 command.CommandText = queryStr;
 
@@ -1001,7 +1001,7 @@ public class StoredProcedures
     [Microsoft.SqlServer.Server.SqlProcedure]
     public static void DeleteProductTable(SqlString tableName)
     {
-        string queryString = "DROP TABLE " + tableName.ToString();
+        string queryString = "DROP TABLE " + QuoteIdentifier(tableName.ToString());
         string rcCommandString = "DELETE FROM tbl_Owners WHERE ProductTableName=@tableName";
 
         using (SqlConnection conn = new SqlConnection("context connection=true"))
@@ -1391,7 +1391,8 @@ public class StoredProcedures
             // Get result
             SqlCommand queryCommand = CreateCommand(string.Format(
                 "SELECT a.MachineId, {0} FROM {1} a INNER JOIN #{2} b ON a.MachineId=b.MachineId; ",
-                columns, tblName, tmptblName).ToString(), cnn);
+                string.Join(",", Array.ConvertAll(columns.ToString().Split(','), c => QuoteIdentifier(c.Trim()))),
+                QuoteIdentifier(tblName.ToString()), tmptblName).ToString(), cnn);
             SqlContext.Pipe.ExecuteAndSend(queryCommand);
             cnn.Close();
         }
@@ -2210,7 +2211,6 @@ public class StoredProcedures
                     conn.Open();
                     command.Connection = conn;
                     command.CommandText = qryStatusData.ToString();
-                    command.ExecuteNonQuery();
                     SqlContext.Pipe.ExecuteAndSend(command);
                 }
             }
@@ -2258,6 +2258,11 @@ public class StoredProcedures
     private static SqlCommand CreateCommand(string command, SqlConnection connection)
     {
         return new SqlCommand(command, connection) { CommandTimeout = CommandTimeoutSeconds };
+    }
+
+    private static string QuoteIdentifier(string name)
+    {
+        return "[" + name.Replace("]", "]]") + "]";
     }
 
    
