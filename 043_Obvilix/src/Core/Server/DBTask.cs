@@ -108,7 +108,7 @@ namespace Obvilix.Core.Server
                 newTask.DisplayOptions = this.DisplayOptions;
 
                 newTask.TaskCreationTime = this.TaskCreationTime;
-                newTask.TaskProcessStartTime = this.TaskCreationTime;
+                newTask.TaskProcessStartTime = this.TaskProcessStartTime;
                 newTask.TaskProcessFinishTime = this.TaskProcessFinishTime;
 
                 // Check for a defined schedule
