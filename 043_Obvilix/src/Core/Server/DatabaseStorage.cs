@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
@@ -437,9 +438,10 @@ namespace Obvilix.Core.Server
 					// Expired rows are deleted only if they are not in the subquery set. That set
 					// holds this server's remote-launch tasks, which DeleteRemoteLaunchTasks
 					// removes together with their files, and tasks of products that are no longer
-					// installed. The subquery filters by server but the outer delete does not, so
-					// expired tasks of other servers are also deleted when they match.
+					// installed. Both the subquery and the outer delete filter by server, so only
+					// this server's expired tasks are deleted.
 					deleteTasksQuery.Append("DELETE FROM [tbl_Tasks] WHERE [tbl_Tasks].[CreatedTime] <= @oldestAllowedTaskTime AND [tbl_Tasks].[Tense] != 3 ");
+					deleteTasksQuery.Append("AND [tbl_Tasks].[TaskActionInfoId] IN (SELECT [tbl_TaskActionInfo].[TaskActionInfoId] FROM [tbl_TaskActionInfo] WHERE [tbl_TaskActionInfo].[ServerId] = @serverId) ");
 					deleteTasksQuery.AppendLine("AND [tbl_Tasks].[TaskId] NOT IN");
 					deleteTasksQuery.AppendLine("(SELECT [tbl_Tasks].[TaskId] FROM [tbl_Tasks]");
 					deleteTasksQuery.AppendLine("INNER JOIN [tbl_TaskActionInfo] ON [tbl_TaskActionInfo].[TaskActionInfoId] = [tbl_Tasks].[TaskActionInfoId]");
@@ -675,15 +677,15 @@ namespace Obvilix.Core.Server
 		}
 
 		/// <summary>
-		/// The cutoff is passed to SQL as text in month-day-year form, not as a DateTime parameter,
-		/// so the server converts it back using its own date settings. A change to this format
+		/// The cutoff is passed to SQL as text in ISO 8601 form, not as a DateTime parameter, so
+		/// the server converts it back the same way whatever its date settings. A change to this format
 		/// changes which rows the reads and deletes treat as expired.
 		/// </summary>
 		private string OldestAllowedTaskTime
 		{
 			get
 			{
-				return m_oldestAllowedTaskTime.ToString("MM-dd-yyyy HH:mm:ss");
+				return m_oldestAllowedTaskTime.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
 			}
 		}
 	}
