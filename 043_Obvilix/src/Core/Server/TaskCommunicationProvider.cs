@@ -108,9 +108,9 @@ namespace Obvilix.Core.Server
 
         private void TryUpdateWorkstation(WorkstationId workstation, StatusColumnValues value)
         {
-            var item = WorkstationStatusExtensions.StatusItems.LastStatusChangeTime;
+            var item = WorkstationStatusExtensions.StatusItems.lastOnlineUpdatedTime;
 
-            // A workstation with no recorded change time falls back to DateTime.MinValue, so the
+            // A workstation with no recorded update time falls back to DateTime.MinValue, so the
             // timeout is exceeded and the update runs.
             var time = StatusProvider.GetStatus(new List<WorkstationId>() { workstation }, new List<StatusItemId>() { item })
                                      .SafeGet<DateTime>(workstation, item, DateTime.MinValue);
