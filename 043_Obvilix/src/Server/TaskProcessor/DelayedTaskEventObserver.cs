@@ -35,6 +35,7 @@ namespace Obvilix.Server.TaskProcessor
         // it will generate only one notification. 
         class NotifyObject
         {
+            public TaskId Id { get; set; }
             public Obvilix.Console.SDK.TaskStatus Status { get; set; }
             public ETaskEventType EventType { get; set; }
             public Task Task { get; set; }
@@ -108,8 +109,7 @@ namespace Obvilix.Server.TaskProcessor
         // on timer event send all notifications totgether
         private void OnTimer(object none)
         {
-            IEnumerable<NotifyObject> notifications = GetPendingNotifications();
-            ProcessEvents(notifications);
+            IEnumerable<NotifyObject> notifications;
             lock (sync)
             {
                 // close this timer.
@@ -118,14 +118,16 @@ namespace Obvilix.Server.TaskProcessor
                     timer.Dispose();
                     timer = null;
                 }
+                notifications = GetPendingNotifications();
             }
+            ProcessEvents(notifications);
          }
 
         private void ProcessEvents(IEnumerable<NotifyObject> notifications)
         {
             foreach (var n in notifications)
             {
-                ProcessEventsForTask(n.Task.Id, n.EventType, n.Status, n. Task);
+                ProcessEventsForTask(n.Id, n.EventType, n.Status, n. Task);
             }
         }
 
@@ -157,6 +159,7 @@ namespace Obvilix.Server.TaskProcessor
                 } 
                 // Flags accumulate per task while status and task are overwritten, so the latest
                 // values win, null included.
+                n.Id = taskId;
                 n.EventType |= type;
                 n.Status = lastStatus;
                 n.Task = task; 
