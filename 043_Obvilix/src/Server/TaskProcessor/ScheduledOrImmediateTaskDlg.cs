@@ -87,9 +87,9 @@ namespace Obvilix.Server.TaskProcessor
                 ActionBehaviour actionBehaviours  = null;
                 
                 // Only when the behaviour holds exactly 3 minutes with active time off is the
-                // helper asked for a stored behaviour for this action. m_taskProcessorHelper must
-                // be set on this path. A null result falls back to m_actionBehaviour.
-                if (m_actionBehaviour.ActiveTime.Equals(new TimeSpan(0, 3, 0)) && !m_actionBehaviour.EnableActiveTime)
+                // helper, if one was given, asked for a stored behaviour for this action. A missing
+                // helper or a null result falls back to m_actionBehaviour.
+                if (m_taskProcessorHelper != null && m_actionBehaviour.ActiveTime.Equals(new TimeSpan(0, 3, 0)) && !m_actionBehaviour.EnableActiveTime)
                 {
                     actionBehaviours = m_taskProcessorHelper.GetTaskActionBehaviourIfExists(m_currenttaskactionId);
                   
