@@ -180,6 +180,7 @@ namespace Obvilix.Server.TaskProcessor
                 // Raw processor time is summed over all cores. For example, with two 4-core
                 // processors the factor is 100/8 = 12.5, so 8 fully busy cores read as 100%.
                 float cpuCorrectionFactor = 100.0f;
+                uint totalCores = 0;
 
                 using (ManagementObjectSearcher numCoreSearch = new ManagementObjectSearcher(new ObjectQuery("SELECT NumberOfCores FROM Win32_Processor")))
                 {
@@ -187,8 +188,12 @@ namespace Obvilix.Server.TaskProcessor
                     {
                         // A missing core count is treated as 1.
                         uint numCores = (uint)(obj["NumberOfCores"] ?? 1u);
-                        cpuCorrectionFactor /= numCores;
+                        totalCores += numCores;
                     }
+                }
+                if (totalCores > 0)
+                {
+                    cpuCorrectionFactor /= totalCores;
                 }
 
                 int processId = Process.GetCurrentProcess().Id;
