@@ -642,7 +642,7 @@ namespace Obvilix.Server.TaskProcessor
         /// <summary>
         /// Rebuilds the cache from the server task list and sends one event per task, sleeping
         /// delayBetweenNotifications milliseconds between them when it is positive. Cache reads and
-        /// writes here are done without m_lockTaskStatusCache.
+        /// writes here are done under m_lockTaskStatusCache.
         /// </summary>
         protected virtual void SynchronizeTaskCache(int delayBetweenNotifications)
         {
@@ -656,6 +656,9 @@ namespace Obvilix.Server.TaskProcessor
                     TaskStatus ts = base.GetTaskStatus(tid);
                     TaskStatusCacheEntry entry;
                     ETaskEventType eventType = 0;
+
+                    lock (this.m_lockTaskStatusCache)
+                    {
 
                     // A task the server no longer returns, or one hidden in its current tense, is
                     // reported as Removed, and its cache entry is left as it is.
@@ -689,6 +692,7 @@ namespace Obvilix.Server.TaskProcessor
                     {
                         m_TaskStatusCache[tid] = new TaskStatusCacheEntry(ts, this);
                         eventType = ETaskEventType.New;
+                    }
                     }
 
                     base.Tracer.Trace("SynchronizeTaskList() Notifying " + tid + ": " + eventType.ToString());
