@@ -153,8 +153,8 @@ namespace Obvilix.Server.TaskProcessor
             //Localizing display 
             foreach (var dayName in Enum.GetNames(typeof(DaysOfTheWeek)))
             {
-                // AllDays is left out, so the monthly day-of-week mode offers only single days.
-                if (!dayName.Equals("AllDays"))
+                // AllDays and NoDays are left out, so the monthly day-of-week mode offers only single days.
+                if (!dayName.Equals("AllDays") && !dayName.Equals("NoDays"))
                 {
                     DaysInfo wd = new DaysInfo();
                     wd.WhichDay = dayName;
@@ -894,7 +894,7 @@ namespace Obvilix.Server.TaskProcessor
             foreach (var di in dialog.dayOfWeek.Items)
             {
                 DaysInfo info = (DaysInfo)di;
-                if (enumName.Equals(info.WhichDay))
+                if (info.WhichDay.Equals(enumName))
                 {
                     dialog.dayOfWeek.SelectedItem = di;
                     break;
