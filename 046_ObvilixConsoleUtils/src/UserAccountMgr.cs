@@ -23,13 +23,15 @@ namespace Obvilix.Console.Utils
 
     public static class UserAccountMgr {
         /// <summary>
-        /// The relative path makes the native library load from the process's current directory,
-        /// not from the assembly's own folder.
+        /// The native library is loaded from the assembly's own folder, not from the process's
+        /// current directory.
         /// </summary>
-        [DllImport(@".\AccountPermissions.dll", EntryPoint = "AddPermission")]
+        [DllImport("AccountPermissions.dll", EntryPoint = "AddPermission")]
+        [DefaultDllImportSearchPaths(DllImportSearchPath.AssemblyDirectory)]
         private static extern int AddPermission([MarshalAs(UnmanagedType.LPTStr)]string accountName);
 
-        [DllImport(@".\AccountPermissions.dll", EntryPoint = "RemovePermission")]
+        [DllImport("AccountPermissions.dll", EntryPoint = "RemovePermission")]
+        [DefaultDllImportSearchPaths(DllImportSearchPath.AssemblyDirectory)]
         private static extern int RemovePermission([MarshalAs(UnmanagedType.LPTStr)]string accountName);
 
         /// <summary>
