@@ -310,10 +310,10 @@ namespace Obvilix.WakeupApi.WakeupApi
                 else
                 {
                     // If no StatusItemInfo matched statusItemId, statusItemInfo is null here, and
-                    // reading NoValueDisplayString would throw.
+                    // an empty value is shown as an empty string.
                     if ((null == statusItem.Value) || (statusItem.Value is DBNull))
                     {
-                        strDisplay = statusItemInfo.NoValueDisplayString;
+                        strDisplay = statusItemInfo != null ? statusItemInfo.NoValueDisplayString : string.Empty;
                     }
                     else
                     {
