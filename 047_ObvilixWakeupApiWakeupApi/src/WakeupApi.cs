@@ -198,7 +198,7 @@ namespace Obvilix.WakeupApi.WakeupApi
 
         /// <summary>
         /// Ids of tasks enqueued here that have not completed yet. The list is read and changed
-        /// from the threads HandleTaskEvent runs on without any locking.
+        /// from the threads HandleTaskEvent runs on, under a lock on the list itself.
         /// </summary>
         private List<TaskId> m_CurrentTasksList = new List<TaskId>();
 
@@ -374,7 +374,10 @@ namespace Obvilix.WakeupApi.WakeupApi
                     {
                         // The id is recorded before subscribing, so an event that arrives straight
                         // after subscription is not ignored by HandleTaskEvent.
-                        m_CurrentTasksList.Add(task.Id);
+                        lock (m_CurrentTasksList)
+                        {
+                            m_CurrentTasksList.Add(task.Id);
+                        }
                     }
                     m_Parameters.taskProcessorHelper.SubscribeToTaskEvents(task.Id, AllTaskEvents, this);
                 }
@@ -599,9 +602,12 @@ namespace Obvilix.WakeupApi.WakeupApi
 
             // Ignores tasks that this instance did not enqueue, and tasks that were already
             // reported as completed.
-            if (m_CurrentTasksList.Count == 0 || !m_CurrentTasksList.Contains(taskId))
+            lock (m_CurrentTasksList)
             {
-                return;
+                if (m_CurrentTasksList.Count == 0 || !m_CurrentTasksList.Contains(taskId))
+                {
+                    return;
+                }
             }
 
             string message = string.Empty;
@@ -630,7 +636,13 @@ namespace Obvilix.WakeupApi.WakeupApi
             // id, so each wake task is reported once.
             if ((taskEventType & ETaskEventType.Option_TaskCompleted_DoNotRepeat) == ETaskEventType.Option_TaskCompleted_DoNotRepeat)
             {
-                m_CurrentTasksList.Remove(taskId);
+                lock (m_CurrentTasksList)
+                {
+                    if (!m_CurrentTasksList.Remove(taskId))
+                    {
+                        return;
+                    }
+                }
                 if (task.TaskActionParams.ActionId.Equals(m_Parameters.wakeUpActionInfo.ActionId))
                 {
                     isWakeup = true;
@@ -739,7 +751,8 @@ namespace Obvilix.WakeupApi.WakeupApi
 
             WorkstationGroupsManagerServer lobjWorkstationGroupsManagerServer = this.Parameters.groupManager;
 
-            WebWakeupDataStoreAccess dataStoreAccess = new WebWakeupDataStoreAccess();
+            using (WebWakeupDataStoreAccess dataStoreAccess = new WebWakeupDataStoreAccess())
+            {
             StatusDataResult statusData = lobjWorkstationGroupsManagerServer.DataStore.GetStatusDataAll();
             wksStatus = statusData.Data;
             
@@ -798,6 +811,7 @@ namespace Obvilix.WakeupApi.WakeupApi
             else
             {
                 dtManagedWks = dataStoreAccess.GetManagedWorkstations(filterType, value1, value2);
+            }
             }
             return dtManagedWks;
         }
