@@ -57,7 +57,8 @@ namespace Obvilix.Server.WebConsole
                 {
                     m_Tracer.Trace("Stopping site");
 
-                    siteFound.Stop();
+                    if (siteFound.State != ObjectState.Stopped)
+                        siteFound.Stop();
                     m_Tracer.Trace("Clearing bindings and applications");
 
                     // Bindings, virtual directories and applications are emptied before the site
@@ -76,7 +77,8 @@ namespace Obvilix.Server.WebConsole
 
                     // Assumes the pool exists whenever the site does. If the pool is missing, this
                     // throws and the method reports WS_UNINSTALLER_FAILED.
-                    manager.ApplicationPools["ObvilixCoreWebConsole"].Stop();
+                    if (manager.ApplicationPools["ObvilixCoreWebConsole"].State != ObjectState.Stopped)
+                        manager.ApplicationPools["ObvilixCoreWebConsole"].Stop();
                     manager.ApplicationPools.Remove(manager.ApplicationPools["ObvilixCoreWebConsole"]);
 
                     manager.Sites.Remove(siteFound);
@@ -431,17 +433,21 @@ namespace Obvilix.Server.WebConsole
                     throw new Exception("Can't create instance of ServerManager.");
                 }
                 // A null name skips removal of the site, and a null pool name skips removal of the
-                // pool. Nothing here calls CommitChanges.
+                // pool. Removals are committed before returning.
                 Site webSite = (webSiteName == null) ? null : iisManager.Sites[webSiteName];
                 if (webSite != null)
                     iisManager.Sites.Remove(webSite);
 
                 if (appPoolName == null)
+                {
+                    iisManager.CommitChanges();
                     return;
+                }
 
                 ApplicationPool applicationPool = iisManager.ApplicationPools[appPoolName];
                 if (applicationPool != null)
                     iisManager.ApplicationPools.Remove(applicationPool);
+                iisManager.CommitChanges();
             }
             catch (Exception e)// if the site or app is not in IIS, nothing to remove
             {

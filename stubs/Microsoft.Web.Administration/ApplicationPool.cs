@@ -1,4 +1,5 @@
 // Part of the Microsoft.Web.Administration stand-in (see ServerManager.cs).
+using System;
 using System.Xml.Linq;
 
 namespace Microsoft.Web.Administration
@@ -54,6 +55,11 @@ namespace Microsoft.Web.Administration
         public ApplicationPoolProcessModel ProcessModel
         {
             get { return new ApplicationPoolProcessModel(Child(Element, "processModel")); }
+        }
+
+        public ObjectState State
+        {
+            get { return (ObjectState)Enum.Parse(typeof(ObjectState), Get("state", "Started")); }
         }
 
         public ObjectState Stop()
