@@ -96,10 +96,10 @@ namespace Obvilix.Console.SDK
 
         public string ToString(bool bNormalize)
         {
-            if (bNormalize)
+            if (bNormalize && !object.ReferenceEquals(m_productId, null))
             {
                 // Normalised form is "product:code"; the plain form is only the code, so it is not
-                // unique across products.
+                // unique across products. Without a product id only the plain form is given.
                 return m_productId.ToString() + ":" + m_eventCode.ToString();
             }
             else
