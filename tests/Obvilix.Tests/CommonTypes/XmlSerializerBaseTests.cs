@@ -1,3 +1,4 @@
+using System.Collections;
 using System.IO;
 using System.Xml.Serialization;
 using Obvilix.Console.Common;
@@ -27,6 +28,23 @@ namespace Obvilix.Tests.CommonTypes
             Assert.Equal("localhost", loaded.Host);
             Assert.Equal(8085, loaded.Port);
             Assert.True(loaded.Enabled);
+        }
+
+        public class ListSettings : XmlSerializerBase
+        {
+            public ArrayList Hosts { get; set; }
+        }
+
+        [Fact]
+        public void SavedNonGenericListLoadsBackWithItsItems()
+        {
+            var serializer = new XmlSerializer(typeof(ListSettings));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, new ListSettings { Hosts = new ArrayList { "core", "relay" } });
+
+            var loaded = (ListSettings)serializer.Deserialize(new StringReader(writer.ToString()));
+
+            Assert.Equal(new object[] { "core", "relay" }, loaded.Hosts.ToArray());
         }
     }
 }

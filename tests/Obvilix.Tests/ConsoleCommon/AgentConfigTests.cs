@@ -40,5 +40,20 @@ namespace Obvilix.Tests.ConsoleCommon
             Assert.Equal("AB12", read.ServerCertificateThumbprint);
             Assert.Equal(hash, read.AgentPassword);
         }
+
+        [Fact]
+        public void AgentConfigXmlWithoutTheOptionalSettingsReadsBack()
+        {
+            var config = new AgentConfig(4444, 5555)
+            {
+                ProductId = ObvilixCoreConstants.CoreLoadinProductId,
+                ServerMachineName = "core",
+            };
+            var read = new AgentConfig(0, 0);
+            Assert.True(read.FromXml(config.ToXml(false)));
+            Assert.Null(read.ReportingPeriodSeconds);
+            Assert.Equal("core", read.ServerMachineName);
+            Assert.Equal("5555", read.SoapPortNo);
+        }
     }
 }
