@@ -113,8 +113,9 @@ namespace Obvilix.Console.MMC
             get { return Core.DataStore; }
             set
             {
-                Core.DataStore = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.DataStore = value;
+                SaveSettings(core);
             }
         }
 
@@ -126,8 +127,9 @@ namespace Obvilix.Console.MMC
             get { return Core.WebConsole; }
             set
             {
-                Core.WebConsole = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.WebConsole = value;
+                SaveSettings(core);
             }
         }
 
@@ -139,8 +141,9 @@ namespace Obvilix.Console.MMC
             get { return Core.Alerts; }
             set
             {
-                Core.Alerts = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.Alerts = value;
+                SaveSettings(core);
             }
         }
 
@@ -152,8 +155,9 @@ namespace Obvilix.Console.MMC
             get { return Core.SmtpServer; }
             set
             {
-                Core.SmtpServer = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.SmtpServer = value;
+                SaveSettings(core);
             }
         }
 
@@ -165,8 +169,9 @@ namespace Obvilix.Console.MMC
             get { return Core.CoreEtl; }
             set
             {
-                Core.CoreEtl = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.CoreEtl = value;
+                SaveSettings(core);
             }
         }
 
@@ -205,8 +210,9 @@ namespace Obvilix.Console.MMC
             get { return Core.CoreAlertsConfig; }
             set
             {
-                Core.CoreAlertsConfig = value;
-                SaveSettings(Core);
+                CoreConfiguration core = Core;
+                core.CoreAlertsConfig = value;
+                SaveSettings(core);
             }
         }
 
