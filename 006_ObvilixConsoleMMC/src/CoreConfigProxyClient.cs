@@ -430,11 +430,8 @@ namespace Obvilix.Console.MMC
         /// <param name="key">Lock to refresh</param>
         public bool RefreshLock(LockId key)
         {
-            // Failures propagate from Execute; when it returns, the result is always true whatever
-            // the service replied.
-            RemoteCall(service => service.RefreshLock(key)).Execute();
-
-            return true;
+            // Returns the server's answer, so a key that was not renewed is reported.
+            return RemoteCall(service => service.RefreshLock(key)).Execute();
         }
 
         /// <summary>
