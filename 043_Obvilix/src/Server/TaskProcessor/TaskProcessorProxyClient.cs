@@ -51,11 +51,8 @@ namespace Obvilix.Server.TaskProcessor
 
 		public bool RefreshLock(LockId key)
 		{
-			// The service's answer is discarded and true is always returned; a failed call is left
-			// to Execute's error handling, since no OnError is set.
-			RemoteCall<bool>(service => ((IRemoteLock)service).RefreshLock(key)).Execute();
-
-			return true;
+			// Returns the service's answer, so a key that was not renewed is reported.
+			return RemoteCall<bool>(service => ((IRemoteLock)service).RefreshLock(key)).Execute();
 		}
 
 		#endregion
