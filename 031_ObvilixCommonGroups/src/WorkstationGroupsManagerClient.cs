@@ -466,10 +466,8 @@ namespace Obvilix.Common.Groups
 
         public bool RefreshLock(LockId key)
         {
-            // Always reports true once the call returns; the monitor only learns of a failed
-            // refresh when the remote call throws.
-            RemoteCall(service => service.RefreshLock(key)).Execute();
-            return true;
+            // Returns the server's answer, so a key that was not renewed is reported.
+            return RemoteCall(service => service.RefreshLock(key)).Execute();
         }
 
         #endregion
