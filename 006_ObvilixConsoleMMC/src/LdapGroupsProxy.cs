@@ -180,9 +180,11 @@ namespace Obvilix.Console.MMC
 		/// <returns></returns>
 		public IEnumerable<LdapGroupData> EndGetChildren(IAsyncResult asyncResult)
 		{
-			// The cast only works on the AsyncRequestResult that HandleAsyncComplete handed to the
-			// callback, not on the raw result from Begin.
-			AsyncRequestResult<List<LdapGroupData>> result = (AsyncRequestResult<List<LdapGroupData>>)asyncResult;
+			// Accepts the AsyncRequestResult that HandleAsyncComplete handed to the callback, or the
+			// handle returned by BeginGetChildren, which wraps the service result and whose state is
+			// the request data.
+			AsyncRequestResult<List<LdapGroupData>> result = asyncResult as AsyncRequestResult<List<LdapGroupData>>
+				?? new AsyncRequestResult<List<LdapGroupData>>(((ClientAsyncResult<ILdapGroupsManagerContract>)asyncResult).Instance, (AsyncRequestData<List<LdapGroupData>>)asyncResult.AsyncState);
 			
 			// For now go ahead and propogate the error to the parent by catching and rethrowing only LDAP exceptions
 			return AsyncClient.RemoteEnd(result.Data.AsyncResult, service => service.EndGetChildren(result.AsyncResult))
@@ -219,8 +221,9 @@ namespace Obvilix.Console.MMC
 		/// <returns></returns>
 		public IEnumerable<SerializedWorkstationData> EndGetContents(IAsyncResult asyncResult)
 		{
-            // Needs the wrapped result from HandleAsyncComplete, as in EndGetChildren.
-            AsyncRequestResult<List<SerializedWorkstationData>> result = (AsyncRequestResult<List<SerializedWorkstationData>>)asyncResult;
+            // Accepts the wrapped result from HandleAsyncComplete or the handle from Begin, as in EndGetChildren.
+            AsyncRequestResult<List<SerializedWorkstationData>> result = asyncResult as AsyncRequestResult<List<SerializedWorkstationData>>
+                ?? new AsyncRequestResult<List<SerializedWorkstationData>>(((ClientAsyncResult<ILdapGroupsManagerContract>)asyncResult).Instance, (AsyncRequestData<List<SerializedWorkstationData>>)asyncResult.AsyncState);
 			
 			// For now go ahead and propogate the error to the parent by catching and rethrowing only LDAP exceptions
 			return AsyncClient.RemoteEnd(result.Data.AsyncResult, service => service.EndGetContents(result.AsyncResult))
