@@ -120,6 +120,26 @@ namespace Obvilix.Tests.Core
         }
 
         [Fact]
+        public void FileManagerRemovingOneStreamFileKeepsTheOthers()
+        {
+            string repository = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var manager = new Obvilix.CoreCommon.FileManager(Path.Combine(repository, "index.bin"), repository);
+            try
+            {
+                FileId first = manager.AddFile(new MemoryStream(Encoding.UTF8.GetBytes("first")));
+                FileId second = manager.AddFile(new MemoryStream(Encoding.UTF8.GetBytes("second")));
+
+                Assert.True(manager.RemoveFile(first));
+                Assert.True(manager.FileExists(second));
+            }
+            finally
+            {
+                manager.Shutdown();
+                Directory.Delete(repository, true);
+            }
+        }
+
+        [Fact]
         public void ConfigurationServiceChangesTheCoreConfigurationUnderItsLockAndServerConfigFollows()
         {
             var loadins = new LoadinManagerServer(null);
