@@ -51,5 +51,29 @@ namespace Obvilix.Tests.CoreLoadin
             Assert.DoesNotContain(info.ReportId, new ReportManager().Reports.Keys);
             Directory.Delete(extracted.TempDir, true);
         }
+
+        [Fact]
+        public void FileContentsAddedUnderAPlainNameCanBeExtracted()
+        {
+            if (!ConsoleResourceMgr.InitializeDone)
+            {
+                ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
+            }
+            var manager = new ReportManager();
+            var info = new ReportInfo(ObvilixCoreConstants.CoreLoadinProductId, new VersionNumber(4, 5, 0, 0, 0), true, "Savings report", "", RepositoryLocation.ConsoleMachine);
+            info.BaseHtmlFilename = "Report.htm";
+            manager.CreateReport(ref info);
+            File.WriteAllText(Path.Combine(info.TempDir, "Report.htm"), "<html>savings</html>");
+            manager.CheckinReport(ref info, true);
+
+            manager.AddFileContents(info.ReportId, "<sender/>", "SenderInfo.xml");
+            Assert.Contains("SenderInfo.xml", manager.GetReportFiles(info.ReportId));
+            string target = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            manager.ExtractFile(info.ReportId, "SenderInfo.xml", target);
+            Assert.Equal("<sender/>", File.ReadAllText(Path.Combine(target, "SenderInfo.xml")));
+
+            manager.DeleteReport(info.ReportId);
+            Directory.Delete(target, true);
+        }
     }
 }
