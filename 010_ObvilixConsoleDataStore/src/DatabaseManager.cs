@@ -461,10 +461,14 @@ namespace Obvilix.Console.DataStore
 				// No database
 				return Obvilix.Common.Services.EDatabaseVersion.notInstalled;
 			}
-			// A positive result means the product's version text sorts after the database's, which
+			// A positive result means the product's version is higher than the database's, which
 			// is reported as an available upgrade. A negative result means the database is newer
-			// than the product.
-			int compareResult = string.Compare(upgrade.FarCoreVersion, upgrade.FCDBversion);
+			// than the product. Versions are compared numerically when both parse, so "4.9" sorts
+			// before "4.10".
+			Version coreVer, dbVer;
+			int compareResult = (Version.TryParse(upgrade.FarCoreVersion, out coreVer) && Version.TryParse(upgrade.FCDBversion, out dbVer))
+				? coreVer.CompareTo(dbVer)
+				: string.Compare(upgrade.FarCoreVersion, upgrade.FCDBversion);
 
 			if (compareResult > 0)
 			{
