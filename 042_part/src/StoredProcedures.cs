@@ -2966,7 +2966,7 @@ public class StoredProcedures
             queryStr.AppendLine("VALUES(@taskGuid, @taskActionInfoId, @createdTime, @name, @isScheduled, @owner,");
             queryStr.AppendLine("@displayOptions, @groupName, @actionData, @behaviourRetryTime, @behaviourTimeLimit,");
             queryStr.AppendLine("@behaviourParallelWorkstations, @behaviourAttributes, @processingAttributes, @tense)");
-            queryStr.AppendLine("SELECT IDENT_CURRENT('[tbl_Tasks]')");
+            queryStr.AppendLine("SELECT SCOPE_IDENTITY()");
             queryStr.AppendLine("END");
 
             using (conn = new SqlConnection("context connection = true"))
@@ -3055,7 +3055,7 @@ public class StoredProcedures
             queryStr.AppendLine("[RecommendedParallelWorkstations], [Attributes], [EditableAttributes], [VisibleAttributes])");
             queryStr.AppendLine("VALUES (@actionId, @productId, @serverId, @retryTime, @timeLimit, ");
             queryStr.AppendLine("@recommendedParallelWorkstations, @attributes, @editableAttributes, @visibleAttributes)");
-            queryStr.AppendLine("SELECT IDENT_CURRENT('[tbl_TaskActionInfo]')");
+            queryStr.AppendLine("SELECT SCOPE_IDENTITY()");
             queryStr.AppendLine("END");
 
             using (conn = new SqlConnection("context connection = true"))
@@ -3167,7 +3167,7 @@ public class StoredProcedures
             queryStr.AppendLine("ELSE");
             queryStr.AppendLine("BEGIN");
             queryStr.AppendLine("INSERT INTO [tbl_Products] ([ProductGuid]) VALUES (@productGuid)");
-            queryStr.AppendLine("SELECT IDENT_CURRENT('[tbl_Products]')");
+            queryStr.AppendLine("SELECT SCOPE_IDENTITY()");
             queryStr.AppendLine("END");
 
             using (conn = new SqlConnection("context connection = true"))
