@@ -438,7 +438,7 @@ public class StoredProcedures
                 string queryStr = " INSERT INTO tbl_AlertDefinitions (ProductId,ProductAlertId,OwnerTypeId, ServerId, UserName, AlertSeverityId, AlertDefinitionShortName, AlertDefinitionDescription) VALUES(@ProductId,@ProductAlertId,@OwnerTypeId, @ServerId, @UserName, @AlertSeverityId, @AlertDefinitionShortName, @AlertDefinitionDescription)";
 
                 //INSERT actions
-                var actions = AlertActionTypeId.ToString().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                var actions = (AlertActionTypeId.IsNull ? string.Empty : AlertActionTypeId.Value).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                 string strActions = " DECLARE @actionDestinationId INT ";
                 if (actions.Length > 0)
                 {
