@@ -698,9 +698,9 @@ namespace Obvilix.Console.Common
 			try
 			{
 				byte[] decryptedBytes = ProtectedData.Unprotect(value, EncryptionEntropy, ProtectionScope);
-				// ASCII turns non-ASCII characters into '?' when encrypting, so such text does not
-				// round-trip.
-				return Encoding.ASCII.GetString(decryptedBytes);
+				// UTF-8 on both sides, so non-ASCII characters round-trip and ASCII-only data reads
+				// the same as before.
+				return Encoding.UTF8.GetString(decryptedBytes);
 			}
 			catch( Exception e )
 			{
@@ -713,7 +713,7 @@ namespace Obvilix.Console.Common
 		{
 			try
 			{
-				return ProtectedData.Protect(Encoding.ASCII.GetBytes(value), EncryptionEntropy, ProtectionScope);
+				return ProtectedData.Protect(Encoding.UTF8.GetBytes(value), EncryptionEntropy, ProtectionScope);
 			}
 			catch( Exception e )
 			{
