@@ -201,17 +201,18 @@ namespace Obvilix.Server.DBMaintenance
             // made.
             if (!Directory.Exists(scriptDirPath)) throw new ArgumentException("Path doesn't exists.", scriptDirPath);
 
-            // A folder is chosen when its name sorts after fromVersion and not after toVersion,
-            // compared ordinally and ignoring case. With fromVersion "4.3" and toVersion "4.5",
-            // folders "4.4" and "4.5" are picked and "4.3" is not. The comparison is by text, so
-            // "4.10" sorts before "4.9".
-            Func<string, bool> match = (p) => (string.Compare(Path.GetFileName(p), fromVersion, StringComparison.OrdinalIgnoreCase) > 0
-                && !(string.Compare(Path.GetFileName(p), toVersion, StringComparison.OrdinalIgnoreCase) > 0));
+            // A folder is chosen when its name sorts after fromVersion and not after toVersion.
+            // With fromVersion "4.3" and toVersion "4.5", folders "4.4" and "4.5" are picked and
+            // "4.3" is not. Names are compared as versions when both parse, so "4.9" sorts before
+            // "4.10"; otherwise ordinally and ignoring case.
+            Func<string, string, int> compare = (a, b) => { Version va, vb; return Version.TryParse(a, out va) && Version.TryParse(b, out vb) ? va.CompareTo(vb) : string.Compare(a, b, StringComparison.OrdinalIgnoreCase); };
+            Func<string, bool> match = (p) => (compare(Path.GetFileName(p), fromVersion) > 0
+                && !(compare(Path.GetFileName(p), toVersion) > 0));
 
             var topDirs = Directory.GetDirectories(scriptDirPath).Where(match).ToList();
             // Sorting keeps the scripts running in version order, because Directory.GetDirectories
             // gives no guaranteed order.
-            topDirs.Sort(); // https://stackoverflow.com/questions/9439077/directory-getdirectories-order-of-elements-in-array
+            topDirs.Sort((a, b) => compare(Path.GetFileName(a), Path.GetFileName(b))); // https://stackoverflow.com/questions/9439077/directory-getdirectories-order-of-elements-in-array
 
             List<string> scriptFiles = new List<string>(20);
             // Files are added folder by folder, so every script of an older version runs before
