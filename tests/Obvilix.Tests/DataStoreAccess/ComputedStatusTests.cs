@@ -43,6 +43,19 @@ namespace Obvilix.Tests.DataStoreAccess
         }
 
         [Fact]
+        public void ProductStatusHoldsOnlyThatProductsItems()
+        {
+            var provider = new ComputedStatusProvider();
+            var other = new StatusItemId(new ProductId(Guid.NewGuid()), "Other");
+            var wks = new WorkstationId(Guid.NewGuid());
+            provider.Update(new[] { new WorkstationStatus(wks, new List<StatusItem> { new StatusItem(Load, typeof(int), 5), new StatusItem(other, typeof(int), 6) }) });
+
+            WorkstationStatus status = provider.GetStatus(Product, new[] { wks })[wks];
+            Assert.Equal(5, status[Load].Value);
+            Assert.Null(status[other]);
+        }
+
+        [Fact]
         public void CombinedStoreRoutesRegisteredComputedItemsAndMergesResults()
         {
             var persisted = new ComputedStatusDataStoreAccess(false);

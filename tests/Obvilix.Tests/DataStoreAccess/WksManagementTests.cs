@@ -41,5 +41,16 @@ namespace Obvilix.Tests.DataStoreAccess
             Assert.Equal(ManagementState.AnyState, management.GetSelectionManagementStatus(new List<WorkstationId> { managed, discovered }));
             Assert.Equal(ManagementState.UnManagedState, management.GetSelectionManagementStatus(new List<WorkstationId> { uninstalled }));
         }
+
+        [Fact]
+        public void ReportedWorkstationsArePickedOnlyFromTheGivenList()
+        {
+            var store = new ComputedStatusDataStoreAccess(false);
+            WorkstationId picked = Add(store, false, (int)ECoreAgentEvent.AgentInitialized);
+            Add(store, false, (int)ECoreAgentEvent.AgentInitialized);
+            var management = new WksManagement(new ServerId(Guid.NewGuid().ToString()), store);
+
+            Assert.Equal(new[] { picked }, management.GetReportedWokstations(new List<WorkstationId> { picked }));
+        }
     }
 }
