@@ -782,15 +782,12 @@ namespace Obvilix.Server.SoapComm
                             xmlReader.ReadStartElement(SoapUnencryptedSoapMethodResultOutParamItem);
                             {
                                 tempReadContent = xmlReader.ReadContentAsString();
+                                object outParamValue = null;
                                 if (tempReadContent != String.Empty)
                                 {
-                                    object outParamValue;
                                     CastObject(type, tempReadContent, out outParamValue);
-                                    if (outParamValue != null)
-                                    {
-                                        paramValues.Add(outParamValue);
-                                    }
                                 }
+                                paramValues.Add(outParamValue);
                             }
                             xmlReader.ReadEndElement();
 
