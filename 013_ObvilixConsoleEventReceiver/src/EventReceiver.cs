@@ -487,6 +487,7 @@ namespace Obvilix.Console.EventReceiver
                         // the reader back on the productId element.
                         reader.MoveToElement(); // return back to productId element
 
+                        bool isEmptyProduct = reader.IsEmptyElement;
                         bool hasMoreStatusItemsInProduct = reader.ReadToDescendant("statusItem");
 
                         while (hasMoreStatusItemsInProduct)
@@ -538,7 +539,14 @@ namespace Obvilix.Console.EventReceiver
 
                         // Steps past the productId end tag so the next sibling productId, if any,
                         // becomes the current node.
-                        reader.ReadEndElement(); // should move us out of productId                            
+                        if (isEmptyProduct)
+                        {
+                            reader.Read();
+                        }
+                        else
+                        {
+                            reader.ReadEndElement(); // should move us out of productId                            
+                        }
 
                         atFirstProductId = (reader.IsStartElement() && reader.Name == "productId");
                     } // while (atFirstProductId)
