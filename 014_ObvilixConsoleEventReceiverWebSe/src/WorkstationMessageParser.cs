@@ -383,13 +383,21 @@ namespace Obvilix.Console.EventReceiverWebService
                     // The reader is moved off the attribute back to the element, because
                     // ReadToDescendant and ReadEndElement work from the element node.
                     reader.MoveToElement();
+                    bool isEmptyProduct = reader.IsEmptyElement;
                     List<StatusItem> statusItems = ParseProductStatusItems(reader, productId);
 
                     WorkstationStatus wksStatus = new WorkstationStatus(wksId, statusItems);
 
                     messages.Add(new WorkstationMessage(wksStatus));
 
-                    reader.ReadEndElement();
+                    if (isEmptyProduct)
+                    {
+                        reader.Read();
+                    }
+                    else
+                    {
+                        reader.ReadEndElement();
+                    }
                 }
                 catch (Exception)
                 {
