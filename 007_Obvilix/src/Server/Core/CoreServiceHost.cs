@@ -995,8 +995,8 @@ namespace Obvilix.Server.Core
                         if (si.Value == null || si.Value is DBNull)
                         {
                             // If no matching StatusItemInfo was found and the cell is not an
-                            // anchor, this line dereferences null when the value is empty.
-                            sRetValue = statusItemInfo.NoValueDisplayString;
+                            // anchor, an empty value is shown as an empty string.
+                            sRetValue = statusItemInfo != null ? statusItemInfo.NoValueDisplayString : String.Empty;
                         }
                         else
                         {
