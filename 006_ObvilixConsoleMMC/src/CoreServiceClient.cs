@@ -1442,7 +1442,7 @@ namespace Obvilix.Console.MMC
                 }
                 else if (statusItem.Value == null || statusItem.Value is DBNull)
                 {
-                    ret = statusInfo.NoValueDisplayString;
+                    ret = statusInfo != null ? statusInfo.NoValueDisplayString : string.Empty;
                 }
                 else
                 {
