@@ -290,7 +290,8 @@ namespace Obvilix.Server.UpdateManager
 					m_tracer.Trace( string.Format( "Starting {0} service...", serviceName ) );
 					svc.Start();
 
-					svc.WaitForStatus( System.ServiceProcess.ServiceControllerStatus.Running );
+					// A service that fails during startup ends Stopped, so the wait is bounded.
+					svc.WaitForStatus( System.ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromSeconds( 30 ) );
 					m_tracer.Trace( string.Format( "{0} service is started.", serviceName ) );
 
 				}
