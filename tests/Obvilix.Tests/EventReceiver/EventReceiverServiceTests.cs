@@ -76,6 +76,17 @@ namespace Obvilix.Tests.EventReceiver
             }
         }
 
+        [Fact]
+        public void AnotherElementAfterAnEventDoesNotStopTheEventListBeingRead()
+        {
+            var wks = new WorkstationId(Guid.NewGuid());
+            var product = new ProductId(Guid.NewGuid());
+            string events = Messages.Event(wks, product).Replace("</event>", "</event><note />");
+            System.Threading.Tasks.Task<List<WorkstationMessage>> parse = System.Threading.Tasks.Task.Run(() => new WorkstationMessageParser().ParseLogEvents(events));
+            Assert.True(parse.Wait(10000), "the event list was not read to its end");
+            Assert.Equal(product, parse.Result.Single().EventMessage.EventId.ProductId);
+        }
+
         static void AssertSavedQueue(WorkstationId wks, ProductId product)
         {
             WorkstationMessageQueue queue = WorkstationMessageQueue.Load(QueueFile);
