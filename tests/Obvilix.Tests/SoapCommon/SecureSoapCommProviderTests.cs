@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Text;
+using System.Xml;
 using System.Xml.Linq;
 using Obvilix.Common.Server.Security;
 using Obvilix.Console.Common;
@@ -78,6 +80,21 @@ namespace Obvilix.Tests.SoapCommon
             {
                 host.Close();
             }
+        }
+
+        [Fact]
+        public void AnEmptyOutParamKeepsItsPlaceInTheReply()
+        {
+            string reply = "<?xml version=\"1.0\"?><s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>" +
+                "<EmbeddedSoapMethodResponse><EmbeddedSoapMethodResult><HResult>0</HResult><OutParams>" +
+                "<OutParamItem type=\"xsd:string\">message</OutParamItem><OutParamItem type=\"xsd:string\">string</OutParamItem>" +
+                "<OutParamItem type=\"xsd:string\"></OutParamItem>" +
+                "<OutParamItem type=\"xsd:string\">createProcessResult</OutParamItem><OutParamItem type=\"xsd:string\">int</OutParamItem>" +
+                "<OutParamItem type=\"xsd:int\">7</OutParamItem>" +
+                "</OutParams></EmbeddedSoapMethodResult></EmbeddedSoapMethodResponse></s:Body></s:Envelope>";
+            EmbeddedSoapMethodResponse response = new SoapSerializer(typeof(EmbeddedSoapMethodResponse)).DeserializeEmbeddedSoapMethodResponse(XmlReader.Create(new StringReader(reply)));
+
+            Assert.Equal(new object[] { "message", "string", null, "createProcessResult", "int", 7 }, response.OutParams);
         }
     }
 }
