@@ -1061,7 +1061,7 @@ namespace Obvilix.Console.MMC
                 return true;
             }
 
-            for (DateTime date = new DateTime(prevActionTime.Year, prevActionTime.Month, prevActionTime.Day, 0, 0, 0); date <= currActionTime; date = date.AddDays(1))
+            for (DateTime date = new DateTime(prevActionTime.Year, prevActionTime.Month, prevActionTime.Day, 0, 0, 0).AddDays(-1); date <= currActionTime; date = date.AddDays(1))
             {
                 if (reportGenArgs.m_csReportWeekDays.Contains(((int)date.DayOfWeek).ToString()))
                 {
