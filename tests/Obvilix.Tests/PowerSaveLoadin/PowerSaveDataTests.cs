@@ -1,6 +1,9 @@
 extern alias PowerSave;
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
 using System.Xml;
 using Obvilix.Console.Common;
 using Obvilix.Console.MMC;
@@ -93,6 +96,43 @@ namespace Obvilix.Tests.PowerSave
                 Assert.True(dlg.ApplyEnabled);
                 Assert.True(dlg.RetrieveEnabled);
             }
+        }
+
+        [Fact]
+        public void APolicyWithTwoProgramGroupsKeepsBothThroughItsPlansXml()
+        {
+            PowerSaveServerConfiguration saved = new PowerSaveServerConfiguration();
+            CPowerPolicy policy = new CPowerPolicy();
+            policy.PowerPolicyName = "Office";
+            foreach (string name in new[] { "Editors", "Viewers" })
+            {
+                ProgramGroup group = new ProgramGroup(name, true);
+                group.Programs.Add(new ProgramEnabled(name.ToLower() + ".exe", true));
+                policy.InactivityDefinition.ProgramGroupsDef.AddProgramGroup(group);
+            }
+            saved.PowerPolicyNameToValue.Add(policy.PowerPolicyName, policy);
+            CPowerPlan plan = new CPowerPlan();
+            plan.PowerPlanName = "Week";
+            plan.AddScheduleEvent(new ScheduleEvent { StartTime = "08:00 AM", WeekDays = "1", PolicyName = "Office" });
+            saved.AddPowerPlan(plan);
+            StringBuilder xml = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(xml, new XmlWriterSettings { ConformanceLevel = ConformanceLevel.Fragment }))
+            {
+                saved.WritePowerPlanSection(writer, "Week");
+            }
+
+            PowerSaveServerConfiguration restored = new PowerSaveServerConfiguration();
+            CPowerPlan noImport = null;
+            using (XmlReader reader = XmlReader.Create(new StringReader(xml.ToString()), new XmlReaderSettings { ConformanceLevel = ConformanceLevel.Fragment, IgnoreWhitespace = true }))
+            {
+                restored.ReadPowerPlansFromXml(reader, ref noImport);
+            }
+
+            CPowerPolicy read;
+            Assert.True(restored.TryGetPowerPolicyFormName("Office", out read));
+            List<ProgramGroup> groups = read.InactivityDefinition.ProgramGroupsDef.GetVector();
+            Assert.Equal(new[] { "Editors", "Viewers" }, groups.Select(g => g.GroupName).ToArray());
+            Assert.Equal(new[] { "editors.exe", "viewers.exe" }, groups.Select(g => g.Programs.Single().ProgramName).ToArray());
         }
     }
 }
