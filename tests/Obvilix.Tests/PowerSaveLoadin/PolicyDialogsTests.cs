@@ -209,6 +209,37 @@ namespace Obvilix.Tests.PowerSave
         }
 
         [Fact]
+        public void AnAfternoonEventEditedIn24HourModeKeepsItsTime()
+        {
+            Policy policy = DefaultPolicy();
+            CultureInfo uiCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE");
+            try
+            {
+                using (PowerScheduleDlg schedule = new PowerScheduleDlg(policy))
+                {
+                    Assert.True(schedule.LoadConfigSettings());
+                    schedule.Show();
+                    DataGridView grid = Field<DataGridView>(schedule, "dgvCustomSchedule");
+                    DataGridViewRow evening = grid.Rows.Cast<DataGridViewRow>().Single(r => ((PowerEvent)r.Tag).Note == "Evening");
+                    grid.CurrentCell = evening.Cells[0];
+                    evening.Selected = true;
+                    using (PowerEventDlg edit = new PowerEventDlg(Field<HashSet<string>>(schedule, "m_lstUniqueNotes"), ref grid, Field<System.Drawing.Image>(schedule, "m_imgBlackTickmark")))
+                    {
+                        // The 12-hour text from the grid is read again when the start time box loses focus.
+                        Call(edit, "cmbStartTime_Leave", null, EventArgs.Empty);
+                        Assert.Empty(AnsweringMessageBoxes(() => Call(edit, "btnOK_Click", null, EventArgs.Empty)));
+                    }
+                    Assert.Equal(19 * 60, ((PowerEvent)grid.Rows.Cast<DataGridViewRow>().Single(r => ((PowerEvent)r.Tag).Note == "Evening").Tag).StartTime);
+                }
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = uiCulture;
+            }
+        }
+
+        [Fact]
         public void CopyPolicyOffersOnlyOtherPoliciesAndWaitsForAChoice()
         {
             DefaultPolicy();
