@@ -58,6 +58,25 @@ namespace Obvilix.Tests.PowerSave
         }
 
         [Fact]
+        public void ADayWhoseFirstCostEventStartsAtMidnightKeepsThatCostUntilItsNextEvent()
+        {
+            // Every day: the night rate from midnight, the evening rate from 17:00.
+            WeekdaysCostTimeSlots slots = ExtractCostTimeSlotsInfo.ExtractCostTimeSlotsInfoFromCostEvents(
+                new List<EnergyCostEvent> {
+                    new EnergyCostEvent { Weekdays = 0x7f, StartTime = 0, PowerCostId = 1, Cost = 0.1f },
+                    new EnergyCostEvent { Weekdays = 0x7f, StartTime = 17 * 60, PowerCostId = 2, Cost = 0.3f } });
+
+            foreach (DaysOfTheWeek day in new[] { DaysOfTheWeek.Sunday, DaysOfTheWeek.Monday })
+            {
+                CostTimeSlot first = slots.Data[day].CostTimeSlots[0];
+                Assert.Equal(0, first.StartTimeInMinutes);
+                Assert.Equal(17 * 60, first.EndTimeInMinutes);
+                Assert.Equal(1, first.PowerCostId);
+                Assert.Equal(0.1f, first.PowerCost);
+            }
+        }
+
+        [Fact]
         public void ReportConsumptionPricesTheKilowattHoursOfEachPowerState()
         {
             ReportData report = new ReportData();
