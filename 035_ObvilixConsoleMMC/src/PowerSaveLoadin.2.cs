@@ -557,8 +557,14 @@ namespace Obvilix.Console.MMC
             LockId lockId = OwnerServer.Lock(PowerSaveServerConfiguration);
             if (lockId != (Obvilix.Console.Common.UniqueId)null)
             {
-                OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
-                OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
+                try
+                {
+                    OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
+                }
+                finally
+                {
+                    OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
+                }
             }
         }
         private void StartSendingSavingsSummaryToWks()
@@ -699,8 +705,14 @@ namespace Obvilix.Console.MMC
                 LockId lockId = OwnerServer.Lock(PowerSaveServerConfiguration);
                 if (lockId != (Obvilix.Console.Common.UniqueId)null)
                 {
-                    OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
-                    OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
+                    try
+                    {
+                        OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
+                    }
+                    finally
+                    {
+                        OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
+                    }
                 }
             }
             // The migration thread starts on every server initialization, whatever the flag's
@@ -849,8 +861,14 @@ namespace Obvilix.Console.MMC
 
                     if (lockId != (Obvilix.Console.Common.UniqueId)null)
                     {
-                        OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
-                        OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
+                        try
+                        {
+                            OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
+                        }
+                        finally
+                        {
+                            OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
+                        }
                     }
                 }
                 catch (Exception)
