@@ -97,8 +97,14 @@ namespace Obvilix.Console.MMC
 					// A copy of the configuration is saved and unlocked; the live object stays
 					// with this plug-in.
 					PowerSaveServerConfiguration deepCopyPSConfig = new PowerSaveServerConfiguration(PowerSaveServerConfiguration);
-					coreServer.SaveConfiguration(lockId, deepCopyPSConfig);
-					coreServer.Unlock(lockId, deepCopyPSConfig);
+					try
+					{
+						coreServer.SaveConfiguration(lockId, deepCopyPSConfig);
+					}
+					finally
+					{
+						coreServer.Unlock(lockId, deepCopyPSConfig);
+					}
 					success = true;
 					break;
 				}
@@ -121,8 +127,14 @@ namespace Obvilix.Console.MMC
 				if (lockId != null)
 				{
 					PowerSaveServerConfiguration deepCopyPSConfig = new PowerSaveServerConfiguration(PowerSaveServerConfiguration);
-					coreConsole.SaveConfiguration(lockId, deepCopyPSConfig);
-					coreConsole.Unlock(lockId, deepCopyPSConfig);
+					try
+					{
+						coreConsole.SaveConfiguration(lockId, deepCopyPSConfig);
+					}
+					finally
+					{
+						coreConsole.Unlock(lockId, deepCopyPSConfig);
+					}
 					success = true;
 					break;
 				}
