@@ -111,6 +111,10 @@ namespace Obvilix.Console.MMC
                     {
                         result = new PowerSaveActionResult(PowerSaveActionFailureCode.no_failure);
                     }
+                    else if (commandResult == null)
+                    {
+                        result = new SetPowerSaveConfigActionResult(PowerSaveActionFailureCode.failed);
+                    }
                     else if (int.Parse(commandResult.ToString()) == (int)wksSetPowerSaveConfigSettingsResult.wksTrialExpired)
                     {
                         result = new SetPowerSaveConfigActionResult(PowerSaveActionFailureCode.trialExpired);
