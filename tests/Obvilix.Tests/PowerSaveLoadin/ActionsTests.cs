@@ -66,6 +66,25 @@ namespace Obvilix.Tests.PowerSave
             public CommunicationResult DeleteSentFile(WorkstationId targetWorkstation, ConnectionInfo cInfo, string filepathToDelete) { return new FailedResult(0); }
         }
 
+        /// <summary>
+        /// An agent that answers every call but sends no result parameters back.
+        /// </summary>
+        private class SilentNetComm : INetworkCommunication
+        {
+            public CommunicationResult InvokeRemoteMethod(WorkstationId targetWorkstation, ConnectionInfo cInfo, string serviceName, string methodName, object[] inputParams, out object[] outputParams)
+            {
+                outputParams = null;
+                return new FailedResult(0);
+            }
+            public object RetrieveParamValue(object[] outParams, string sParamName) { return null; }
+            public CommunicationResult SendFile(WorkstationId targetWorkstation, ConnectionInfo cInfo, string fullPathAndFilenameOfFileToPush, bool requireFilenameToMatch, EObvilixDataLocation locCode, out string assignedFullPathToFile)
+            {
+                assignedFullPathToFile = null;
+                return new FailedResult(0);
+            }
+            public CommunicationResult DeleteSentFile(WorkstationId targetWorkstation, ConnectionInfo cInfo, string filepathToDelete) { return new FailedResult(0); }
+        }
+
         private class ThreadInfo : ActionThreadProcInfo
         {
             private readonly DataStoreAccessHelper m_store;
@@ -179,6 +198,25 @@ namespace Obvilix.Tests.PowerSave
             loadin.GetActionProcessor(PowerSaveConstants.sendSavingsSummaryToWorkstation).ProcessActionThreadProc(savings);
             Assert.True(savings.ThreadProcResult.Succeeded);
             Assert.Equal(9, netComm.Calls.Count);
+        }
+
+        [Fact]
+        public void ASetConfigReplyWithoutAResultCodeEndsTheTaskAsFailed()
+        {
+            PowerSaveLoadin loadin = new PowerSaveLoadin(CultureInfo.InvariantCulture, false);
+            ServerProxy server = new ServerProxy();
+            typeof(Loadin).GetField("m_ownerServer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(loadin, server.GetTransparentProxy());
+            loadin.ServerConfiguration = new PowerSaveServerConfiguration(true);
+            loadin.Initialize(CultureInfo.InvariantCulture, new SilentNetComm());
+
+            SetPowerSaveConfigActionParams config = new SetPowerSaveConfigActionParams(PowerSaveConstants.setPowerSaveConfig);
+            config.ConfigXml = "<powersave_configuration><ProductInfo/><Policy/></powersave_configuration>";
+            ThreadInfo info = new ThreadInfo(server.Store);
+            info.WorkstationId = new WorkstationId(Guid.NewGuid());
+            info.TaskActionParams = config;
+            loadin.GetActionProcessor(config.ActionId).ProcessActionThreadProc(info);
+
+            Assert.False(info.ThreadProcResult.Succeeded);
         }
     }
 }
