@@ -114,6 +114,10 @@ namespace Obvilix.Common.ServiceInfrastructure {
                ),
                ex
             );
+            // An exception thrown by the callback after completion leaves the result as it is.
+            if (IsCompleted) {
+               return;
+            }
             // The error is stored before HandleError runs, so GetResult throws even when the
             // handler returns a value.
             _Error = ex;
