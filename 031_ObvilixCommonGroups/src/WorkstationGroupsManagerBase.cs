@@ -891,7 +891,9 @@ namespace Obvilix.Common.Groups
         private bool IsProductGroup(Group group)
         {
             var parent = group.Info.Parent;
-            while (parent != null)
+            var visited = new HashSet<GroupId>();
+            // The walk stops at a missing parent or at a parent met before.
+            while (parent != null && visited.Add(parent))
             {
                 foreach (var product in Loadins)
                 {
@@ -900,7 +902,8 @@ namespace Obvilix.Common.Groups
                         return true;
                     }
                 }
-                parent = GetGroupInfo(parent).Parent;
+                var parentInfo = GetGroupInfo(parent);
+                parent = parentInfo == null ? null : parentInfo.Parent;
             }
 
             return false;
