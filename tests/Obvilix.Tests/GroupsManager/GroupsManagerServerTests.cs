@@ -81,6 +81,38 @@ namespace Obvilix.Tests.GroupsManager
         }
 
         [Fact]
+        public void AGroupMovedUnderItsOwnChildIsLeftOutOfTheListWhichStillReturns()
+        {
+            TestCoreServer core = TestCoreServer.Start();
+            try
+            {
+                GroupInfo parent = core.Server.Factory.CreateGroup(ObvilixCoreConstants.CoreLoadinProductId, "Parent", core.Server.Factory.CreateFilter());
+                Assert.True(core.Server.AddGroup(parent));
+                GroupInfo child = core.Server.Factory.CreateGroup(ObvilixCoreConstants.CoreLoadinProductId, "Child", core.Server.Factory.CreateFilter());
+                Assert.True(core.Server.AddGroup(child));
+
+                LockId childKey = core.Server.Lock(child.Id);
+                GroupInfo movedChild = Copy(core.Server.GetGroupInfo(child.Id));
+                movedChild.Parent = parent.Id;
+                Assert.True(core.Server.SetGroupInfo(childKey, child.Id, movedChild));
+                LockId key = core.Server.Lock(parent.Id);
+                GroupInfo moved = Copy(core.Server.GetGroupInfo(parent.Id));
+                moved.Parent = child.Id;
+                Assert.True(core.Server.SetGroupInfo(key, parent.Id, moved));
+
+                var listing = System.Threading.Tasks.Task.Run(() => core.Server.GetAllGroups());
+                Assert.True(listing.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Contains(CustomGroups, listing.Result);
+                Assert.DoesNotContain(parent.Id, listing.Result);
+                Assert.DoesNotContain(child.Id, listing.Result);
+            }
+            finally
+            {
+                core.Server.Shutdown();
+            }
+        }
+
+        [Fact]
         public void GroupsAreSavedOnShutdownAndLoadedByTheNextServer()
         {
             TestCoreServer core = TestCoreServer.Start();
