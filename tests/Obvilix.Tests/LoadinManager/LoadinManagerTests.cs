@@ -95,5 +95,26 @@ namespace Obvilix.Tests.LoadinManager
                 Assert.Equal(product, restored.Product);
             }
         }
+
+        [Fact]
+        public void ConfigurationOfANewProductIsReadAgainAfterItsOwnCommit()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), "LoadinConfig" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            m_Paths.Add(directory);
+            var product = new ProductId(Guid.NewGuid());
+            var manager = new LoadinManagerBase((ICoreServer)null);
+            manager.LoadinInfo.Add(new LoadinInfo(new SampleDescription(product, "Sample Product")));
+
+            using (var repository = new LoadinConfigurationRepository<ServerLoadinConfiguration>(directory, manager))
+            {
+                Assert.True(repository.Commit(product, new SampleConfiguration { Interval = 42 }));
+            }
+
+            using (var repository = new LoadinConfigurationRepository<ServerLoadinConfiguration>(directory, manager))
+            {
+                var restored = Assert.IsType<SampleConfiguration>(repository.Retrieve(product));
+                Assert.Equal(42, restored.Interval);
+            }
+        }
     }
 }
