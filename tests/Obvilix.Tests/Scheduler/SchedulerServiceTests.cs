@@ -124,6 +124,16 @@ namespace Obvilix.Tests.Scheduler
         }
 
         [Fact]
+        public void YearlyTriggerFromALeapDayOccursInTheYearAfter()
+        {
+            using (var service = NewService())
+            {
+                Schedule(service, new YearlyTriggerInfo(1, new DateTime(2028, 2, 29, 9, 0, 0)), "p");
+                Assert.Equal(new DateTime(2029, 2, 28, 9, 0, 0), Occurrences(service, new DateTime(2029, 1, 1), new DateTime(2030, 1, 1)).Single());
+            }
+        }
+
+        [Fact]
         public void MonthlyTriggersSkipMonthsWithoutTheDayAndPickTheWeekday()
         {
             using (var service = NewService())
