@@ -508,7 +508,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
 		    try
 		    {
 			    // 0x100 is the buffer size passed to the call. The result is taken as empty if the
-			    // call fails or throws, and this buffer is never freed.
+			    // call fails or throws.
 			    uint cbBuffer = 0x100;
 			    IntPtr networkPtr = Marshal.AllocHGlobal((int) cbBuffer);
 
@@ -528,6 +528,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
 				    // likely this console is running on an OS which doesn't have LANMAN support
 				    trace.Error(String.Format("Console was unable to retrieve a network provider name for 'WNNC_NET_LANMAN'... Network Neighborhood will not be available. (Call returned {0})", result.ToString()));
 			    }
+			    Marshal.FreeHGlobal(networkPtr);
 		    }
 		    catch (Exception e)
 		    {
