@@ -1,4 +1,4 @@
-// ServerConfig.2.cs imports this namespace; no type of it is used there.
+// EWatchableServerProperties.cs imports this namespace; no type of it is used there.
 namespace Obvilix.Core.Computer
 {
 }
