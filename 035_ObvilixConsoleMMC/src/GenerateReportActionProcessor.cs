@@ -431,15 +431,15 @@ namespace Obvilix.Console.MMC
                             GroupInfo  groupInfo = this.m_OwnerServer.GroupsManager.GetGroupInfo(groupId);
                             if (groupInfo != null && IsGroupSubGroupOfCustomWorkstationGroup(groupId))
                             {
-                                CustomGroupData customGrortData = new CustomGroupData();
-                                customGrortData.CustomGroupName = groupInfo.Name;
-                                customGrortData.wksCount = 1;
+                                CustomGroupData customGroupData = new CustomGroupData();
+                                customGroupData.CustomGroupName = groupInfo.Name;
+                                customGroupData.wksCount = 1;
                                 // Group totals are rounded to two decimals by formatting with F2
                                 // and parsing back.
-                                customGrortData.totalEnergyConsumed = double.Parse(wksPowerData.energyConsumedInKWHUnits.ToString("F2"));
-                                customGrortData.totalEnergySaved = double.Parse(wksPowerData.energySavedInKWHUnits.ToString("F2"));
-                                customGrortData.totalSavings = double.Parse(wksPowerData.savingsInMoneyUnits.ToString("F2"));
-                                wksPowerData.CustomGroupNameToData.Add(groupInfo.Id.ToString(), customGrortData);
+                                customGroupData.totalEnergyConsumed = double.Parse(wksPowerData.energyConsumedInKWHUnits.ToString("F2"));
+                                customGroupData.totalEnergySaved = double.Parse(wksPowerData.energySavedInKWHUnits.ToString("F2"));
+                                customGroupData.totalSavings = double.Parse(wksPowerData.savingsInMoneyUnits.ToString("F2"));
+                                wksPowerData.CustomGroupNameToData.Add(groupInfo.Id.ToString(), customGroupData);
                                 workstationGroupEmpty = false;
                             }
                         }
