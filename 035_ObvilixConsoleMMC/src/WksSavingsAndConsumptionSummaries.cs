@@ -540,9 +540,9 @@ namespace Obvilix.Console.MMC
 				{
 					//close the current summaries at the last full interval and start the new summary from there
 					currAndPrevPowerSavingsSummary[index].WorkstationIdCode = _WorkstationDetails.Id;
-					int minutesSSnothives = minutesPowerSave % SUMMARY_INTERVAL_IN_MINUTES;
+					int minutesPastLastInterval = minutesPowerSave % SUMMARY_INTERVAL_IN_MINUTES;
 					currAndPrevPowerSavingsSummary[index].EndMinutes = Convert.ToInt16(currAndPrevPowerSavingsSummary[index].StartMinutes
-																		+ minutesPowerSave - minutesSSnothives);
+																		+ minutesPowerSave - minutesPastLastInterval);
                     // A slot closing at 1440 or later starts the next one at minute 0 of the next
                     // day.
                     workstationPowerSavingsSummary.StartMinutes = (currAndPrevPowerSavingsSummary[index].EndMinutes >= SDKConstants.MINUTES_PER_DAY) ? Convert.ToInt16(0) :
@@ -593,9 +593,9 @@ namespace Obvilix.Console.MMC
 				PowerConsumptionSummary newWorkstationPowerConsumptionSummary = new PowerConsumptionSummary();
 				newWorkstationPowerConsumptionSummary.WorkstationIdCode = _WorkstationDetails.Id;
 				//close the current summary at the last full interval and start the new summary from there
-				int minutesCnothives = minutesPowerSave%SUMMARY_INTERVAL_IN_MINUTES;
+				int minutesPastLastInterval = minutesPowerSave%SUMMARY_INTERVAL_IN_MINUTES;
 				workstationPowerConsumptionSummary.EndMinutes = Convert.ToInt16(workstationPowerConsumptionSummary.StartMinutes
-											+ minutesPowerSave - minutesCnothives);
+											+ minutesPowerSave - minutesPastLastInterval);
 				newWorkstationPowerConsumptionSummary.StartMinutes = (workstationPowerConsumptionSummary.EndMinutes >= SDKConstants.MINUTES_PER_DAY)?Convert.ToInt16(0):
 					workstationPowerConsumptionSummary.EndMinutes;
 
