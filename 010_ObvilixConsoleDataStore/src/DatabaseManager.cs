@@ -1276,8 +1276,8 @@ namespace Obvilix.Console.DataStore
 		/// <returns>The result of adding the access.</returns>
 		private AddDatabaseAccessResult AddDatabaseAccess(String databaseName, Obvilix.Common.Services.AuthenticationInfo authInfo)
 		{
-			Microsoft.SqlServer.Management.Smo.Login lgformer = null;
-			Microsoft.SqlServer.Management.Smo.User uformer = null;
+			Microsoft.SqlServer.Management.Smo.Login addedLogin = null;
+			Microsoft.SqlServer.Management.Smo.User addedUser = null;
 			Microsoft.SqlServer.Management.Smo.Database db = this.Server.Databases[databaseName];
 
 			if (null == db)
@@ -1287,20 +1287,20 @@ namespace Obvilix.Console.DataStore
 			}
 
 			// Every user added through this overload gets the db_owner role.
-			AddDatabaseAccessResult result = AddDatabaseAccess(db, authInfo, "db_owner", null, out lgformer, out uformer);
+			AddDatabaseAccessResult result = AddDatabaseAccess(db, authInfo, "db_owner", null, out addedLogin, out addedUser);
 			if (AddDatabaseAccessResult.Ok != result)
 			{
-				// uformer and lgformer are cleanup handles for a partial failure. The user and
+				// addedUser and addedLogin are cleanup handles for a partial failure. The user and
 				// login are looked up again by name on this server and dropped.
-				if (null != uformer)
+				if (null != addedUser)
 				{
-					m_trace.Trace("Error adding database access, dropping user '" + uformer.Name + "'.");
-					db.Users[uformer.Name].Drop();
+					m_trace.Trace("Error adding database access, dropping user '" + addedUser.Name + "'.");
+					db.Users[addedUser.Name].Drop();
 				}
-				if (null != lgformer)
+				if (null != addedLogin)
 				{
-					m_trace.Trace("Error adding database access, dropping login '" + lgformer.Name + "'.");
-					this.Server.Logins[lgformer.Name].Drop();
+					m_trace.Trace("Error adding database access, dropping login '" + addedLogin.Name + "'.");
+					this.Server.Logins[addedLogin.Name].Drop();
 				}
 			}
 
