@@ -60,7 +60,7 @@ namespace Obvilix.Console.MMC
                     costTimeSlot.StartTimeInMinutes = startTime;
                     if (sortedStartTimePerDay.Keys.Count == index)
                     {
-                        costTimeSlot.EndTimeInMinutes = (24 * 60);
+                        costTimeSlot.EndTimeInMinutes = SDKConstants.MINUTES_PER_DAY;
                     }
                     else
                     {
@@ -127,7 +127,7 @@ namespace Obvilix.Console.MMC
             PowerCostId = 1;
             PowerCost = 0.09F;
             StartTimeInMinutes = 0;
-            EndTimeInMinutes = (24 * 60);
+            EndTimeInMinutes = SDKConstants.MINUTES_PER_DAY;
         }
     }
 
