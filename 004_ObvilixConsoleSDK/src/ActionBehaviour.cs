@@ -93,7 +93,6 @@ namespace Obvilix.Console.SDK
 		}
 		#endregion
 
-		//Fix for #4414 - Deleted 1 tasks because of ~9 hours only time to wait after
 		public TimeSpan ActiveTime
 		{
 			get { return m_activeTime; }
