@@ -665,8 +665,7 @@ namespace Obvilix.Console.Common
       /// If this is true, then we should use MessageBoxEx to display non-critical, non-information messages when possible.
       /// The intention is to provide a way for QA to verify that localization works 'properly' - since the MessageBox class doesn't support
       /// localized buttons, but MessageBoxEx does (and *anybody* in the console should be using MessageBoxEx if they want to display
-      /// a messsage box).  See [Changeset=52756] which involved adding MessageBoxEx to the console, and part of the code review was in
-      /// part discussing this config file parameter
+      /// a messsage box).
       /// </summary>
       public static bool ShowDialogsViaConsole
       {
