@@ -739,7 +739,7 @@ namespace Obvilix.Server.Common
             // Runs before the first load. Values in the file replace these, and properties absent
             // from the file keep them.
             this.UpgradeVersion = FileVersion;
-            this.ServicePortNumber = 7753;
+            this.ServicePortNumber = ServerConstants.DefaultServicePortNumber;
             this.MachineId = ServerConstants.DefaultServerGuid;
             // 5 days, 1 hour and 5 minutes for the next three TimeSpans.
             this.LogEventsExpiry = new TimeSpan(5, 0, 0, 0);
