@@ -45,8 +45,7 @@ namespace Obvilix.Console.MMC
         /// </summary>
         public List<ProgramGroup> GetVector()
         {
-            List<ProgramGroup> vProgramGroups = m_vProgramGroups;
-            return vProgramGroups;
+            return m_vProgramGroups;
         }
         public void AddProgramGroup(ProgramGroup pg)
         {
