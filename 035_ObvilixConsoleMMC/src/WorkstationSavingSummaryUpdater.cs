@@ -92,7 +92,7 @@ namespace Obvilix.Console.MMC
             }
             TimeSpan firstDetectionTime = nextSyncTime - currentTime;
 
-            _UpdateSavingSummaryTimer = new Timer(new TimerCallback((evt) => {((AutoResetEvent)(evt)).Set(); return; }), _UpdateSavingSummaryAutoResetEvent, (TimeSpan)firstDetectionTime, (TimeSpan)timeInterval);
+            _UpdateSavingSummaryTimer = new Timer(new TimerCallback((evt) => {((AutoResetEvent)(evt)).Set(); return; }), _UpdateSavingSummaryAutoResetEvent, firstDetectionTime, timeInterval);
 
             try
             {
