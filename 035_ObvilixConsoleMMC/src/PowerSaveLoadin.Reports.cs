@@ -457,39 +457,39 @@ namespace Obvilix.Console.MMC
             PSReportType currentReportType = PSReportType.detailedFull;
             ActionInfo targetedInfo = null;
 
-            if (((ActionId)reportType).Equals(PowerSaveConstants.powerSaveSummaryFullOperationReport))
+            if (reportType.Equals(PowerSaveConstants.powerSaveSummaryFullOperationReport))
             {
                 currentReportType = PSReportType.summaryFull;
                 targetedInfo = m_PowerSaveSummaryFullReportActionInfo;
             }
-            else if (((ActionId)reportType).Equals(PowerSaveConstants.powerSaveDetailedAuditReport))
+            else if (reportType.Equals(PowerSaveConstants.powerSaveDetailedAuditReport))
             {
                 currentReportType = PSReportType.detailedAudit;
                 targetedInfo = m_PowerSaveDetailedAuditReportActionInfo;
             }
-            else if (((ActionId)reportType).Equals(PowerSaveConstants.powerSaveSummaryAuditReport))
+            else if (reportType.Equals(PowerSaveConstants.powerSaveSummaryAuditReport))
             {
                 currentReportType = PSReportType.summaryAudit;
                 targetedInfo = m_PowerSaveSummaryAuditReportActionInfo;
             }
-            else if (((ActionId)reportType).Equals(PowerSaveConstants.powerSaveConfigSettingsReport))
+            else if (reportType.Equals(PowerSaveConstants.powerSaveConfigSettingsReport))
             {
                 // The configuration settings report skips the dialog and names itself by date, so
                 // it returns here.
                 ConfigurationReportReportHandler(ownerConsole, selectedWorkstations);
                 return;
             }
-            else if (((ActionId)reportType).Equals(PowerSaveConstants.powerSaveSystemActivityReport))
+            else if (reportType.Equals(PowerSaveConstants.powerSaveSystemActivityReport))
             {
                 currentReportType = PSReportType.systemActivity;
                 targetedInfo = m_PowerSaveSystemActivityReportActionInfo;
             }
-            else if (((ActionId)reportType).Equals(PowerSaveConstants.powerSaveFullReport))
+            else if (reportType.Equals(PowerSaveConstants.powerSaveFullReport))
             {
                 currentReportType = PSReportType.fullOperation;
                 targetedInfo = m_PowerSaveFullOperationReportActionInfo;
             }
-            else if (((ActionId)reportType).Equals(PowerSaveConstants.powerSaveAuditOnlyReport))
+            else if (reportType.Equals(PowerSaveConstants.powerSaveAuditOnlyReport))
             {
                 currentReportType = PSReportType.auditOnly;
                 targetedInfo = m_PowerSaveAuditOnlyReportActionInfo;
