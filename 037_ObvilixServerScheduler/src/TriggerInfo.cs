@@ -470,7 +470,7 @@ namespace Obvilix.Server.Scheduler
             {
                 // In a month of five weeks the last week is the fifth one, otherwise it is the sixth one
                 WhichWeek lastWeekToCheckWith = (numberOfWeeksInMonth == 5 ? WhichWeek.Fifth : WhichWeek.Last);
-                result = ((WhichWeek)week == lastWeekToCheckWith);
+                result = (week == lastWeekToCheckWith);
             }
             else if (WeekOfTheMonth == WhichWeek.AllWeeks)
             {
