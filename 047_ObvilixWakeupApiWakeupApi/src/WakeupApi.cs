@@ -361,8 +361,8 @@ namespace Obvilix.WakeupApi.WakeupApi
 
                     // Throws NullReferenceException if CoreServerConfig is null; the catch below
                     // then turns that into a null return.
-                    params2 = WakeupActionProcessor.GetActionParams(((CoreConfiguration)coreServerConfig).MaxWaitTimeForWorkstationWakeup,
-                        ((CoreConfiguration)coreServerConfig).WakeupActionWaitsForPing);
+                    params2 = WakeupActionProcessor.GetActionParams(coreServerConfig.MaxWaitTimeForWorkstationWakeup,
+                        coreServerConfig.WakeupActionWaitsForPing);
 
                     // Sets the user name on the factory shared by every task created afterwards,
                     // not only on this one.
