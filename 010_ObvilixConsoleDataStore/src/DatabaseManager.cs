@@ -465,10 +465,7 @@ namespace Obvilix.Console.DataStore
 			// is reported as an available upgrade. A negative result means the database is newer
 			// than the product. Versions are compared numerically when both parse, so "4.9" sorts
 			// before "4.10".
-			Version coreVer, dbVer;
-			int compareResult = (Version.TryParse(upgrade.FarCoreVersion, out coreVer) && Version.TryParse(upgrade.FCDBversion, out dbVer))
-				? coreVer.CompareTo(dbVer)
-				: string.Compare(upgrade.FarCoreVersion, upgrade.FCDBversion);
+			int compareResult = Obvilix.Server.DBMaintenance.DBUpgradeBase.CompareVersions(upgrade.FarCoreVersion, upgrade.FCDBversion, StringComparison.CurrentCulture);
 
 			if (compareResult > 0)
 			{

@@ -205,7 +205,7 @@ namespace Obvilix.Server.DBMaintenance
             // With fromVersion "4.3" and toVersion "4.5", folders "4.4" and "4.5" are picked and
             // "4.3" is not. Names are compared as versions when both parse, so "4.9" sorts before
             // "4.10"; otherwise ordinally and ignoring case.
-            Func<string, string, int> compare = (a, b) => { Version va, vb; return Version.TryParse(a, out va) && Version.TryParse(b, out vb) ? va.CompareTo(vb) : string.Compare(a, b, StringComparison.OrdinalIgnoreCase); };
+            Func<string, string, int> compare = (a, b) => CompareVersions(a, b, StringComparison.OrdinalIgnoreCase);
             Func<string, bool> match = (p) => (compare(Path.GetFileName(p), fromVersion) > 0
                 && !(compare(Path.GetFileName(p), toVersion) > 0));
 

@@ -101,11 +101,7 @@ namespace Obvilix.Server.DBMaintenance
             {
                 return true; // an upgrade is required since the DB is not yet ready.
             }
-            // Versions are compared numerically when both parse, so "4.9" sorts before "4.10".
-            Version dbVer, coreVer;
-            var res = (Version.TryParse(FCDBversion, out dbVer) && Version.TryParse(FarCoreVersion, out coreVer))
-                ? dbVer.CompareTo(coreVer)
-                : string.Compare(FCDBversion, FarCoreVersion);
+            var res = CompareVersions(FCDBversion, FarCoreVersion, StringComparison.CurrentCulture);
 
             if (res < 0)
             {
@@ -115,6 +111,16 @@ namespace Obvilix.Server.DBMaintenance
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Compares two version texts numerically when both parse, so "4.9" sorts before "4.10";
+        /// otherwise by text, with the given comparison.
+        /// </summary>
+        public static int CompareVersions(string a, string b, StringComparison textComparison)
+        {
+            Version va, vb;
+            return (Version.TryParse(a, out va) && Version.TryParse(b, out vb)) ? va.CompareTo(vb) : string.Compare(a, b, textComparison);
         }
 
         /// <summary>
