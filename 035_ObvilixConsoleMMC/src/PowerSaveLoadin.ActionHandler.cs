@@ -81,6 +81,21 @@ namespace Obvilix.Console.MMC
 			}
 			return consoleGroupInfos;
 		}
+		/// <summary>
+		/// Saves the configuration under the lock and releases the lock even when the save throws.
+		/// </summary>
+		static void SaveAndUnlock(ICoreBase core, LockId lockId, LoadinConfiguration configuration)
+		{
+			try
+			{
+				core.SaveConfiguration(lockId, configuration);
+			}
+			finally
+			{
+				core.Unlock(lockId, configuration);
+			}
+		}
+
 		bool SaveConfiguration(ICoreServer coreServer)
 		{
 			// Up to 5 attempts with a 5 second wait after each failed one, so a lock that never
@@ -97,14 +112,7 @@ namespace Obvilix.Console.MMC
 					// A copy of the configuration is saved and unlocked; the live object stays
 					// with this plug-in.
 					PowerSaveServerConfiguration deepCopyPSConfig = new PowerSaveServerConfiguration(PowerSaveServerConfiguration);
-					try
-					{
-						coreServer.SaveConfiguration(lockId, deepCopyPSConfig);
-					}
-					finally
-					{
-						coreServer.Unlock(lockId, deepCopyPSConfig);
-					}
+					SaveAndUnlock(coreServer, lockId, deepCopyPSConfig);
 					success = true;
 					break;
 				}
@@ -127,14 +135,7 @@ namespace Obvilix.Console.MMC
 				if (lockId != null)
 				{
 					PowerSaveServerConfiguration deepCopyPSConfig = new PowerSaveServerConfiguration(PowerSaveServerConfiguration);
-					try
-					{
-						coreConsole.SaveConfiguration(lockId, deepCopyPSConfig);
-					}
-					finally
-					{
-						coreConsole.Unlock(lockId, deepCopyPSConfig);
-					}
+					SaveAndUnlock(coreConsole, lockId, deepCopyPSConfig);
 					success = true;
 					break;
 				}

@@ -557,14 +557,7 @@ namespace Obvilix.Console.MMC
             LockId lockId = OwnerServer.Lock(PowerSaveServerConfiguration);
             if (lockId != (Obvilix.Console.Common.UniqueId)null)
             {
-                try
-                {
-                    OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
-                }
-                finally
-                {
-                    OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
-                }
+                SaveAndUnlock(OwnerServer, lockId, PowerSaveServerConfiguration);
             }
         }
         private void StartSendingSavingsSummaryToWks()
@@ -705,14 +698,7 @@ namespace Obvilix.Console.MMC
                 LockId lockId = OwnerServer.Lock(PowerSaveServerConfiguration);
                 if (lockId != (Obvilix.Console.Common.UniqueId)null)
                 {
-                    try
-                    {
-                        OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
-                    }
-                    finally
-                    {
-                        OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
-                    }
+                    SaveAndUnlock(OwnerServer, lockId, PowerSaveServerConfiguration);
                 }
             }
             // The migration thread starts on every server initialization, whatever the flag's
@@ -861,14 +847,7 @@ namespace Obvilix.Console.MMC
 
                     if (lockId != (Obvilix.Console.Common.UniqueId)null)
                     {
-                        try
-                        {
-                            OwnerServer.SaveConfiguration(lockId, PowerSaveServerConfiguration);
-                        }
-                        finally
-                        {
-                            OwnerServer.Unlock(lockId, PowerSaveServerConfiguration);
-                        }
+                        SaveAndUnlock(OwnerServer, lockId, PowerSaveServerConfiguration);
                     }
                 }
                 catch (Exception)
