@@ -79,10 +79,7 @@ namespace Obvilix.CoreCommon
             }
 
             ManagedFileInfo files;
-            Boolean found;
-            // This lookup takes FileLock, like RemoveFile and UploadFile.
-            lock (FileLock) { found = Files.TryGetValue(file, out files); }
-            if (found)
+            if (TryGetFile(file, out files))
             {
                 FileInfo info = files.Info;
                 if (info.Exists)
@@ -100,12 +97,21 @@ namespace Obvilix.CoreCommon
             return null;
         }
 
+        /// <summary>
+        /// Looks the file up under FileLock, like RemoveFile and UploadFile.
+        /// </summary>
+        private Boolean TryGetFile(FileId file, out ManagedFileInfo info)
+        {
+            lock (FileLock)
+            {
+                return Files.TryGetValue(file, out info);
+            }
+        }
+
         public Int64 GetFileSize(FileId file)
         {
             ManagedFileInfo files;
-            Boolean found;
-            lock (FileLock) { found = Files.TryGetValue(file, out files); }
-            if (found)
+            if (TryGetFile(file, out files))
             {
                 FileInfo info = files.Info;
                 Tracer.Trace("Returning " + info.Length + " as size of file: " + file);
@@ -121,9 +127,7 @@ namespace Obvilix.CoreCommon
         public String GetFileName(FileId file)
         {
             ManagedFileInfo files;
-            Boolean found;
-            lock (FileLock) { found = Files.TryGetValue(file, out files); }
-            if (found)
+            if (TryGetFile(file, out files))
             {
                 FileInfo info = files.Info;
                 Tracer.Trace("Returning " + info.Name + " as the name of the file: " + file);
@@ -224,9 +228,7 @@ namespace Obvilix.CoreCommon
             Boolean success = false;
 
             ManagedFileInfo managedFileInfo;
-            Boolean found;
-            lock (FileLock) { found = Files.TryGetValue(file, out managedFileInfo); }
-            if (found)
+            if (TryGetFile(file, out managedFileInfo))
             {
                 Tracer.Trace("Renaming " + managedFileInfo.FileName + " to " + Convert.ToString(newName) + " (file id:" + file + ")");
                 // A rename through ManagedFileInfo throws on externally registered files or on
@@ -249,9 +251,7 @@ namespace Obvilix.CoreCommon
             Boolean success = false;
 
             ManagedFileInfo managedFileInfo;
-            Boolean found;
-            lock (FileLock) { found = Files.TryGetValue(file, out managedFileInfo); }
-            if (found)
+            if (TryGetFile(file, out managedFileInfo))
             {
                 Tracer.Trace("Moving " + managedFileInfo.FileName + " to " + location + " (file id:" + file + ")");
                 // Move returns true in every case, so a false result here only means the id was
