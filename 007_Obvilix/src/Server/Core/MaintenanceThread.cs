@@ -170,6 +170,11 @@ namespace Obvilix.Server.Core
 
 		private void CleanupTaskLog()
 		{
+			var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(ConsoleConstants.TasksCleanupTimeOfDay);
+			// Rearmed first, so the next run lands at TasksCleanupTimeOfDay tomorrow even if the
+			// deletes below throw.
+			tasksCleanupTimer.Change(nextCleanupTime.Subtract(DateTime.Now), this.noRepeat);
+
 			var expiryTimeSpan = ServerConfig.Instance.TaskProcessor.TaskHistoryExpiry;
 			// With a 30-day expiry on 10 March this is midnight of 8 February; tasks finished on
 			// or before that date are removed.
@@ -185,11 +190,6 @@ namespace Obvilix.Server.Core
 
 			//------------------------------------------
 			// on a daily basis delete all tasks from calling aggent for previous day.
-
-			var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(ConsoleConstants.TasksCleanupTimeOfDay);
-			// Rearmed before the second pass, so the next run lands at TasksCleanupTimeOfDay
-			// tomorrow even if the deletes below throw.
-			tasksCleanupTimer.Change(nextCleanupTime.Subtract(DateTime.Now), this.noRepeat);
 			//...........................
 
 			DateTime nowDateTime = DateTime.Now;
@@ -501,15 +501,16 @@ namespace Obvilix.Server.Core
 										DateTime.Now.Date
 										- ServerConfig.Instance.LogEventsExpiry;
 
+								// Rearmed first, so a failed deletion is retried the next day.
+								var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(ConsoleConstants.LogCleanupTimeOfDay);
+								logCleanupTimer.Change(nextCleanupTime.Subtract(DateTime.Now), this.noRepeat);
+
 								if (cdsa != null)
 								{
 									var numberOfItemsDeleted = cdsa.DeleteOldHistory(oldestAllowedDateTime);
 									this.m_tracer.Trace(string.Format("Deleted {0} entries older than: {1}", numberOfItemsDeleted, oldestAllowedDateTime.ToString()));
 								}
 								//...........................
-
-								var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(ConsoleConstants.LogCleanupTimeOfDay);
-								logCleanupTimer.Change(nextCleanupTime.Subtract(DateTime.Now), this.noRepeat);
 							}
 
 							break;
@@ -549,11 +550,11 @@ namespace Obvilix.Server.Core
 
 						//--------------------
 						case 4:
-							OnTransitionTableExpired();
 							// Time left until next midnight, so the transition table is cleared
 							// once a night.
 							var cleanupTransTime = DateTime.Now.Date.AddDays(1) - DateTime.Now;
 							clearWorkstationTableTimer.Change(cleanupTransTime, noRepeat);
+							OnTransitionTableExpired();
 							break;
 
 						#region //---------------
@@ -566,6 +567,11 @@ namespace Obvilix.Server.Core
 
 							if (bThreadStarted == true)
 							{
+								// Rearmed first, whether or not a send happens or fails, so the
+								// check runs once a day.
+								var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(ConsoleConstants.SendCoreAnalyticsTimeOfDay);
+								this.m_coreServerAnalyticsTimer.Change(nextCleanupTime.Subtract(DateTime.Now), this.noRepeat);
+
 								// only send if the difference is more than defined days i.e. on next day
 								if ((DateTime.Now.Date - ServerConfig.Instance.LogCoreAnalytics.Date).TotalDays > ServerConfig.Instance.MaxNoOfDaysToSendCoreAnalytics)
 								{
@@ -585,11 +591,6 @@ namespace Obvilix.Server.Core
 										m_tracer.Trace("***### In MaintenanceThread, failed to send core server analytics.");
 									}
 								}
-
-								// Rearmed whether or not a send happened, so the check runs once a
-								// day.
-								var nextCleanupTime = DateTime.Now.Date.AddDays(1).Add(ConsoleConstants.SendCoreAnalyticsTimeOfDay);
-								this.m_coreServerAnalyticsTimer.Change(nextCleanupTime.Subtract(DateTime.Now), this.noRepeat);
 							}
 							break;
 
