@@ -95,8 +95,9 @@ namespace Obvilix.Console.MMC.Alerts
                     _OwnerServer.Unlock(id, _PowerSaveServerConfiguration);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _Tracer.Error(ex);
             }
         }
         #endregion
