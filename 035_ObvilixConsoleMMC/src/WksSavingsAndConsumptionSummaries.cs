@@ -791,7 +791,6 @@ namespace Obvilix.Console.MMC
 			else if (_WorkstationDetails.PrevPowerAction == PowerAction.full_pcHibernate ||
 				_WorkstationDetails.PrevPowerAction == PowerAction.full_pcOff ||
 				 _WorkstationDetails.PrevPowerAction == PowerAction.native_pcHibernate ||
-				  _WorkstationDetails.PrevPowerAction == PowerAction.native_pcStandby ||
 				   _WorkstationDetails.PrevPowerAction == PowerAction.native_pcOff)
 			{
 				workstationPowerConsumptionSummary.ComputerOff += oldEventTimeSaving;
