@@ -865,10 +865,6 @@ namespace Obvilix.Console.MMC
                 // Exceptions reach the caller.
                 ToXml(writer, selectedNodesBitFlags, true);
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 if (writer != null)
@@ -1989,10 +1985,6 @@ namespace Obvilix.Console.MMC
                 #endregion
                 
                 writer.WriteEndElement();                
-            }
-            catch (Exception)
-            {
-                throw;
             }
             finally
             {
