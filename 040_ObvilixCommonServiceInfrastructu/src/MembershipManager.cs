@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Web.Security;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK;
