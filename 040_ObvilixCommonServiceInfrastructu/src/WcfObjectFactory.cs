@@ -15,7 +15,8 @@ namespace Obvilix.Common.ServiceInfrastructure
 
     /// <summary>
     /// Base for server and client WCF plumbing; subclasses set the limits and timeouts below before
-    /// any binding or host is built, since every binding copies them at build time.
+    /// any binding or host is built, since every binding but the unsecured client's copies them at
+    /// build time.
     /// </summary>
     public class WcfObjectFactory
     {
