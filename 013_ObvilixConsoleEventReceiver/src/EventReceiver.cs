@@ -576,8 +576,9 @@ namespace Obvilix.Console.EventReceiver
                         catch (DataStoreException Dex)
                         {
                             // Deadlock makes the call report false and schema mismatch reports
-                            // true; any other DataStoreException propagates and AddStatusUpdate
-                            // turns it into false.
+                            // true; any other DataStoreException is traced, one that BlackHole
+                            // recognises keeps true, and the rest propagate and AddStatusUpdate
+                            // turns them into false.
                             if (Dex.ORIGINALDESCRIPTION.Contains("deadlock"))
                             {
                                 m_tracer.Trace("In EventReceiver.AddStatusUpdateRaw(), Deadlock occurred, workstation cache will be ignored - no user action is required. Details:  " + Dex.ORIGINALDESCRIPTION);
@@ -588,7 +589,7 @@ namespace Obvilix.Console.EventReceiver
                                 m_tracer.Trace("In EventReceiver.AddStatusUpdateRaw(), Schema mismatch occurred, workstation cache will be ignored - no user action is required. Details:  " + Dex.ORIGINALDESCRIPTION);
                                 bSuccess = true;
                             }
-                            else
+                            else if (!BlackHole(Dex, statusInfoXml, "AddStatusUpdateRaw"))
                             {
                                 reader.Close();
                                 throw;
