@@ -159,6 +159,13 @@ namespace Obvilix.Console.EventReceiver
       catch (Exception ex)
       {
         m_tracer.Error("Got exception in EventReceiverWcfHost::OnStart().", ex);
+        // The service control manager calls no OnStop after a failed start, so the host is
+        // aborted and what was started is stopped and the queue saved here.
+        if (m_ServiceHost != null)
+        {
+          m_ServiceHost.Abort();
+        }
+        OnStop();
         throw;
       }
     }
