@@ -420,8 +420,8 @@ namespace Obvilix.Console.MMC
 
         public bool RefreshLock(LockId key)
         {
-            // A failed refresh is reported as true, not false.
-            return RemoteCall(service => ((IRemoteLock)service).RefreshLock(key)).OnError(() => true).Execute();
+            // Returns the server's answer, so a key that was not renewed is reported.
+            return RemoteCall(service => ((IRemoteLock)service).RefreshLock(key)).Execute();
         }
     }
 }
