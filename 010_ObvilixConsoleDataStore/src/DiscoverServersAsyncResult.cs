@@ -90,8 +90,12 @@ namespace Obvilix.Console.DataStore
                 {
                     (new Tracing("CoreServer","DatabaseManager")).Error("Unhandled exception while discovering database instances", ex);
                     // A failure in discovery still completes the operation, with an empty list, so
-                    // waiters are never left hanging.
-                    Complete(new List<String>());
+                    // waiters are never left hanging; a callback that throws after completion does
+                    // not complete it again.
+                    if (!IsCompleted)
+                    {
+                        Complete(new List<String>());
+                    }
                 }
             });
         }
