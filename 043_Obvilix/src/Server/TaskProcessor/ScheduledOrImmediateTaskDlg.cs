@@ -183,7 +183,7 @@ namespace Obvilix.Server.TaskProcessor
 
             foreach (string sDay in Enum.GetNames(typeof(DaysOfTheWeek)))
             {
-                if (!sDay.Equals("AllDays"))
+                if (!sDay.Equals("AllDays") && !sDay.Equals("NoDays"))
                 {
                     DaysInfo daysinfo = new DaysInfo();
                     daysinfo.WhichDay = sDay;
@@ -916,7 +916,7 @@ namespace Obvilix.Server.TaskProcessor
             foreach (object day in dialog.comboDayOfWeek.Items)
             {
                 DaysInfo daylist = (DaysInfo)day;
-                if (localizedDay.Equals(daylist.WhichDay))
+                if (daylist.WhichDay.Equals(localizedDay))
                 {
                     dialog.comboDayOfWeek.SelectedItem = day;
                     break;
