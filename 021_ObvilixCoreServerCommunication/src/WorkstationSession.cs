@@ -96,8 +96,8 @@ namespace Obvilix.CoreServer.Communication
 				throw;
 			}
 
-			// Online is written only after an address succeeded, and only when the last status
-			// change is older than the configured timeout.
+			// Online is written only after an address succeeded, and only when the last online
+			// update is older than the configured timeout.
 			TryUpdateWorkstation(Workstation, StatusColumnValues.Online);
 		}
 
@@ -369,7 +369,7 @@ namespace Obvilix.CoreServer.Communication
 
 		private void TryUpdateWorkstation(WorkstationId workstation, StatusColumnValues value)
 		{
-			var statusItemId = WorkstationStatusExtensions.StatusItems.LastStatusChangeTime;
+			var statusItemId = WorkstationStatusExtensions.StatusItems.lastOnlineUpdatedTime;
 
 			var lastUpdateTime = Core.AdvancedWorkstationStatus.GetStatus(new[] { workstation }, new[] { statusItemId }).SafeGet(workstation, statusItemId, DateTime.MinValue);
 
