@@ -84,7 +84,10 @@ namespace Obvilix.WakeupApiManager
 
                     // The pool is stopped before it may be removed. If the root application shares
                     // this pool, the pool is kept and only stopped.
-                    webServerMgr.ApplicationPools["ObvilixWakeupApiService"].Stop();
+                    if (webServerMgr.ApplicationPools["ObvilixWakeupApiService"].State != ObjectState.Stopped)
+                    {
+                        webServerMgr.ApplicationPools["ObvilixWakeupApiService"].Stop();
+                    }
 
                     // CreateNewWebService can put the root application in this same pool, and
                     // removing a pool the root still uses would leave the site pointing at a
