@@ -202,14 +202,14 @@ namespace Obvilix.Core.Console
 
 		private void LoadReportInfoList()
 		{
-			string removeFilePath = GetReportManagerMetaInfoPath();
-            if (!File.Exists(removeFilePath))
+			string metaInfoListPath = GetReportManagerMetaInfoPath();
+            if (!File.Exists(metaInfoListPath))
             {
                 m_Tracer.Trace("ReportManager is not able to find meta-info list");
                 return;
             }
 
-			Stream fs = new FileStream(removeFilePath, FileMode.Open);
+			Stream fs = new FileStream(metaInfoListPath, FileMode.Open);
 			BinaryFormatter formatter = new BinaryFormatter();
 			Reports = formatter.Deserialize(fs) as Dictionary<ReportId, ReportInfo>;
 			fs.Close();
