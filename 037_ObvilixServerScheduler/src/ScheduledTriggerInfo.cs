@@ -343,10 +343,10 @@ namespace Obvilix.Server.Scheduler
                 startTime = new DateTime(startTime.Year, startTime.Month, startTime.Day, EventStartTime.Hour, EventStartTime.Minute, EventStartTime.Second);
 
                 //Calculate the number of weeks between the events first week and the week of the current event start time
-                var firstEventWeek = EventStartTime.Date.AddDays(-(int)currentCalendar.GetDayOfWeek(EventStartTime));
+                var firstEventWeekStart = EventStartTime.Date.AddDays(-(int)currentCalendar.GetDayOfWeek(EventStartTime));
                 // Whole weeks between the Sunday-start week of EventStartTime and that of startTime,
                 // counted across year boundaries.
-                var startTimeWeek = (startTime.Date.AddDays(-(int)currentCalendar.GetDayOfWeek(startTime)) - firstEventWeek).Days / 7;
+                var startTimeWeek = (startTime.Date.AddDays(-(int)currentCalendar.GetDayOfWeek(startTime)) - firstEventWeekStart).Days / 7;
 
                 if (startTimeWeek > 0) //accounts for when the start time's week is the same as the event's start time or ahead (doesn't require shift)
                 {
