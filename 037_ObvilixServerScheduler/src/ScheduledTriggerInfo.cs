@@ -398,8 +398,8 @@ namespace Obvilix.Server.Scheduler
                 {
                     // Partial first week: emit each scheduled day from the start up to the coming
                     // Sunday.
-                    var sunday = GetCorrespondingDay(currentDay);
-                    if (IsScheduledDay(sunday))
+                    var day = GetCorrespondingDay(currentDay);
+                    if (IsScheduledDay(day))
                     {
                         if (startTime <= endTime)
                         {
