@@ -87,6 +87,30 @@ namespace Obvilix.Tests.TaskProcessor
             }
         }
 
+        [Fact]
+        public void TaskDialogsMonthlyDayOfWeekModeTakesTheFirstWeekdayWhenTheUserKeepsTheDefaultDay()
+        {
+            if (!ConsoleResourceMgr.InitializeDone)
+            {
+                ConsoleResourceMgr.Initialize("Obvilix.Console.Common.CoreResources", typeof(ConsoleResourceMgr).Assembly);
+            }
+            var console = (ICoreConsole)new ConsoleProxy().GetTransparentProxy();
+            var behaviour = new ActionBehaviour();
+            using (var dialog = new ScheduledOrImmediateTaskDlg(console, "Monthly report", null, null, ref behaviour))
+            {
+                dialog.Show();
+                Control<RadioButton>(dialog, "radioScheduled").Checked = true;
+                Control<RadioButton>(dialog, "radioMonthly").Checked = true;
+                Control<RadioButton>(dialog, "radioDayOfWeek").Checked = true;
+                Control<CheckBox>(dialog, "checkJan").Checked = true;
+                Control<Button>(dialog, "btnOk").PerformClick();
+
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+                var trigger = Assert.IsType<MonthlyDayOfTheWeekTrigger>(dialog.GetSchedule().Single());
+                Assert.Equal(DaysOfTheWeek.Sunday, trigger.WeekDays);
+            }
+        }
+
         static T Control<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).Single();
