@@ -205,10 +205,8 @@ namespace Obvilix.Console.DataStore
 
             private void OnTimer(object none)
             {
-                // The timer is cleared only after the callback returns. Notify calls made while
-                // the callback runs are therefore absorbed and do not schedule another one.
-                ProcessNotify();
-
+                // The timer is cleared before the callback runs, so a Notify call made while the
+                // callback runs schedules another one.
                 lock (sync)
                 {
                     if (timer != null)
@@ -217,6 +215,8 @@ namespace Obvilix.Console.DataStore
                         timer = null;
                     }
                 }
+
+                ProcessNotify();
             }
 
             private void ProcessNotify()

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Threading;
 using Obvilix.Console.Common;
 using Obvilix.Console.DataStore;
 using Obvilix.Console.SDK;
+using Obvilix.Console.SDK.Datastore;
 using Obvilix.Server.Common;
 using Xunit;
 
@@ -12,6 +14,33 @@ namespace Obvilix.Tests.DataStoreAccess
 {
     public class DataStoreAccessTests
     {
+        private class DelayStore : ConsoleDataStoreAccessEx_Delay
+        {
+            public DelayStore() : base(false) { }
+            public void StatusChanged() { NotifySubscribers(this, new ChangeEventArgs(EnterpiseNotification.StatusInsertUpdate)); }
+        }
+
+        [Fact]
+        public void AStatusChangeWhileTheSubscriberRunsGivesItAnotherCallback()
+        {
+            using (var store = new DelayStore())
+            {
+                store.SubscribeToLksNotifications((s, a) => { }, EnterpiseNotification.CBQ, 50);
+                int calls = 0;
+                var second = new ManualResetEvent(false);
+                store.StatusInsertUpdate += (s, a) =>
+                {
+                    if (Interlocked.Increment(ref calls) == 1)
+                        store.StatusChanged();
+                    else
+                        second.Set();
+                };
+
+                store.StatusChanged();
+                Assert.True(second.WaitOne(5000));
+            }
+        }
+
         [Fact]
         public void UnreachableServerFailsTheCallWithADataStoreExceptionCarryingTheServersMessage()
         {
