@@ -766,7 +766,7 @@ namespace Obvilix.Console.DataStore
             HashSet<string> wanted = new HashSet<string>(columns.Select(column => ColumnName(column.StatusItemId)), StringComparer.OrdinalIgnoreCase);
 
             string toAdd = string.Join(", ", columns.Where(column => !existing.Contains(ColumnName(column.StatusItemId))).Select(ColumnDefinition).ToArray());
-            string toDelete = string.Join(", ", existing.Where(column => !wanted.Contains(column)).Select(column => "[" + column + "]").ToArray());
+            string toDelete = string.Join(", ", existing.Where(column => !wanted.Contains(column)).ToArray());
             if (toAdd.Length == 0 && toDelete.Length == 0)
                 return false;
 

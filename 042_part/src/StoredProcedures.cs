@@ -3468,12 +3468,12 @@ public class StoredProcedures
 
             if (colToDelete.ToString() != string.Empty)
             {
-                deleteColTblAlterQuery = string.Format("ALTER TABLE {0} DROP COLUMN {1}", tableName.ToString(), colToDelete);
+                deleteColTblAlterQuery = string.Format("ALTER TABLE {0} DROP COLUMN {1}", QuoteIdentifier(tableName.ToString()), string.Join(",", Array.ConvertAll(colToDelete.ToString().Split(','), c => QuoteIdentifier(c.Trim()))));
             }
 
             if (colToAdd.ToString() != string.Empty)
             {
-                addColTblAlterQuery = string.Format("ALTER TABLE {0} ADD {1}", tableName.ToString(), colToAdd.ToString());
+                addColTblAlterQuery = string.Format("ALTER TABLE {0} ADD {1}", QuoteIdentifier(tableName.ToString()), colToAdd.ToString());
             }
 
             if (deleteColTblAlterQuery == null && addColTblAlterQuery == null)
