@@ -55,6 +55,39 @@ namespace Obvilix.Tests.TaskProcessor
         }
 
         [Fact]
+        public void OldTaskDataIsReadBackOnlyWhenItHoldsTheTypesTaskDataHolds()
+        {
+            var saved = new TaskActionData(TestCore.Echo) { TaskName = "saved" };
+            saved["count"] = 3;
+
+            var read = OldData(saved);
+            var refused = OldData(new VersionParams());
+
+            Assert.Equal("saved", read.TaskName);
+            Assert.Equal(3, ((TaskActionData)read).Get<int>("count"));
+            Assert.Equal("copy", Assert.IsType<TaskActionData>(refused).TaskName);
+        }
+
+        static TaskActionParams OldData(object stored)
+        {
+            var mem = new System.IO.MemoryStream();
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(mem, stored);
+            var data = new TaskActionData(TestCore.Echo);
+            data[ActionDataConverter.OldActionDataName] = Convert.ToBase64String(mem.ToArray());
+            return new ActionDataConverter().MakeActionParameters("copy", TestCore.Echo, XElement.Parse(new DataMapSerializer(data).ToXmlString()));
+        }
+
+        [Serializable]
+        class VersionParams : TaskActionParams
+        {
+            public Version Version = new Version(1, 0);
+
+            public VersionParams() : base(TestCore.Echo) { }
+
+            public override TaskActionParams Clone() { return this; }
+        }
+
+        [Fact]
         public void StoredTasksAreReadOnlyFromTheDatabaseAndNoneWhenItCannotBeReached()
         {
             Assert.Empty(new DatabaseStorage().GetDBTasks());

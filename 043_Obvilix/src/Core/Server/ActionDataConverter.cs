@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Linq;
 using Obvilix.Console.Common;
@@ -120,7 +121,39 @@ namespace Obvilix.Core.Server
             using (var mem = new MemoryStream(Convert.FromBase64String(base64)))
             {
                 var formatter = new BinaryFormatter();
+                formatter.Binder = new OldDataBinder();
                 return (T) formatter.Deserialize(mem);
+            }
+        }
+
+        /// <summary>
+        /// Restricts the old data to the product's own types and the framework types they hold:
+        /// simple values, enums, arrays and the generic collections. Anything else throws.
+        /// </summary>
+        private sealed class OldDataBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("Unexpected type in old task data: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.IsGenericType && type.Assembly == typeof(object).Assembly && type.Namespace == "System.Collections.Generic")
+                {
+                    return Array.TrueForAll(type.GetGenericArguments(), IsAllowed);
+                }
+                return type.FullName.StartsWith("Obvilix.") || type.IsPrimitive || type.IsEnum || type == typeof(object) ||
+                    type == typeof(string) || type == typeof(decimal) || type == typeof(Guid) || type == typeof(DateTime) || type == typeof(TimeSpan);
             }
         }
     }
