@@ -30,9 +30,9 @@ namespace Obvilix.Console.DataStore
 			{
 				try
 				{
-					// Needs the same entropy, this console's GUID, and the same machine that
+					// Needs the same entropy, this console's GUID, and the same user that
 					// encrypted the data, so a changed ConsoleGuid makes stored data unreadable.
-					byte[] unencryptedDatastream = ProtectedData.Unprotect(encrypted, GetThisMachineGuid(), DataProtectionScope.LocalMachine);
+					byte[] unencryptedDatastream = ProtectedData.Unprotect(encrypted, GetThisMachineGuid(), DataProtectionScope.CurrentUser);
 
 					// UTF-8 on both sides, so non-ASCII characters round-trip and ASCII-only
 					// data reads the same as before.
@@ -60,7 +60,7 @@ namespace Obvilix.Console.DataStore
 			{
 				byte[] bsToEncrypt = Encoding.UTF8.GetBytes(toEncrypt);
 				result = ProtectedData.Protect(bsToEncrypt, GetThisMachineGuid(),
-					DataProtectionScope.LocalMachine);
+					DataProtectionScope.CurrentUser);
 			}
 			return result;
 		}
