@@ -366,12 +366,12 @@ namespace Obvilix.Server.Scheduler
                 if (DayOfMonth > _daysInMonth || _firstDayOfMonth > DayOfMonth)
                     return null;
 
-                // Get new current tm and validate
-                if (IsValidFireTime(ref currentDateTime, specifiedStartTime, endTime))
+                // format time with event start time, so the seconds, minutes, hours are not carried over to schedules,
+                // and validate that fire time, not the scanned day, against the start and end
+                var fireTime = new DateTime(currentDateTime.Year, currentDateTime.Month, DayOfMonth, EventStartTime.Hour, EventStartTime.Minute, EventStartTime.Second);
+                if (specifiedStartTime <= fireTime && fireTime <= endTime)
                 {
-                    // format time with event start time while returning
-                    // this will make sure the time is start time, without the seconds, minutes, hours being carried over to schedules
-                    returnDateList.Add(new DateTime(currentDateTime.Year, currentDateTime.Month, DayOfMonth, EventStartTime.Hour, EventStartTime.Minute, EventStartTime.Second));
+                    returnDateList.Add(fireTime);
                 }
             }
             // if category is days of the week

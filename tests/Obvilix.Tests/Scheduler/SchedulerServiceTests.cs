@@ -154,6 +154,18 @@ namespace Obvilix.Tests.Scheduler
         }
 
         [Fact]
+        public void DayOfMonthTriggerOccursBetweenAMidMonthStartAndEnd()
+        {
+            using (var service = NewService())
+            {
+                // The 20th at 9:00, seen from the 10th at 15:00 up to 10 March.
+                Schedule(service, new MonthlyTriggerInfo(20, MonthsOfTheYear.AllMonths, new DateTime(2030, 1, 1, 9, 0, 0)), "p");
+                Assert.Equal(new[] { new DateTime(2030, 1, 20, 9, 0, 0), new DateTime(2030, 2, 20, 9, 0, 0) },
+                             Occurrences(service, new DateTime(2030, 1, 10, 15, 0, 0), new DateTime(2030, 3, 10)));
+            }
+        }
+
+        [Fact]
         public void ScheduledEventsAreSavedAndLoadedAgain()
         {
             EventDefinition saved;
