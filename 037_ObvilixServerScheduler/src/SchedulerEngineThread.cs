@@ -596,7 +596,7 @@ namespace Obvilix.Server.Scheduler
                     {
                         if (
                             (ActionInstances[i] as ActionInstance).ActionDefinition.OwnerEvent.Equals(
-                                removedEvent))
+                                removedEvent.EventId))
                         {
                             // Stepping i back keeps the index on the element that moved into the
                             // removed slot.

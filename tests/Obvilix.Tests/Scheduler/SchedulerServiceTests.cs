@@ -39,11 +39,17 @@ namespace Obvilix.Tests.Scheduler
         {
             EngineThreadsEnded();
             var service = new SchedulerService();
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
-            object scheduler = typeof(SchedulerService).GetProperty("Scheduler", flags).GetValue(service);
-            object engine = scheduler.GetType().GetField("m_SchedulerEngineThread", flags).GetValue(scheduler);
-            m_EngineThreads.Add((Thread)engine.GetType().BaseType.GetField("m_Thread", flags).GetValue(engine));
+            object engine = Engine(service);
+            m_EngineThreads.Add((Thread)engine.GetType().BaseType.GetField("m_Thread", Flags).GetValue(engine));
             return service;
+        }
+
+        private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.NonPublic;
+
+        private static object Engine(SchedulerService service)
+        {
+            object scheduler = typeof(SchedulerService).GetProperty("Scheduler", Flags).GetValue(service);
+            return scheduler.GetType().GetField("m_SchedulerEngineThread", Flags).GetValue(scheduler);
         }
 
         private void EngineThreadsEnded()
@@ -162,6 +168,20 @@ namespace Obvilix.Tests.Scheduler
                 Schedule(service, new MonthlyTriggerInfo(20, MonthsOfTheYear.AllMonths, new DateTime(2030, 1, 1, 9, 0, 0)), "p");
                 Assert.Equal(new[] { new DateTime(2030, 1, 20, 9, 0, 0), new DateTime(2030, 2, 20, 9, 0, 0) },
                              Occurrences(service, new DateTime(2030, 1, 10, 15, 0, 0), new DateTime(2030, 3, 10)));
+            }
+        }
+
+        [Fact]
+        public void RemovingAnEventDropsItsPendingActions()
+        {
+            using (var service = NewService())
+            {
+                var eventDefinition = Schedule(service, new DailyTriggerInfo(1, DateTime.Today.AddDays(1)), "p");
+                // The engine has taken the first one and waits for it; the others are pending.
+                Thread.Sleep(500);
+                object engine = Engine(service);
+                engine.GetType().GetMethod("RemoveActionInstances", Flags).Invoke(engine, new object[] { eventDefinition });
+                Assert.Empty((System.Collections.ICollection)engine.GetType().GetField("ActionInstances", Flags).GetValue(engine));
             }
         }
 
