@@ -274,6 +274,7 @@ namespace Obvilix.Common.Loadins
          foreach (LoadinInfo loadin in removeList)
          {
             this.LoadinInfo.Remove(loadin);
+            this.Loadins.RemoveAll(created => created.ProductInfo.ProductId == loadin.ProductId);
          }
 
          // sort the loadins alphabetically so the core loadin goes first

@@ -11,7 +11,7 @@ namespace Obvilix.Tests.LoadinManager
     /// </summary>
     public class LoadinAssemblyTests
     {
-        private static readonly string PowerSaveDll = Path.Combine(
+        internal static readonly string PowerSaveDll = Path.Combine(
             Path.GetDirectoryName(typeof(LoadinInfo).Assembly.Location), "Loadins", "PowerSave", "PowerSaveLoadin.dll");
 
         [Fact]

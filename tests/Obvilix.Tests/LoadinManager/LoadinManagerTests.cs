@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Obvilix.Common.Loadins;
@@ -58,16 +59,51 @@ namespace Obvilix.Tests.LoadinManager
 
         private class SampleDescription : LoadinDescription
         {
-            public SampleDescription(ProductId product, string name)
+            public SampleDescription(ProductId product, string name, VersionNumber minimumConsoleVersion = null)
             {
                 ProductId = product;
                 DisplayName = name;
+                MinimumConsoleVersion = minimumConsoleVersion;
             }
 
             public override bool IsCoreLoadin
             {
                 get { return false; }
             }
+        }
+
+        /// <summary>
+        /// Adds the given loadin where CreateAndAddLoadin adds the one it creates from the loadin's dll.
+        /// </summary>
+        private class OneLoadinManager : LoadinManagerBase
+        {
+            private readonly Loadin m_Loadin;
+
+            public OneLoadinManager(Loadin loadin) : base((ICoreServer)null)
+            {
+                m_Loadin = loadin;
+            }
+
+            protected override Loadin CreateAndAddLoadin(LoadinInfo loadin, CultureInfo culture, bool allowUI)
+            {
+                Loadins.Add(m_Loadin);
+                return m_Loadin;
+            }
+        }
+
+        [Fact]
+        public void ALoadinThatNeedsANewerConsoleIsNeitherListedNorKept()
+        {
+            var powerSave = new LoadinInfo { LoadinDllPath = LoadinAssemblyTests.PowerSaveDll };
+            powerSave.ExtractLoadinInfoFromDll();
+            var loadin = powerSave.CreateLoadinObject(CultureInfo.InvariantCulture, false);
+            var manager = new OneLoadinManager(loadin);
+            manager.LoadinInfo.Add(new LoadinInfo(new SampleDescription(loadin.ProductInfo.ProductId, "Power Save", new VersionNumber(9, 0, 0, 0, 0))));
+
+            manager.CreateLoadins(CultureInfo.InvariantCulture, new VersionNumber(4, 50, 0, 0, 0), false, false);
+
+            Assert.Empty(manager.LoadinInfo);
+            Assert.Empty(manager.Loadins);
         }
 
         [Fact]
