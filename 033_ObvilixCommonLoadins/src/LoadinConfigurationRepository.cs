@@ -338,6 +338,13 @@ namespace Obvilix.Common.Loadins
             {
                 return type.GetType();
             }
+            // A configuration not cached yet is of the type of the loadin's own configuration.
+            var loadin = this.LoadinManager.FindLoadin(product);
+            var loadinConfiguration = (object)loadin?.ServerConfiguration as T ?? (object)loadin?.ConsoleConfiguration as T;
+            if (loadinConfiguration != null)
+            {
+                return loadinConfiguration.GetType();
+            }
             Tracer.Trace("No configuration type for product: " + product);
             return null;
         }

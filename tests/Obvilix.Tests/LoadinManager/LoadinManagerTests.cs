@@ -152,5 +152,33 @@ namespace Obvilix.Tests.LoadinManager
                 Assert.Equal(42, restored.Interval);
             }
         }
+
+        [Fact]
+        public void ConfigurationOfALoadinThatJoinsAfterTheRestoreIsReadFromItsFile()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), "LoadinConfig" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            m_Paths.Add(directory);
+            var powerSave = new LoadinInfo { LoadinDllPath = LoadinAssemblyTests.PowerSaveDll };
+            powerSave.ExtractLoadinInfoFromDll();
+            var loadin = powerSave.CreateLoadinObject(CultureInfo.InvariantCulture, false);
+            var manager = new LoadinManagerBase((ICoreServer)null);
+            manager.LoadinInfo.Add(powerSave);
+            manager.Loadins.Add(loadin);
+            using (var repository = new LoadinConfigurationRepository<ServerLoadinConfiguration>(directory, manager))
+            {
+                Assert.True(repository.Commit(powerSave.ProductId, loadin.ServerConfiguration));
+            }
+
+            // Restored while the loadin is not there yet, as the console's repository is before a server's loadins join.
+            var later = new LoadinManagerBase((ICoreServer)null);
+            using (var repository = new LoadinConfigurationRepository<ServerLoadinConfiguration>(directory, later))
+            {
+                later.LoadinInfo.Add(powerSave);
+                later.Loadins.Add(loadin);
+                var restored = repository.Retrieve(powerSave.ProductId);
+                Assert.IsType(loadin.ServerConfiguration.GetType(), restored);
+                Assert.NotSame(loadin.ServerConfiguration, restored);
+            }
+        }
     }
 }
