@@ -104,7 +104,7 @@ namespace Obvilix.Console.MMC
             }
         }
 
-        private void ToImageConfigXml()
+        private bool ToImageConfigXml()
         {
             XmlWriter writer = null;
             try
@@ -140,6 +140,7 @@ namespace Obvilix.Console.MMC
             }
             catch(Exception)
             {
+                return false;
             }
             finally
             {
@@ -148,6 +149,7 @@ namespace Obvilix.Console.MMC
                     writer.Close();
                 }
             }
+            return true;
         }
 
         private void CreateImageConfigXml()
@@ -214,7 +216,8 @@ namespace Obvilix.Console.MMC
 
         /// <summary>
         /// Returns the id of an already stored image with the same content, otherwise copies the
-        /// file in under the next id; -1 means that id was already taken.
+        /// file in under the next id; -1 means that id was already taken, false that the index file
+        /// could not be written.
         /// </summary>
         public bool GetImageInfoFormFile(string @file, out int imageId)
         {
@@ -248,7 +251,7 @@ namespace Obvilix.Console.MMC
 
                 m_ImageIdToImageInfo.Add(m_LastImageId, new ImageFileInfo(m_LastImageId, System.IO.Path.GetFileName(destImageFileName), fileHash));
                 // The index file is rewritten after every added image.
-                ToImageConfigXml();
+                return ToImageConfigXml();
             }
             else
             {
