@@ -292,18 +292,18 @@ namespace Obvilix.Console.MMC
                 // The subclass hook runs before any of this class's objects are released.
                 OnDispose();
 
-                // The status proxy and the update manager outlive a single connection, because
-                // they are created outside Connect and Disconnect. They are released here rather
-                // than in Disconnect.
-                SafeDispose(StatusProxy);
-                StatusProxy = null;
-                SafeDispose(m_UpdateManagerProxyClient);
-                m_UpdateManagerProxyClient = null;
-
                 if (Connected)
                 {
                     Disconnect(); // disconnect the network objects
                 }
+
+                // The status proxy and the update manager outlive a single connection, because
+                // they are created outside Connect and Disconnect. They are released here rather
+                // than in Disconnect, after it, as a named-pipe Disconnect reads the server status.
+                SafeDispose(StatusProxy);
+                StatusProxy = null;
+                SafeDispose(m_UpdateManagerProxyClient);
+                m_UpdateManagerProxyClient = null;
             }
         }
 
