@@ -97,8 +97,8 @@ namespace Obvilix.Console.MMC
             set
             {
                 // Core returns the cached instance when one exists, so this assignment changes the
-                // cached object before SaveSettings sends it; if the save fails the cache still
-                // holds the new value.
+                // cached object before SaveSettings sends it; if the save fails SaveSettings drops
+                // it from the cache.
                 CoreConfiguration core = Core;
                 core.Certificate = value;
                 SaveSettings(core);
@@ -713,7 +713,7 @@ namespace Obvilix.Console.MMC
 
             // Lock, set and unlock run as one sequence so a save never leaves the product locked;
             // the lock is released in Finally even when SetConfiguration fails.
-            return RemoteCall(service =>
+            bool saved = RemoteCall(service =>
             {
                 lockId = service.Lock(data.Product);
 
@@ -721,8 +721,7 @@ namespace Obvilix.Console.MMC
 
             }).OnError(() =>
             {
-                // Any failure during lock or save is reported as false rather than thrown, so
-                // property setters never see an exception.
+                // Any failure during lock or save is reported as false.
                 return false;
             }).Finally(() =>
             {
@@ -731,6 +730,15 @@ namespace Obvilix.Console.MMC
                 Unlock(lockId, data.Product);
                 
             }).Execute();
+
+            // The property setters have no result to report it in, so a save that did not happen
+            // throws, and the cached configuration that holds the unsaved value is dropped.
+            if (!saved)
+            {
+                ServerConfigurationCache.Remove(data.Product);
+                throw new ConsoleException("The configuration of product " + data.Product + " was not saved");
+            }
+            return saved;
         }
 
         // -------------------------------------------------------------------------
