@@ -520,8 +520,9 @@ namespace Obvilix.Server.UpdateManager
 				{
 					FileInfo file = new FileInfo( product.Filepath );
 					string newFilePath = Path.Combine( ErrorPath, file.Name );
-					// File.Move throws if a file of that name is already in the error directory.
-					// The exception is caught below and the installer stays where it was.
+					// File.Move throws if a file of that name is already in the error directory,
+					// so an earlier failed installer of that name is replaced.
+					File.Delete( newFilePath );
 					File.Move( product.Filepath, newFilePath );
 				}
 			}

@@ -74,5 +74,20 @@ namespace Obvilix.Tests.UpdateManager
             Assert.True(server.InstallComplete);
             Assert.Throws<ArgumentException>(() => server.GetInstallStatus(new UpdateManagerProduct { Filepath = "other.msi" }));
         }
+
+        [Fact]
+        public void FailedInstallerReplacesOneOfTheSameNameInTheErrorFolder()
+        {
+            string installer = Path.Combine(m_source, "Product.msi");
+            File.WriteAllText(installer, "new");
+            File.WriteAllText(Path.Combine(m_error, "Product.msi"), "old");
+            var server = new UpdateManagerServer(Directory.GetFiles(m_source), m_error);
+            UpdateManagerProduct product = server.GetProducts().Single();
+
+            server.InstallProduct(product);
+            Assert.Equal(InstallationStatus.Error, server.GetInstallStatus(product));
+            Assert.Equal("new", File.ReadAllText(Path.Combine(m_error, "Product.msi")));
+            Assert.True(server.InstallComplete);
+        }
     }
 }
