@@ -56,20 +56,20 @@ namespace Obvilix.Server.DiscoveryGroupsManager
         /// 
         /// Administration would be when the user decides to save the current collection.
         /// </summary>
-        public void SaveGroup(T grp)
+        public bool SaveGroup(T grp)
         {
-            this.SaveGroup(grp, m_persistFileName);
+            return this.SaveGroup(grp, m_persistFileName);
         }
 
         /// <summary>
         /// Save the group to disk in a serialized manner.
         /// </summary>
-        public void SaveGroup(T grp, string serializedGroupsFilepath)
+        public bool SaveGroup(T grp, string serializedGroupsFilepath)
         {
             if (grp == null)
             {
                 m_tracer.Error("The call to save a group on non existing instance of a group is not valid. The group will not be saved.");
-                return;
+                return false;
             }
 
             Stream stream = null;
@@ -85,6 +85,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                     bf.Serialize(stream, grp);
                     stream.Close();
                     stream = null;
+                    return true;
                 }
             }
             catch (SerializationException ex)
@@ -134,6 +135,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                     stream.Close();
                 }
             }
+            return false;
         }
 
         #endregion
@@ -175,11 +177,13 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                     DefaultLdapGroup = old_35_LDAP_group_configuration;
                 }
 
-                // Serialize back the old content in the current file.
-                this.SaveGroup(DefaultLdapGroup);
-
-                // Delete the File, It's no longer needed.
-                File.Delete(old35LDAP_BIN_filePath);
+                // Serialize back the old content in the current file; the old file is kept when
+                // that fails.
+                if (this.SaveGroup(DefaultLdapGroup))
+                {
+                    // Delete the File, It's no longer needed.
+                    File.Delete(old35LDAP_BIN_filePath);
+                }
             }
 
             return DefaultLdapGroup;

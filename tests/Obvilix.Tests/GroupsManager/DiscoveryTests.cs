@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.DirectoryServices.Protocols;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.ServiceModel;
 using System.Threading;
 using System.Xml;
 using Obvilix.Common.Services;
 using Obvilix.Console.Common;
 using Obvilix.Console.SDK.Groups;
+using Obvilix.Server.Common;
 using Obvilix.Server.DiscoveryGroupsManager;
 using Xunit;
 
@@ -78,6 +80,32 @@ namespace Obvilix.Tests.GroupsManager
             Assert.Equal(root.Id, lab.Parent);
             Assert.False(lab.ChildrenRefreshed);
             Assert.Equal("PC01", lab.Workstations.Single().m_sName);
+        }
+
+        [Fact]
+        public void OldLdapGroupsFileIsKeptWhenTheGroupsCannotBeSaved()
+        {
+            using (new DataFolder())
+            {
+                string old = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Obvilix\\Obvilix Core 3\\Server\\Upgrade", "LDAPGroups.bin");
+                Directory.CreateDirectory(Path.GetDirectoryName(old));
+                using (Stream stream = File.Create(old))
+                {
+                    new BinaryFormatter().Serialize(stream, new LdapSerializedGroupData());
+                }
+                string groupsFile = ServerConfig.Instance.DiscoveryGroupsConfig.LDAPGroupsFile;
+                // The current groups file's folder is missing, so the merged groups can't be written there.
+                ServerConfig.Instance.DiscoveryGroupsConfig.LDAPGroupsFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "LDAPGroups.bin");
+                try
+                {
+                    new WorkstationGroups<SerializedGroupData>(GroupCategory.LDAP).LoadGroup(null);
+                    Assert.True(File.Exists(old));
+                }
+                finally
+                {
+                    ServerConfig.Instance.DiscoveryGroupsConfig.LDAPGroupsFile = groupsFile;
+                }
+            }
         }
 
         [Fact]
