@@ -8,6 +8,7 @@ namespace Obvilix.Console.SDK
     /// A named privilege owned by one product; equality uses the name and product only, ignoring
     /// display name and comment.
     /// </summary>
+    [Serializable]
     public class Privilege
     {
         private string                          m_privilegeDisplayName;
