@@ -415,12 +415,12 @@ namespace Obvilix.Console.SDK
             // Int32.Parse throws on a non-numeric major; the exception is caught in GetOsInfo.
             if (Int32.Parse(majorVersion) == 10)
             {
-                OS = OperatingSystem.MacOS;
+                OS = OperatingSystem.MacOSX;
                 operatingSystemName = GetString("tag_cl_MacOsXName");
             }
             else
             {
-                OS = OperatingSystem.MacOSX;
+                OS = OperatingSystem.MacOS;
                 operatingSystemName = GetString("tag_cl_MacOs_NotX_Name");
             }
 
