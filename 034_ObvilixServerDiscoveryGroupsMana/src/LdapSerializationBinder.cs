@@ -63,7 +63,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
         }
 
         /// <summary>
-        /// Permits primitives, enums, strings and a few value types, arrays and
+        /// Permits primitives, enums, plain objects (a group's lock object), strings and a few value types, arrays and
         /// List&lt;&gt;/Nullable&lt;&gt; of permitted types, and anything in a namespace starting
         /// with "Obvilix.".
         /// </summary>
@@ -84,7 +84,7 @@ namespace Obvilix.Server.DiscoveryGroupsManager
                 return type.GetGenericArguments().All(IsPermittedType);
             }
 
-            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
+            if (type.IsPrimitive || type.IsEnum || type == typeof(object) || type == typeof(string) || type == typeof(decimal) ||
                 type == typeof(Guid) || type == typeof(DateTime) || type == typeof(TimeSpan))
             {
                 return true;

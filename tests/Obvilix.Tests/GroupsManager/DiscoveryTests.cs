@@ -91,14 +91,17 @@ namespace Obvilix.Tests.GroupsManager
                 Directory.CreateDirectory(Path.GetDirectoryName(old));
                 using (Stream stream = File.Create(old))
                 {
-                    new BinaryFormatter().Serialize(stream, new LdapSerializedGroupData());
+                    var oldGroups = new LdapSerializedGroupData();
+                    oldGroups.AddGroup(new SerializedGroupData("Lab", "ou=Lab"));
+                    new BinaryFormatter().Serialize(stream, oldGroups);
                 }
                 string groupsFile = ServerConfig.Instance.DiscoveryGroupsConfig.LDAPGroupsFile;
                 // The current groups file's folder is missing, so the merged groups can't be written there.
                 ServerConfig.Instance.DiscoveryGroupsConfig.LDAPGroupsFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "LDAPGroups.bin");
                 try
                 {
-                    new WorkstationGroups<SerializedGroupData>(GroupCategory.LDAP).LoadGroup(null);
+                    SerializedGroupData read = new WorkstationGroups<SerializedGroupData>(GroupCategory.LDAP).LoadGroup(null);
+                    Assert.Equal("Lab", read.Groups.Single().DisplayName);
                     Assert.True(File.Exists(old));
                 }
                 finally
