@@ -27,7 +27,7 @@ namespace Obvilix.Server.SoapComm
         }
 
         /// <summary>
-        /// Only the Success code counts as success; every other value, including unknown codes, is
+        /// Only the None code (no failure) counts as success; every other value, including unknown codes, is
         /// a failure.
         /// </summary>
         public override bool Succeeded

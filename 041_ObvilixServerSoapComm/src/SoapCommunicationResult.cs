@@ -30,7 +30,7 @@ namespace Obvilix.Server.SoapComm
         }
 
         /// <summary>
-        /// Only the Success code counts as success; raw HRESULTs therefore succeed only if they
+        /// Only the None code (no failure) counts as success; raw HRESULTs therefore succeed only if they
         /// equal that value.
         /// </summary>
         public override bool Succeeded
