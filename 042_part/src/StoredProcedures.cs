@@ -1391,7 +1391,7 @@ public class StoredProcedures
             // Get result
             SqlCommand queryCommand = CreateCommand(string.Format(
                 "SELECT a.MachineId, {0} FROM {1} a INNER JOIN #{2} b ON a.MachineId=b.MachineId; ",
-                string.Join(",", Array.ConvertAll(columns.ToString().Split(','), c => QuoteIdentifier(c.Trim()))),
+                QuoteIdentifierList(columns.ToString()),
                 QuoteIdentifier(tblName.ToString()), tmptblName).ToString(), cnn);
             SqlContext.Pipe.ExecuteAndSend(queryCommand);
             cnn.Close();
@@ -2263,6 +2263,12 @@ public class StoredProcedures
     private static string QuoteIdentifier(string name)
     {
         return "[" + name.Replace("]", "]]") + "]";
+    }
+
+    // Quotes each name of a comma-separated column list.
+    private static string QuoteIdentifierList(string names)
+    {
+        return string.Join(",", Array.ConvertAll(names.Split(','), c => QuoteIdentifier(c.Trim())));
     }
 
    
@@ -3468,7 +3474,7 @@ public class StoredProcedures
 
             if (colToDelete.ToString() != string.Empty)
             {
-                deleteColTblAlterQuery = string.Format("ALTER TABLE {0} DROP COLUMN {1}", QuoteIdentifier(tableName.ToString()), string.Join(",", Array.ConvertAll(colToDelete.ToString().Split(','), c => QuoteIdentifier(c.Trim()))));
+                deleteColTblAlterQuery = string.Format("ALTER TABLE {0} DROP COLUMN {1}", QuoteIdentifier(tableName.ToString()), QuoteIdentifierList(colToDelete.ToString()));
             }
 
             if (colToAdd.ToString() != string.Empty)
