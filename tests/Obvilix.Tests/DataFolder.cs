@@ -10,7 +10,7 @@ namespace Obvilix.Tests
     /// tests: copied aside when made, and put back as it was on Dispose (what a test added is removed,
     /// what it changed or removed comes back; files it left unchanged are not touched).
     /// </summary>
-    sealed class DataFolder : IDisposable
+    public sealed class DataFolder : IDisposable
     {
         static readonly string Root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Obvilix");
         readonly string m_Copy = Path.Combine(Path.GetTempPath(), "ObvilixDataFolder." + Guid.NewGuid().ToString("N"));

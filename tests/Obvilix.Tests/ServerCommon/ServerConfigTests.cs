@@ -8,19 +8,34 @@ using Xunit;
 
 namespace Obvilix.Tests.ServerCommon
 {
-    public class ServerConfigTests : IDisposable
+    // The product's data folder is put back once all these tests ran, not after each one: the
+    // ServerConfig singleton made it and watches it for the whole run, and does not make it again.
+    public class ServerConfigTests : IClassFixture<DataFolder>
     {
-        // The product's data folder, put back as this test found it.
-        readonly DataFolder m_DataFolder = new DataFolder();
-
-        public void Dispose()
-        {
-            m_DataFolder.Dispose();
-        }
-
         static string FilePath
         {
             get { return ServerConstants.ServerConfigPath + ServerConstants.ServerConfigFilename; }
+        }
+
+        /// <summary>
+        /// Saves, then waits until the watcher has read the file back and watches it again, so no
+        /// reload of an earlier save overwrites a later change or collides with a later write.
+        /// </summary>
+        static void SaveAndWaitForReload()
+        {
+            var reloaded = new ManualResetEvent(false);
+            ServerConfigReloadHanlder onReload = () => reloaded.Set();
+            ServerConfig.OnReload += onReload;
+            try
+            {
+                ServerConfig.Save();
+                Assert.True(reloaded.WaitOne(TimeSpan.FromSeconds(15)));
+            }
+            finally
+            {
+                ServerConfig.OnReload -= onReload;
+            }
+            Thread.Sleep(500);
         }
 
         [Fact]
@@ -29,9 +44,8 @@ namespace Obvilix.Tests.ServerCommon
             ServerConfig config = ServerConfig.Instance;
             int oldPort = config.ServicePortNumber;
             config.ServicePortNumber = 7760;
-            ServerConfig.Save();
+            SaveAndWaitForReload();
             Assert.Contains("<ServicePortNumber value=\"7760\" />", File.ReadAllText(FilePath));
-            Thread.Sleep(1000); // lets the watcher reload the file just saved
 
             var notified = new ManualResetEvent(false);
             PropertyChangedEventArgs change = null;
@@ -40,8 +54,9 @@ namespace Obvilix.Tests.ServerCommon
             try
             {
                 // Sections after the port, some of them empty, are read as well.
-                File.WriteAllText(FilePath, File.ReadAllText(FilePath).Replace("\"7760\"", "\"7761\"")
-                    .Replace("<AlertsRDBExpiryDays value=\"90\" />", "<AlertsRDBExpiryDays value=\"45\" />"));
+                string edited = File.ReadAllText(FilePath).Replace("\"7760\"", "\"7761\"")
+                    .Replace("<AlertsRDBExpiryDays value=\"90\" />", "<AlertsRDBExpiryDays value=\"45\" />");
+                DataFolder.WhenFree(() => File.WriteAllText(FilePath, edited));
 
                 Assert.True(notified.WaitOne(TimeSpan.FromSeconds(15)));
                 Assert.Equal(7761, ServerConfig.Instance.ServicePortNumber);
@@ -54,7 +69,7 @@ namespace Obvilix.Tests.ServerCommon
                 ServerConfig.Unsubscribe(EWatchableServerProperties.EServicePortNumber, handler);
                 ServerConfig.Instance.ServicePortNumber = oldPort;
                 ServerConfig.Instance.Alerts.AlertsRDBExpiryDays = 90;
-                ServerConfig.Save();
+                SaveAndWaitForReload();
             }
         }
 
@@ -71,7 +86,7 @@ namespace Obvilix.Tests.ServerCommon
                 dataStore.UseSqlAuthentication = true;
                 dataStore.UserId = "sa";
                 dataStore.Password = "Secret-Pass1";
-                ServerConfig.Save();
+                SaveAndWaitForReload();
 
                 Assert.DoesNotContain("Secret-Pass1", File.ReadAllText(FilePath));
                 Assert.Equal("Secret-Pass1", dataStore.Password);
@@ -87,7 +102,7 @@ namespace Obvilix.Tests.ServerCommon
             finally
             {
                 ServerConfig.Instance.DataStore = old;
-                ServerConfig.Save();
+                SaveAndWaitForReload();
             }
         }
 
